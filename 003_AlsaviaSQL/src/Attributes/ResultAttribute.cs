@@ -1,0 +1,20 @@
+using System;
+using OblaVo.Utilities;
+using Utils=Alsavia.SQL.Elements.Terms.Utils;
+#pragma warning disable 1591
+
+namespace Alsavia.SQL.Attributes
+{
+  /// <summary>
+  /// Marks a member with the data kind of the result it produces.
+  /// </summary>
+  public class ResultAttribute : Attribute
+  {
+    public ResultAttribute(DataKind dataKind)
+    {
+      DataKind = dataKind;
+    }
+
+    public DataKind DataKind { get; private set; }
+  }
+}

@@ -1,0 +1,232 @@
+using System;
+using System.Collections;
+using System.Xml;
+using System.Xml.Serialization;
+using System.IO;
+
+namespace OblaVo.Metadata
+{
+    /// <summary>
+    /// Root of the metadata tree. The lookup table and event handlers are not serialized, so they
+    /// start empty after deserialisation.
+    /// </summary>
+    [Serializable]
+    public class MetadataStore
+    {
+        #region "private variables"
+
+        [NonSerialized]
+        private Hashtable mClassInfos;
+
+        private ArrayList mClassInfosList;
+
+        public delegate void MetadataClassInfoChangedHandler(object sender, MetadataClassInfoChangedEventArgs e);
+
+        [NonSerialized]
+        private MetadataClassInfoChangedHandler mMetadataClassInfoChangedHandlers;
+        
+        public delegate void MetadataMemberInfoChangedHandler(object sender, MetadataMemberInfoChangedEventArgs e);
+        
+        [NonSerialized]
+        private MetadataMemberInfoChangedHandler mMetadataMemberInfoChangedHandlers;
+        
+        #endregion "private variables"
+
+        #region "public events"
+
+        public event MetadataClassInfoChangedHandler MetadataClassInfoChanged
+        {
+            add
+            {
+                mMetadataClassInfoChangedHandlers += value;
+            }
+            remove
+            {
+                mMetadataClassInfoChangedHandlers -= value;
+            }
+        }
+
+        public event MetadataMemberInfoChangedHandler MetadataMemberInfoChanged
+        {
+            add
+            {
+                mMetadataMemberInfoChangedHandlers += value;
+            }
+            remove
+            {
+                mMetadataMemberInfoChangedHandlers -= value;
+            }
+        }
+
+        #endregion "public events"
+
+        #region "Constructors etc"
+
+        public MetadataStore()
+        {
+            mClassInfosList = new ArrayList();
+        }
+
+        /// <summary>
+		/// Singleton instance
+		/// </summary>
+		public static readonly MetadataStore Instance = new MetadataStore();
+
+        #endregion "Constructors etc"
+
+        public void AddClassInfo(ClassInfo info)
+        {
+            if (!mClassInfosList.Contains(info))
+            {
+                mClassInfosList.Add(info);
+                info.mMetadataStore = this;
+                NotifyClassInfoChanged(ChangeType.Added, null, info);
+            }
+        }
+
+        public void RemoveClassInfo(ClassInfo info)
+        {
+            if (mClassInfosList.Contains(info))
+            {
+                mClassInfosList.Remove(info);
+                NotifyClassInfoChanged(ChangeType.Removed, null, info);
+            }
+        }
+
+        /// <summary>
+        /// Must be called after loading, because deserialisation leaves every nested type and
+        /// member with no store reference and therefore no events.
+        /// </summary>
+        public void AddReferences()
+        {
+            foreach (ClassInfo info in mClassInfosList)
+            {
+                info.SetMetadataStore(this);
+            }
+        }
+
+        public ClassInfo GetClassInfo(string name)
+        {
+            object tmp = ClassInfos[name];
+            if (tmp != null)
+            {
+                return tmp as ClassInfo;
+            }
+
+            return null;
+        }
+
+        #region "Notification methods"
+
+        internal void NotifyClassInfoChanged(ChangeType changeType, ClassInfo parent, ClassInfo changedInfo)
+        {
+            OnMetadataClassInfoChanged(new MetadataClassInfoChangedEventArgs(changeType, parent, changedInfo));
+        }
+
+        private void OnMetadataClassInfoChanged(MetadataClassInfoChangedEventArgs eventArgs)
+        {
+            if (mMetadataClassInfoChangedHandlers != null)
+            {
+                mMetadataClassInfoChangedHandlers(this, eventArgs);
+            }
+        }
+
+        internal void NotifyMemberInfoChanged(ChangeType changeType, MemberInfo member)
+        {
+            OnMetadataMemberInfoChanged(new MetadataMemberInfoChangedEventArgs(changeType, member));
+        }
+
+        private void OnMetadataMemberInfoChanged(MetadataMemberInfoChangedEventArgs eventArgs)
+        {
+            if (mMetadataMemberInfoChangedHandlers != null)
+            {
+                mMetadataMemberInfoChangedHandlers(this, eventArgs);
+            }
+        }
+
+        #endregion "Notification methods"
+
+        /// <summary>
+        /// Write-only in practice: the getter always returns null. Setting it only loads when the
+        /// store is empty, so later assignments are ignored.
+        /// </summary>
+        public string Metadata
+        {
+            get
+            {
+                return null;
+            }
+            set
+            {
+
+                if (!HasData)
+                {
+                    string data = value;
+                    MetadataStore store = null;
+
+                    // deserialise the metadata
+                    XmlSerializer xmlSer = new XmlSerializer(typeof(MetadataStore),
+                        new Type[] { typeof(ClassInfo), typeof(MemberInfo) });
+                    byte[] buf = System.Text.Encoding.UTF8.GetBytes(data);
+                    XmlReaderSettings settings = new XmlReaderSettings();
+                    // DTDs are prohibited and external resolution is disabled, so the XML cannot
+                    // pull in outside content.
+                    settings.DtdProcessing = DtdProcessing.Prohibit;
+                    settings.XmlResolver = null;
+                    using (MemoryStream ms = new MemoryStream(buf))
+                    using (XmlReader reader = XmlReader.Create(ms, settings))
+                    {
+                        store =  (MetadataStore) xmlSer.Deserialize(reader);
+                    }
+
+                    if (store != null && store.HasData)
+                    {
+                        // Only the list is replaced; the lazy lookup table is not reset and still
+                        // holds whatever it held before, if it was already built.
+                        mClassInfosList = store.ClassInfosList;
+                    }
+
+                }
+            }
+        }
+
+        public ArrayList ClassInfosList
+        {
+            get
+            {
+                return mClassInfosList;
+            }
+        }
+
+        public bool HasData
+        {
+            get
+            {
+                return mClassInfosList.Count > 0;
+            }
+        }
+        
+        /// <summary>
+        /// Built once from the list; types added or renamed later are not found by GetClassInfo.
+        /// </summary>
+        internal Hashtable ClassInfos
+        {
+            get
+            {
+                if (mClassInfos == null)
+                {
+                    mClassInfos = new Hashtable();
+                    foreach (ClassInfo info in mClassInfosList)
+                    {
+                        if (mClassInfos[info.TypeName] == null)
+                        {
+                            mClassInfos.Add(info.TypeName, info);
+                        }
+                    }
+                }
+
+                return mClassInfos;
+            }
+        }
+    }
+}

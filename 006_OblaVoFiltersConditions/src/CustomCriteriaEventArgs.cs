@@ -1,0 +1,31 @@
+using System;
+using DevExpress.Data.Filtering;
+
+namespace OblaVo.Filters.Conditions
+{
+    public sealed class CustomCriteriaEventArgs : EventArgs
+    {
+        public CustomCriteriaEventArgs(SimpleCondition conditition)
+        {
+            this.SourceCondition = conditition;
+        }
+
+        public SimpleCondition SourceCondition
+        {
+            get;
+            private set;
+        }
+
+        public CriteriaOperator Criteria
+        {
+            get;
+            set;
+        }
+
+        public bool ReplaceWholeExpression
+        {
+            get;
+            set;
+        }
+    }
+}
