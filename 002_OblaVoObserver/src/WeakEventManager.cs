@@ -27,9 +27,10 @@ namespace OblaVo.Observer
 		///
 		public WeakEventManager()
 		{
-			// Only this constructor builds the self reference; the other leaves it null, so its
-			// removal calls into WeakEventGC pass null.
+			// Only this constructor builds the self reference and registers it with WeakEventGC;
+			// the other leaves it null, so its removal calls into WeakEventGC pass null.
 			mWeakReference = new WeakReference(this);
+			WeakEventGC.AddEventManager(mWeakReference);
 		}
 
 		/// <summary>Constructor for WeakEventManager setting defining
@@ -59,7 +60,7 @@ namespace OblaVo.Observer
 		/// <summary>All clients of this class should use this method to invoke the
 		/// target functions of the delegate objects that they have added.</summary>
 		///
-		public void Invoke(string eventName, object[] args)
+		public void Invoke(string eventName, params object[] args)
 		{
 			lock (EventLock.Lock)
 			{

@@ -14,6 +14,13 @@ namespace Observer
     }
 
     /// <summary>
+    /// Marks the source of a channel event; it has no members of its own.
+    /// </summary>
+    public interface IPublisher
+    {
+    }
+
+    /// <summary>
     /// Subscribers are held by weak reference, so an implementation must be kept alive elsewhere to
     /// keep receiving events.
     /// </summary>
