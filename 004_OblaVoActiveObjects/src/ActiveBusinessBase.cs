@@ -15,7 +15,7 @@ namespace OblaVo.ActiveObjects
     /// </summary>
     /// <typeparam name="T">The inherited class on which forwarding is to be implemented</typeparam>
     [Serializable()]
-    public abstract class ActiveBusinessBase<T> : BusinessBase<T>, ISafeSubscriber
+    public abstract class ActiveBusinessBase<T> : BusinessBase<T>, ISafeSubscriber, IPublisherSubscriber
         where T : ActiveBusinessBase<T>
     {
 #region Properties

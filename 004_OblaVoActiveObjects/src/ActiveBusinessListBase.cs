@@ -15,7 +15,7 @@ namespace OblaVo.ActiveObjects
     /// <typeparam name="T">The child collection type</typeparam>
     /// <typeparam name="C">The child item type</typeparam>
     [Serializable()]
-    public abstract class ActiveBusinessListBase<T, C> : BusinessListBase<T, C>, ISafeSubscriber
+    public abstract class ActiveBusinessListBase<T, C> : BusinessListBase<T, C>, ISafeSubscriber, IPublisherSubscriber
         where T : ActiveBusinessListBase<T, C> where C : ActiveBusinessBase<C>
     {
 #region Properties
