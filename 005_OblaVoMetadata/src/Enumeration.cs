@@ -22,7 +22,8 @@ namespace OblaVo.Metadata
         Reference = 5,
         Money = 6,
         Boolean = 7,
-        Fixed = 8
+        Fixed = 8,
+        HierarchicalField = 9
     }
 
     public enum FieldDataSubType
@@ -54,7 +55,24 @@ namespace OblaVo.Metadata
         /// GetMemberForProperty can return a member of this type partway along a path.
         /// </summary>
         Xml = 12,
-        FixedList = 13
+        FixedList = 13,
+        Year2 = 14,
+        Year4 = 15,
+        Memo = 16,
+        LongLookup = 17,
+        AlsaviaGUID = 18,
+        Period = 19,
+        /// <summary>
+        /// The names that filter conditions use for the values above.
+        /// </summary>
+        Default = Unknown,
+        Logical = Boolean,
+        Number = Integer,
+        Decimal = Float,
+        Currency = Money,
+        Lookup = FlatLookup,
+        HierarchicalLookup = HierLookup,
+        Attachment = Blob
     }
     public enum SubDataType
     { 
