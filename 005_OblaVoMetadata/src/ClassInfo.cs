@@ -16,8 +16,8 @@ namespace OblaVo.Metadata
         private string mMappingTable = string.Empty;
         private string mPrimaryKeyColumn = string.Empty;
         /// <summary>
-        /// Lookup tables built lazily from the lists on first use and never rebuilt, so items added
-        /// or removed afterwards, or renamed, are not seen by GetClassInfo or GetMember.
+        /// Lookup tables rebuilt from the lists on each use, so items added, removed or renamed are
+        /// seen by GetClassInfo and GetMember.
         /// </summary>
         private Hashtable mMembers;
         private ArrayList mMembersList;
@@ -289,15 +289,12 @@ namespace OblaVo.Metadata
         {
             get
             {
-                if (mClassInfos == null)
+                mClassInfos = new Hashtable();
+                foreach (ClassInfo info in mClassInfosList)
                 {
-                    mClassInfos = new Hashtable();
-                    foreach (ClassInfo info in mClassInfosList)
+                    if (mClassInfos[info.TypeName] == null)
                     {
-                        if (mClassInfos[info.TypeName] == null)
-                        {
-                            mClassInfos.Add(info.TypeName, info);
-                        }
+                        mClassInfos.Add(info.TypeName, info);
                     }
                 }
 
@@ -309,15 +306,12 @@ namespace OblaVo.Metadata
         {
             get
             {
-                if (mMembers == null)
+                mMembers = new Hashtable();
+                foreach (MemberInfo info in mMembersList)
                 {
-                    mMembers = new Hashtable();
-                    foreach (MemberInfo info in mMembersList)
+                    if (mMembers[info.Name] == null)
                     {
-                        if (mMembers[info.Name] == null)
-                        {
-                            mMembers.Add(info.Name, info);
-                        }
+                        mMembers.Add(info.Name, info);
                     }
                 }
 

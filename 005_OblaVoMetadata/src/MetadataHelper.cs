@@ -186,8 +186,7 @@ public class MetadataHelper
 
         ClassInfo classInfo;
 
-        // Reads the singleton store, not the store passed in.
-        classInfo = MetadataStore.Instance.GetClassInfo(nodes[0]);
+        classInfo = store.GetClassInfo(nodes[0]);
 
         if (classInfo == null)
         {
@@ -225,21 +224,16 @@ public class MetadataHelper
 
         ArrayList columns = new ArrayList();
 
-        // Checks the singleton while reading the given store, so results are empty whenever the
-        // singleton has no data.
-        if (MetadataStore.Instance.HasData)
-        {
-            Hashtable currentClassInfos = store.ClassInfos;
+        Hashtable currentClassInfos = store.ClassInfos;
 
-            foreach (object obj in currentClassInfos.Values)
+        foreach (object obj in currentClassInfos.Values)
+        {
+            ClassInfo info = obj as ClassInfo;
+            // Members of the named type itself are skipped, though its nested children are not
+            // visited either.
+            if (info != null && info.TypeName != objectName)
             {
-                ClassInfo info = obj as ClassInfo;
-                // Members of the named type itself are skipped, though its nested children are not
-                // visited either.
-                if (info != null && info.TypeName != objectName)
-                {
-                    GetColumnsReferencingObject(info, ref columns, objectName);
-                }
+                GetColumnsReferencingObject(info, ref columns, objectName);
             }
         }
 

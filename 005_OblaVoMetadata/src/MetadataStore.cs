@@ -167,22 +167,19 @@ namespace OblaVo.Metadata
                     // deserialise the metadata
                     XmlSerializer xmlSer = new XmlSerializer(typeof(MetadataStore),
                         new Type[] { typeof(ClassInfo), typeof(MemberInfo) });
-                    byte[] buf = System.Text.Encoding.UTF8.GetBytes(data);
                     XmlReaderSettings settings = new XmlReaderSettings();
                     // DTDs are prohibited and external resolution is disabled, so the XML cannot
                     // pull in outside content.
                     settings.DtdProcessing = DtdProcessing.Prohibit;
                     settings.XmlResolver = null;
-                    using (MemoryStream ms = new MemoryStream(buf))
-                    using (XmlReader reader = XmlReader.Create(ms, settings))
+                    // Read as text, so a declared utf-16 (what a StringWriter gives) is not refused.
+                    using (XmlReader reader = XmlReader.Create(new StringReader(data), settings))
                     {
                         store =  (MetadataStore) xmlSer.Deserialize(reader);
                     }
 
                     if (store != null && store.HasData)
                     {
-                        // Only the list is replaced; the lazy lookup table is not reset and still
-                        // holds whatever it held before, if it was already built.
                         mClassInfosList = store.ClassInfosList;
                     }
 
@@ -207,21 +204,18 @@ namespace OblaVo.Metadata
         }
         
         /// <summary>
-        /// Built once from the list; types added or renamed later are not found by GetClassInfo.
+        /// Built from the list on each use, so types added, removed, renamed or loaded are seen.
         /// </summary>
         internal Hashtable ClassInfos
         {
             get
             {
-                if (mClassInfos == null)
+                mClassInfos = new Hashtable();
+                foreach (ClassInfo info in mClassInfosList)
                 {
-                    mClassInfos = new Hashtable();
-                    foreach (ClassInfo info in mClassInfosList)
+                    if (mClassInfos[info.TypeName] == null)
                     {
-                        if (mClassInfos[info.TypeName] == null)
-                        {
-                            mClassInfos.Add(info.TypeName, info);
-                        }
+                        mClassInfos.Add(info.TypeName, info);
                     }
                 }
 
