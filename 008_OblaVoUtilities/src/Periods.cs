@@ -1,4 +1,4 @@
-namespace Alsavia.SQL {
+namespace OblaVo.Utilities {
    /// <summary>
    /// Each single period is its own bit, so values can be combined with bitwise OR. The composite
    /// members further down are masks over these bits. None (0) matches no bit.

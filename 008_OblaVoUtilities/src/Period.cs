@@ -1,8 +1,7 @@
-namespace Alsavia.SQL {
+namespace OblaVo.Utilities {
 
 	using System;
 	using System.Collections.Generic;
-	using OblaVo.Utilities;
 
 	/// <summary>
 	/// Named date period resolved to an inclusive date range relative to a supplied "now". ValueA
