@@ -131,6 +131,17 @@ namespace OblaVo.Filters.Conditions
         {
             if (Condition.Null(condition)) return null;
 
+            // A copy is translated, so the caller's conditions keep their values, types and
+            // parents.
+            Condition copy = condition.Clone();
+            copy.LookupValues = condition.LookupValues;
+            return copy.ToCopiedCriteria(context);
+        }
+
+        private static CriteriaOperator ToCopiedCriteria(this Condition condition, string context)
+        {
+            if (Condition.Null(condition)) return null;
+
             // Every translation step reads LookupValues. InitDataTypes copies the root's
             // LookupValues down into every child.
             Trace.Assert(condition.LookupValues != null, "You must attach an ILookupValues to the root condition");
@@ -142,7 +153,10 @@ namespace OblaVo.Filters.Conditions
 
             SimpleCondition simpleCond = condition as SimpleCondition;
             if (simpleCond != null)
+            {
+                simpleCond.TranslateConditionValue();
                 return ToSimpleCriteria(simpleCond, context);
+            }
 
             CompoundCondition compoundCond = condition as CompoundCondition;
             if (compoundCond != null)
@@ -161,10 +175,9 @@ namespace OblaVo.Filters.Conditions
             // Copy the original compound condition and convert the whole tree
             CompoundCondition newCompound;
 
-            // Disjunction is created without copying Junction. Conjunction and the plain compound
-            // type carry the source junction.
+            // Each type carries the source junction.
             if (compoundCond is Conjunction) newCompound = new Conjunction { Junction = compoundCond.Junction };
-            else if (compoundCond is Disjunction) newCompound = new Disjunction();
+            else if (compoundCond is Disjunction) newCompound = new Disjunction { Junction = compoundCond.Junction };
             else newCompound = new CompoundCondition { Junction = compoundCond.Junction };
 
             // The tree is rebuilt instead of edited in place. Nested compounds that convert to an
@@ -625,7 +638,8 @@ namespace OblaVo.Filters.Conditions
 
         private static CriteriaOperator ToCompoundCriteria(this CompoundCondition source, string context, bool addContextPrefix = false)
         {
-            GroupOperatorType opType = (source.Junction == Junction.And)
+            // Nand and Nor are the And and Or group under Not.
+            GroupOperatorType opType = ((source.Junction & ~Junction.Not) == Junction.And)
                                            ? GroupOperatorType.And
                                            : GroupOperatorType.Or;
 
@@ -648,10 +662,10 @@ namespace OblaVo.Filters.Conditions
                     {
                         simpleCond.FieldName = string.Format("{0}.{1}", context, simpleCond.FieldName);
                     }
-                    return c.ToCriteria(addContextPrefix ? string.Empty : context);
+                    return c.ToCopiedCriteria(addContextPrefix ? string.Empty : context);
                 }));
 
-            return criteria;
+            return (source.Junction & Junction.Not) != 0 ? new NotOperator(criteria) : (CriteriaOperator)criteria;
         }
 
         private static CompoundCondition GetPrunedConditions(this CompoundCondition source, ICollection<Condition> removed)
@@ -667,12 +681,11 @@ namespace OblaVo.Filters.Conditions
                 {
                     CompoundCondition nested = cc.GetPrunedConditions(removed);
                     // An unchanged nested compound is added back as is. A nested compound that was
-                    // pruned and is non-empty is also added, so when the counts are equal the
-                    // compound can be added twice.
+                    // pruned is added if it is non-empty.
                     if (cc.Conditions.Count == nested.Count)
                         pruned.Conditions.Add(cc);
 
-                    if (nested.Conditions.Count > 0)
+                    else if (nested.Conditions.Count > 0)
                         pruned.Add(nested);
 
                     continue;
@@ -733,7 +746,9 @@ namespace OblaVo.Filters.Conditions
             // on a collection is translated by itself through ToSimpleCriteria.
             foreach (var group in source.GetGroupableConditions().ToList())
             {
-                string criteriaFieldName = !string.IsNullOrEmpty(context) ? string.Format("{0}.{1}.ConditionTranslatorCollectionCheck", context, group.Key) : string.Format("{0}.ConditionTranslatorCollectionCheck", group.Key);
+                // A key already qualified with the context is used without it.
+                string key = !string.IsNullOrEmpty(context) && group.Key.StartsWith(context + ".") ? group.Key.Substring(context.Length + 1) : group.Key;
+                string criteriaFieldName = !string.IsNullOrEmpty(context) ? string.Format("{0}.{1}.ConditionTranslatorCollectionCheck", context, key) : string.Format("{0}.ConditionTranslatorCollectionCheck", key);
                 var firstCondition = group.First();
 
                 var args = new TranslateTargetPathEventArgs(firstCondition, criteriaFieldName);
@@ -756,7 +771,7 @@ namespace OblaVo.Filters.Conditions
 
                     // Check for empty/not empty conditions and translate these
 
-                    foreach (SimpleCondition condition in source.Conditions.OfType<SimpleCondition>())
+                    foreach (SimpleCondition condition in group)
                     {
                         if (IsCollectionEmptyCondition(condition))
                         {
@@ -813,10 +828,12 @@ namespace OblaVo.Filters.Conditions
 
                     // Build the dependent subcriteria
 
-                    int dotPos = group.Key.IndexOf('.');
-                    string newContext = dotPos >= 0 ? group.Key.Substring(0, dotPos) : group.Key;
+                    int dotPos = key.IndexOf('.');
+                    string newContext = dotPos >= 0 ? key.Substring(0, dotPos) : key;
                     CompoundCondition dependentCondition = new CompoundCondition() { Junction = source.Junction };
-                    onCollectionCondition.Conditions.OfType<SimpleCondition>().Except(removedInternal).ForEach(c => dependentCondition.Conditions.Add(c));
+                    // The first entries are the cropped copies of the group, in order; those already
+                    // handled above are left out, the raw conditions after them are kept.
+                    onCollectionCondition.Conditions.OfType<SimpleCondition>().Where((c, i) => i >= group.Count() || !removedInternal.Contains(group.ElementAt(i))).ForEach(c => dependentCondition.Conditions.Add(c));
                     GroupOperator subCriteria = new GroupOperator(opType);
                     subCriteria.Operands.Add(dependentCondition.ToCompoundCriteria(newContext, true));
 
@@ -1092,7 +1109,7 @@ namespace OblaVo.Filters.Conditions
                         if (!int.TryParse(source.Values[0].ToString(), out userId))
                             return null;
 
-                        return NewBinaryOperator(source.GetReferenceOperand(), opCode.ToBinaryOperatorType(), userId);
+                        return NewBinaryOperator(source.GetReferenceOperand(), invertCriteria ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual, userId);
                     }
             }
 
@@ -1771,6 +1788,7 @@ namespace OblaVo.Filters.Conditions
                 case Operator.NotContaining:
                 case Operator.NotLike:
                 case Operator.NotEmpty:
+                case Operator.NotNull:
 
                     SimpleCondition idx = source.FullClone();
                     idx.Code &= ~Operator.Match;

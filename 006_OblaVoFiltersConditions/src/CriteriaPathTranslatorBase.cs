@@ -23,6 +23,7 @@ namespace OblaVo.Filters.Conditions
 
 		public void Dispose()
 		{
+			UnhookTranslator();
 			if (mPropertyPaths != null)
 			{
 				mPropertyPaths.Clear();

@@ -346,9 +346,6 @@ namespace OblaVo.Filters.Conditions
 			else if (value is DateTime) return EvaluateDate((DateTime)value, code);
 		
 			try {
-				return EvaluateNumber(Convert.ToInt32(value), code);
-			} catch { }
-			try {
 				return EvaluateNumber(Convert.ToDouble(value), code);
 			} catch { }
 			return true;
@@ -397,6 +394,8 @@ namespace OblaVo.Filters.Conditions
 					return value < expected;
 				case Operator.GreaterThan:
 					return value > expected;
+				case Operator.Between:
+					return value >= expected && value <= Convert.ToDouble(Values[1]);
 				default:
 					return true;
 			}
@@ -507,6 +506,8 @@ namespace OblaVo.Filters.Conditions
 	#region Verb
 	public class Verb
     {
+        public const Operator Match = Operator.Not;
+
         private Operator mCode;
         private DataType mDataType;
 

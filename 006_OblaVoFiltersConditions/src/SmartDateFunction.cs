@@ -17,8 +17,8 @@ namespace OblaVo.Filters.Conditions
                 throw new NotSupportedException(string.Format("The SmartDateFunction function does not support the {0} provider", providerType.Name));
             }
 
-            return string.Format(@"CASE WHEN (datepart(ms, {0}) > 0)
-                                       THEN CONVERT(VARCHAR(10), {0}, 103) + ' ' + DATEPART(hh, {0}) + ':' + DATEPART(mm, {0})
+            return string.Format(@"CASE WHEN (CONVERT(VARCHAR(12), {0}, 114) <> '00:00:00:000')
+                                       THEN CONVERT(VARCHAR(10), {0}, 103) + ' ' + CONVERT(VARCHAR(5), {0}, 108)
                                        ELSE CONVERT(VARCHAR(10), {0}, 103)
                                    END", operands[0]); 
         }

@@ -122,9 +122,8 @@ namespace OblaVo.Filters.Conditions
 						// single-bit Operator value is tried once.
 						for (int j = 1; j > 0; j <<= 1)
 						{
-							// This walks every DataType from String up to Unknown. It relies on
-							// Unknown coming after String in declaration order.
-							for (OblaVo.Metadata.DataType dataType = OblaVo.Metadata.DataType.String; dataType != OblaVo.Metadata.DataType.Unknown; dataType += 1)
+							// This walks every DataType.
+							foreach (OblaVo.Metadata.DataType dataType in Enum.GetValues(typeof(OblaVo.Metadata.DataType)))
 							{
 								// Operator values with no phrase give an empty string, and Add
 								// skips those.
@@ -443,6 +442,10 @@ namespace OblaVo.Filters.Conditions
 		False = 0x00010800,
 		NotEmpty = 0x00011000,
 		NotNull = 0x00012000,
+		/// <summary>
+		/// The negation bit, masked off to reach an operator's positive form.
+		/// </summary>
+		Match = Not,
 		Numeric = EqualTo | LessThan | GreaterThan | Between,
 		Text = EqualTo | StartingWith | EndingWith | Containing,
 		String = Text,

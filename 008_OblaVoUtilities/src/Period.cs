@@ -2,12 +2,14 @@ namespace OblaVo.Utilities {
 
 	using System;
 	using System.Collections.Generic;
+	using System.Text.RegularExpressions;
 
 	/// <summary>
 	/// Named date period resolved to an inclusive date range relative to a supplied "now". ValueA
 	/// and ValueB are day offsets for the Era kinds and periodValues keys for the InPeriod and
 	/// PeriodRange kinds.
 	/// </summary>
+	[Serializable]
 	public class Period {
 
 		/// <summary>
@@ -31,9 +33,12 @@ namespace OblaVo.Utilities {
 		public static Period Yesterday = new Period(Periods.Yesterday);
 		public static Period WeekOfYear = new Period(Periods.WeekOfYear);
 
-		private readonly Periods Periods;
-		private readonly int ValueA;
-		private readonly int ValueB;
+		/// <summary>
+		/// Public so that XmlSerializer keeps the period in a saved filter.
+		/// </summary>
+		public Periods Periods;
+		public int ValueA;
+		public int ValueB;
 
 		public Period()
 			: this(Periods.None) {
@@ -51,6 +56,32 @@ namespace OblaVo.Utilities {
 			this.Periods = periods;
 			this.ValueA = valueA;
 			this.ValueB = valueB;
+		}
+
+		/// <summary>
+		/// The kind as a number: (int)Periods.
+		/// </summary>
+		public int Value {
+			get { return (int)this.Periods; }
+		}
+
+		/// <summary>
+		/// The kind in words, e.g. "This month", followed by its values when it has any.
+		/// </summary>
+		public string Caption {
+			get {
+				string words = Regex.Replace(this.Periods.ToString(), "(?<=[a-z])(?=[A-Z])", " ");
+				words = words.Substring(0, 1) + words.Substring(1).ToLower();
+				return this.ValueA == 0 && this.ValueB == 0 ? words : string.Format("{0} ({1}, {2})", words, this.ValueA, this.ValueB);
+			}
+		}
+
+		/// <summary>
+		/// The kinds that read period values (InPeriod, PeriodYear, PeriodRange) need the form
+		/// that is given them.
+		/// </summary>
+		public DateTimeRange GetDateRange(DateTime now) {
+			return GetDateRange(now, null);
 		}
 
 		public DateTimeRange GetDateRange(DateTime now, Dictionary<int, DateTimeRange> periodValues) {

@@ -9,14 +9,14 @@ using System.Linq;
 namespace DevExpress.Data.Filtering.Helpers
 {
 	/// <summary>
-	/// Writes a criteria tree as text, e.g. ([Title] Like '%a%' And Not ([Due] Is Null)).
+	/// Writes a criteria tree as text, e.g. ([A] = 1 Or [B] = 2) And Not ([Due] Is Null).
 	/// Null operands and empty groups place no restriction and are left out; a tree with nothing
 	/// left gives an empty string.
 	/// </summary>
 	public static class CriteriaText
 	{
 		// Precedence of what a node writes: a plain operand, a bitwise And, a comparison, a Not,
-		// a parenthesised group.
+		// a group.
 		private const int Operand = 0, Bitwise = 1, Comparison = 2, Negation = 3, Group = 4;
 
 		public static string Write(CriteriaOperator criteria)
@@ -44,7 +44,7 @@ namespace DevExpress.Data.Filtering.Helpers
 			if (between != null)
 			{
 				precedence = Comparison;
-				return WriteOperand(between.TestExpression, Comparison) + " Between(" + WriteOperand(between.BeginExpression, Group) + ", " + WriteOperand(between.EndExpression, Group) + ")";
+				return WriteOperand(between.TestExpression, Comparison) + " Between(" + Write(between.BeginExpression) + ", " + Write(between.EndExpression) + ")";
 			}
 			UnaryOperator unary = criteria as UnaryOperator;
 			if (unary != null)
@@ -56,31 +56,29 @@ namespace DevExpress.Data.Filtering.Helpers
 				if (unary.OperatorType == UnaryOperatorType.IsNull)
 				{
 					precedence = Comparison;
-					return Wrap(operand, inner >= Comparison && inner < Group) + " Is Null";
+					return Wrap(operand, inner >= Comparison) + " Is Null";
 				}
 				precedence = Negation;
-				return "Not " + Wrap(operand, inner != Operand && inner < Group);
+				return "Not " + Wrap(operand, inner != Operand);
 			}
 			GroupOperator group = criteria as GroupOperator;
 			if (group != null)
 			{
 				List<string> parts = new List<string>();
+				CriteriaOperator single = null;
 				foreach (CriteriaOperator operand in group.Operands)
 				{
-					int inner;
-					string text = Write(operand, out inner);
+					string text = WriteOperand(operand, Group);
 					if (text != null)
 					{
 						parts.Add(text);
-						precedence = inner;
+						single = operand;
 					}
 				}
-				if (parts.Count == 0)
-					return null;
-				if (parts.Count == 1)
-					return parts[0];
+				if (parts.Count < 2)
+					return parts.Count == 0 ? null : Write(single, out precedence);
 				precedence = Group;
-				return "(" + string.Join(group.OperatorType == GroupOperatorType.And ? " And " : " Or ", parts) + ")";
+				return string.Join(group.OperatorType == GroupOperatorType.And ? " And " : " Or ", parts);
 			}
 			FunctionOperator function = criteria as FunctionOperator;
 			if (function != null)
@@ -92,7 +90,7 @@ namespace DevExpress.Data.Filtering.Helpers
 					name = Convert.ToString(((OperandValue)function.Operands[0]).Value);
 					arguments = arguments.Skip(1);
 				}
-				return name + "(" + string.Join(", ", arguments.Select(a => WriteOperand(a, Group))) + ")";
+				return name + "(" + string.Join(", ", arguments.Select(a => Write(a))) + ")";
 			}
 			AggregateOperand aggregate = criteria as AggregateOperand;
 			if (aggregate != null)
@@ -106,8 +104,8 @@ namespace DevExpress.Data.Filtering.Helpers
 		private static string WriteOperand(CriteriaOperator operand, int precedence)
 		{
 			int inner;
-			string text = Write(operand, out inner) ?? "null";
-			return Wrap(text, inner != Operand && inner >= precedence && inner < Group);
+			string text = Write(operand, out inner);
+			return text == null ? null : Wrap(text, inner != Operand && inner >= precedence);
 		}
 
 		private static string Wrap(string text, bool wrap)

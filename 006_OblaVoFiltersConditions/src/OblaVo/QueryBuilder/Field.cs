@@ -138,7 +138,7 @@ namespace OblaVo.QueryBuilder
 		
         public Field Clone()
         {
-            return new Field(Path, Alias, this.DateTimeFormat, this.Summary, this.Group, this.Order, this.AggregateChildren).SetParentID(this.ParentID).SetParentIDPath(this.ParentIDPath);
+            return new Field().SetPath(Path).SetAlias(Alias).SetFormat(Format).SetDateTimeFormat(this.DateTimeFormat).SetSummary(this.Summary).SetGroup(this.Group).SetOrder(this.Order).SetAggregateChildren(this.AggregateChildren).SetParentID(this.ParentID).SetParentIDPath(this.ParentIDPath).SetTop(this.Top);
         }
 
         public DateTimeFormat DateTimeFormat
