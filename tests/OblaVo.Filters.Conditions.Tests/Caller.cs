@@ -20,10 +20,8 @@ namespace OblaVo.Filters.Conditions.Tests
 		public readonly Dictionary<string, DataType> Types = new Dictionary<string, DataType>
 		{
 			{ "Issue.Title", DataType.String }, { "Issue.Count", DataType.Number }, { "Issue.Cost", DataType.Decimal },
-			{ "Issue.Closed", DataType.Logical }, { "Issue.DepartmentID", DataType.Lookup }, { "Issue.AssignedToID", DataType.Lookup },
+			{ "Issue.DepartmentID", DataType.Lookup }, { "Issue.AssignedToID", DataType.Lookup },
 			{ "Issue.LocationID", DataType.HierarchicalLookup }, { "Issue.DueDate", DataType.Date },
-			{ "Actions.Title", DataType.String }, { "Actions.Summary", DataType.String },
-			{ "Issue.Actions.Title", DataType.String }, { "Issue.Actions.Summary", DataType.String },
 		};
 		public readonly Dictionary<int, DateTimeRange> Periods = new Dictionary<int, DateTimeRange>();
 

@@ -1,6 +1,7 @@
 using System;
 using DevExpress.Data.Filtering;
 using OblaVo.Metadata;
+using OblaVo.Utilities;
 using Xunit;
 
 namespace OblaVo.Filters.Conditions.Tests
@@ -47,6 +48,20 @@ namespace OblaVo.Filters.Conditions.Tests
 		}
 
 		[Fact]
+		public void PeriodConditionsBecomeDateRanges()
+		{
+			DateTime month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+			Assert.Equal(string.Format("[DueDateTime] >= #{0:yyyy-MM-dd}# And [DueDateTime] < #{1:yyyy-MM-dd}#", month, month.AddMonths(1)),
+				Criteria(new SimpleCondition("Issue.DueDate", "in", Period.ThisMonth)));
+			// A period of the caller's own, e.g. a financial quarter.
+			mLookups.Periods[3] = new DateTimeRange(new DateTime(2024, 1, 1), new DateTime(2024, 3, 31));
+			Assert.Equal("[DueDateTime] Between(#2024-01-01#, #2024-03-31 23:59:59#)",
+				Criteria(new SimpleCondition("Issue.DueDate", "in", new Period(Periods.InPeriod, 3))));
+			Assert.Equal("[DueDateTime] <= #2024-03-31 23:59:59# And [DueDateTime] >= #2024-01-01#",
+				Criteria(new SimpleCondition("Issue.DueDate", "ut", new Period(Periods.InPeriod, 3)) & new SimpleCondition("Issue.DueDate", "si", new Period(Periods.InPeriod, 3))));
+		}
+
+		[Fact]
 		public void LookupConditionsWithTokens()
 		{
 			Assert.Equal("[Department.ID] = 5", Criteria(new SimpleCondition("Issue.DepartmentID", "eq", 5)));
@@ -66,6 +81,15 @@ namespace OblaVo.Filters.Conditions.Tests
 			// The token of the root condition is the user's department.
 			Assert.Equal(@"[Location.ID] = 7 Or [Location.CalculatedPath] Like 'Sites\North\%'",
 				Criteria(new SimpleCondition("Issue.LocationID", "in", (int)Token.MyDepartment)));
+		}
+
+		[Fact]
+		public void DateDifferenceAndEmptyHierarchy()
+		{
+			Assert.Equal("DateDiffDay([StartDateTime], [EndDateTime]) > 5",
+				Criteria(new SimpleCondition("DATEDIFF(d, {0},{1})|Issue.StartDate|Issue.EndDate", "gt", 5)));
+			Assert.Equal("[Location] Is Null", Criteria(new SimpleCondition("Issue.LocationID", Operator.Null)));
+			Assert.Equal("Not ([Location] Is Null)", Criteria(new SimpleCondition("Issue.LocationID", Operator.NotNull)));
 		}
 
 		[Fact]
