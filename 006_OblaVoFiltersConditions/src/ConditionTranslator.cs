@@ -830,7 +830,8 @@ namespace OblaVo.Filters.Conditions
 
                     int dotPos = key.IndexOf('.');
                     string newContext = dotPos >= 0 ? key.Substring(0, dotPos) : key;
-                    CompoundCondition dependentCondition = new CompoundCondition() { Junction = source.Junction };
+                    // A Nand or Nor source is negated as a whole, so the collection's own group is plain.
+                    CompoundCondition dependentCondition = new CompoundCondition() { Junction = source.Junction & ~Junction.Not };
                     // The first entries are the cropped copies of the group, in order; those already
                     // handled above are left out, the raw conditions after them are kept.
                     onCollectionCondition.Conditions.OfType<SimpleCondition>().Where((c, i) => i >= group.Count() || !removedInternal.Contains(group.ElementAt(i))).ForEach(c => dependentCondition.Conditions.Add(c));

@@ -122,6 +122,8 @@ namespace OblaVo.Filters.Conditions.Tests
 				Assert.Equal("[OwnerPerson.Name] = 'Ann'", Criteria(new SimpleCondition("Issue.Owner", "eq", "@me")));
 				Assert.Equal("[Actions][[Title] = 'a' And [Summary] Like '%b%']",
 					Criteria(new SimpleCondition("Actions.Title", "eq", "a") & new SimpleCondition("Actions.Summary", "co", "b")));
+				Assert.Equal("Not [Actions][[Title] = 'a' And [Summary] Like '%b%']",
+					Criteria(new CompoundCondition(new SimpleCondition("Actions.Title", "eq", "a"), new SimpleCondition("Actions.Summary", "co", "b")) { Junction = Junction.Nand }));
 				// Names qualified with the context group the same way.
 				Assert.Equal("[Actions][[Title] = 'a' And [Summary] Like '%b%']",
 					Criteria(new SimpleCondition("Issue.Actions.Title", "eq", "a") & new SimpleCondition("Issue.Actions.Summary", "co", "b")));
