@@ -1,6 +1,6 @@
 using System;
 using OblaVo.Utilities;
-using Utils=Alsavia.SQL.Elements.Terms.Utils;
+using Utils=Alsavia.SQL.Utils;
 #pragma warning disable 1591
 
 namespace Alsavia.SQL.Attributes

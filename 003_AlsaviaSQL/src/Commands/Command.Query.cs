@@ -68,7 +68,11 @@ namespace Alsavia.SQL.Commands
 
         private void AddElement()
         {
-            ElementList.Add(Element);
+            // A null clause marks a select query of a Union.
+            if (Clause == null)
+                ((Union)Context).SelectQueries.Add((SelectQuery)Element);
+            else
+                ElementList.Add(Element);
         }
 
         private void AddJoin()
@@ -95,7 +99,10 @@ namespace Alsavia.SQL.Commands
 
         private void RemoveElement()
         {
-            ElementList.Remove(Element);
+            if (Clause == null)
+                ((Union)Context).SelectQueries.Remove((SelectQuery)Element);
+            else
+                ElementList.Remove(Element);
         }
 
         private void RemoveJoin()

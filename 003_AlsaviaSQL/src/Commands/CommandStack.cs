@@ -25,11 +25,13 @@ namespace Alsavia.SQL.Commands
                     RemoveAt(Count - 1);
                 if (command.Action == Action.End)
                 {
-                    // An End takes the description of the nearest earlier Begin, so a whole group
-                    // shows one name in the undo menu.
-                    for (int i = Index - 1; i >= 0; i--)
+                    // An End takes the description of its own Begin, skipping nested groups, so a
+                    // whole group shows one name in the undo menu.
+                    for (int i = Index - 1, depth = 0; i >= 0; i--)
                     {
-                        if (this[i].Action == Action.Begin)
+                        if (this[i].Action == Action.End)
+                            depth++;
+                        else if (this[i].Action == Action.Begin && depth-- == 0)
                         {
                             command.Description = this[i].Description;
                             break;

@@ -10,6 +10,8 @@ namespace Alsavia.SQL.Elements
   /// </summary>
   public class CommonTableExpression : WithItem
   {
+    private string[] mColumnNames;
+
     protected CommonTableExpression() : base(false)
     {
     }
@@ -18,6 +20,7 @@ namespace Alsavia.SQL.Elements
     {
       Term = term;
       Table = new Metadata.Table(tableName, columnNames);
+      mColumnNames = columnNames;
     }
 
     public Term Term { get; protected set; }
@@ -40,13 +43,14 @@ namespace Alsavia.SQL.Elements
       {
         s.Begin();
         bool first = true;
-        foreach (Metadata.Column column in Table.Columns.Values)
+        // The names bind to the term's select list by position, so they keep the given order.
+        foreach (string columnName in mColumnNames ?? Table.ColumnKeys)
         {
           if (first)
             first = false;
           else
             s.Add(", ");
-          s.Add(column.ColumnName);
+          s.Add(columnName);
         }
         s.End().Newline();
       }

@@ -65,7 +65,7 @@ namespace Alsavia.SQL.Metadata
         public string Caption
         {
             // Only a non-empty override wins; an empty override means "use PropertyName".
-            get { return CaptionOverride != string.Empty ? CaptionOverride : PropertyName; }
+            get { return !string.IsNullOrEmpty(CaptionOverride) ? CaptionOverride : PropertyName; }
             // Setting the caption to the current PropertyName stores empty, so the caption keeps
             // following later renames instead of freezing a copy.
             set { CaptionOverride = value != PropertyName ? value : string.Empty; }

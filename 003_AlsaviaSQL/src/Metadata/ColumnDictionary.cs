@@ -125,7 +125,7 @@ namespace Alsavia.SQL.Metadata
 
                 writer.WriteEndElement();
             }
-            writer.WriteEndElement();
+            writer.WriteFullEndElement();
         }
 
         private static XmlSerializer GetKeySerializer()

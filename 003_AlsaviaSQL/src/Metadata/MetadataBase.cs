@@ -114,7 +114,7 @@ namespace Alsavia.SQL.Metadata
         /// </summary>
         public void LoadFromStream(Stream stream)
         {
-            var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
+            var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null, IgnoreWhitespace = true };
             using (var reader = XmlReader.Create(stream, settings))
             {
                 mTables = (TableDictionary)GetSerializer().Deserialize(reader);
@@ -540,7 +540,9 @@ namespace Alsavia.SQL.Metadata
 
         private Table FindTable(object tableName)
         {
-            return Tables[GetTableKey(tableName.ToString())];
+            Table table;
+            Tables.TryGetValue(GetTableKey(tableName.ToString()), out table);
+            return table;
         }
 
         /// <summary>
@@ -586,7 +588,7 @@ namespace Alsavia.SQL.Metadata
             s.AddForeignKey("sys.xml_schema_collections", "xml_collection_id");
             var query = new SelectQuery(queryBuilder);
             query.SelectPath("sys.xml_schema_collections/name");
-            query.SelectPath("sys.xml_schema_namespaces/name");
+            query.SelectPath("sys.xml_schema_collections/sys.xml_schema_namespaces/name");
             query.Where = new Expression(query["sys.xml_schema_collections/xml_collection_id"], Operator.Equal, xmlCollectionId);
             var rows = GetRows(query);
             if (rows.Count > 0)

@@ -161,7 +161,7 @@ namespace Alsavia.SQL.Metadata
                 writer.WriteEndElement();
             }
 
-            writer.WriteEndElement();
+            writer.WriteFullEndElement();
         }
         
         private static XmlSerializer GetKeySerializer()

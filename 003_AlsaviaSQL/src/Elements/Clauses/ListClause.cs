@@ -57,11 +57,17 @@ namespace Alsavia.SQL.Elements.Clauses
     {
       // The change description uses only the head of the first path; with no paths it is empty.
       BeginUpdate(string.Format("Add {0}('{1}')", aggregateFunction != AggregateFunction.None ? aggregateFunction.ToString() : string.Empty, paths.Length > 0 ? QueryBuilder.Head(paths[0]) : string.Empty));
-      foreach (string path in paths)
+      try
       {
-        AddPath(aggregateFunction, path);
+        foreach (string path in paths)
+        {
+          AddPath(aggregateFunction, path);
+        }
       }
-      EndUpdate();
+      finally
+      {
+        EndUpdate();
+      }
     }
 
     protected internal override void GetWithItems(List<WithItem> withItems)

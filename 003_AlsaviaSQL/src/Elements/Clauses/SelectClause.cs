@@ -94,7 +94,7 @@ namespace Alsavia.SQL.Elements.Clauses
 
             // NONE leaves the column bare; any other function wraps it, e.g. a count over the
             // resolved column.
-            if (aggregateFunction != AggregateFunction.NONE)
+            if (aggregateFunction != AggregateFunction.None)
             {
                 term = new Aggregate(aggregateFunction, term);
             }

@@ -91,10 +91,10 @@ namespace Alsavia.SQL.Elements.Clauses
 
     protected internal void SetWithItems(List<WithItem> withItems)
     {
-      // Replaces the whole content rather than merging.
+      // Replaces the whole content rather than merging, and records no change, so the items set
+      // stay until the next change of the query.
       Clear();
-      foreach (WithItem withItem in withItems)
-        Add(withItem);
+      List.AddRange(withItems);
     }
 
     protected override SqlBuilder WriteData(SqlBuilder s)

@@ -31,7 +31,7 @@ namespace Alsavia.SQL.Elements.Terms
       }
 
       /// <summary>Gets the DataKind of this Constant.</summary>
-      public override OblaVo.Utilities.DataKind DataKind { get { return Utilities.Utils.ToDataKind(Value); } }
+      public override OblaVo.Utilities.DataKind DataKind { get { return Utils.ToDataKind(Value); } }
 
       /// <summary>The type of the Value, or null if the value is null.</summary>
       public override Type DataType { get { return Value != null ? Value.GetType() : null; } }

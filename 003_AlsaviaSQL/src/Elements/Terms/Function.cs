@@ -536,7 +536,7 @@ namespace Alsavia.SQL.Elements.Terms
 		[Result(DataKind.Float)]
 		public static Function Round(Term numeric_expression, Term length)
 			=> new Function("ROUND", numeric_expression, length)
-				.Does((double x, int y) => Math.Round(x, y));
+				.Does((double x, int y) => Math.Round(x, y, MidpointRounding.AwayFromZero));
 
 		/// <summary>
 		/// Round overloads differ only in argument count, which MethodInfo relies on to pick the
@@ -546,7 +546,7 @@ namespace Alsavia.SQL.Elements.Terms
 		[Result(DataKind.Float)]
 		public static Function Round(Term numeric_expression, Term length, Term function)
 			=> new Function("ROUND", numeric_expression, length, function)
-				.Does((double x, int y, int z) => Math.Round(x, y));
+				.Does((double x, int y, int z) => Math.Round(x, y, MidpointRounding.AwayFromZero));
 
 		[Category(FunctionCategory.Mathematical)]
 		[Result(DataKind.Float)]
@@ -708,12 +708,12 @@ namespace Alsavia.SQL.Elements.Terms
 		[Category(FunctionCategory.String)]
 		public static Function CharIndex(Term expression1, Term expression2)
 			=> new Function("CHARINDEX", expression1, expression2)
-				.Does((string s, string t) => t.IndexOf(s));
+				.Does((string s, string t) => t.IndexOf(s) + 1);
 
 		[Category(FunctionCategory.String)]
 		public static Function CharIndex(Term expression1, Term expression2, Term start_location)
 			=> new Function("CHARINDEX", expression1, expression2, start_location)
-				.Does((string s, string t, int n) => t.IndexOf(s, n));
+				.Does((string s, string t, int n) => t.IndexOf(s, n - 1) + 1);
 
 		[Category(FunctionCategory.String)]
 		[Result(DataKind.Bool)]
@@ -812,12 +812,12 @@ namespace Alsavia.SQL.Elements.Terms
 		[Category(FunctionCategory.String)]
 		public static Function Stuff(Term character_expression1, Term start, Term length, Term character_expression2)
 			=> new Function("STUFF", character_expression1, start, length, character_expression2)
-				.Does((string s, int i, int j, string t) => $"{s.Substring(0, i)}{t}{s.Substring(i + j)}");
+				.Does((string s, int i, int j, string t) => $"{s.Substring(0, i - 1)}{t}{s.Substring(i - 1 + j)}");
 
 		[Category(FunctionCategory.String)]
 		public static Function Substring(Term expression, Term start, Term length)
 			=> new Function("SUBSTRING", expression, start, length)
-				.Does((string s, int i, int j) => s.Substring(i, j));
+				.Does((string s, int i, int j) => s.Substring(i - 1, j));
 
 		[Category(FunctionCategory.String)]
 		public static Function Unicode(Term ncharacter_expression)

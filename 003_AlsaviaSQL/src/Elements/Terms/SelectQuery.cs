@@ -154,7 +154,8 @@ namespace Alsavia.SQL.Elements.Terms
 		protected internal override Table FindCommonTable(string tableKey)
 		{
 			// Common tables live only in the root query's WITH clause, so subqueries search there.
-			return ((SelectQuery)this.RootQuery).WithClause.FindTable(tableKey);
+			var withClause = (this.RootQuery as SelectQuery)?.WithClause ?? (this.RootQuery as Union)?.WithClause;
+			return withClause?.FindTable(tableKey);
 		}
 #region "GetColumnTerm"
 		public override ColumnTerm GetColumnTerm(string columnPath, bool canJoin)

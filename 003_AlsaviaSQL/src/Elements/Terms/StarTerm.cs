@@ -1,5 +1,5 @@
 using OblaVo.Utilities;
-using Utils=Alsavia.SQL.Elements.Terms.Utils;
+using Utils=Alsavia.SQL.Utils;
 #pragma warning disable 1591
 
 namespace Alsavia.SQL.Elements.Terms

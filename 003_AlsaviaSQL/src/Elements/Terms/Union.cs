@@ -65,6 +65,8 @@ namespace Alsavia.SQL.Elements.Terms
 
     protected internal override void GetWithItems(List<WithItem> withItems)
     {
+      // Its own items first, as a SelectQuery collects its WITH clause before its other clauses.
+      WithClause.GetWithItems(withItems);
       foreach (var selectQuery in SelectQueries)
         selectQuery.GetWithItems(withItems);
     }
