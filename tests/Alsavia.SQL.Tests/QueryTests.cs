@@ -128,6 +128,7 @@ namespace Alsavia.SQL.Tests
             Assert.Equal("N1.[Total] IS NOT NULL", Sql(!new Expression(Operator.Null, total)));
             Assert.Equal("N1.[Total] > 1", Sql(!!(total > 1)));
             Assert.Equal("NOT (N1.[Total] > 1 OR\nN1.[Total] < 0)", Sql(!(total > 1 | total < 0)));
+            Assert.Equal(string.Format("N1.[Total] < '{0}0101'", DateTime.Today.Year), Sql(!new Expression(total, Operator.Since, Period.ThisYear)));
         }
 
         [Fact]

@@ -81,6 +81,14 @@ namespace Alsavia.SQL.Elements.Terms
             }
         }
 
+        /// <summary>
+        /// True for UNION, UNION ALL, INTERSECT and EXCEPT.
+        /// </summary>
+        private bool JoinsQueries
+        {
+            get { return Operator.Base() == Operator.Union || Operator.Base() == Operator.UnionAll; }
+        }
+
         public Operator Operator { get; private set; }
 
         public override QueryBuilder QueryBuilder
@@ -117,7 +125,7 @@ namespace Alsavia.SQL.Elements.Terms
             bool right = op.IsPrefix() || !ReferenceEquals(term, expression[0]);
             term = term.Norm;
             Expression inner = term as Expression;
-            bool group = term is Query && op.Precedence() != Operator.Union.Precedence()
+            bool group = term is Query && !expression.JoinsQueries
                 || inner != null && (inner.Operator.Precedence() > op.Precedence()
                     || inner.Operator.Precedence() == op.Precedence() && right && !op.AssociatesWith(inner.Operator));
             term.WriteSQL(s.Begin(group)).End(group);
@@ -141,7 +149,7 @@ namespace Alsavia.SQL.Elements.Terms
             {
                 if (i == 2 && Operator.IsTernary())
                     s.Spc().AddRes("And").Spc();
-                else if (Operator.Precedence() == Operator.Union.Precedence())
+                else if (JoinsQueries)
                     Operator.Write(s).Newline();
                 else if (Operator.Base() == Operator.And || Operator.Base() == Operator.Or)
                     Operator.Write(s.Spc());
