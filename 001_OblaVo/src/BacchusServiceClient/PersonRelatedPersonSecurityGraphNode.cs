@@ -4,7 +4,7 @@ namespace BacchusServiceClient
 {
     class PersonRelatedPersonSecurityGraphNode: SecurityGraphNode
     {
-        public PersonRelatedPersonSecurityGraphNode() : base(SecurableObjectType.PersonPerson) { }
+        public PersonRelatedPersonSecurityGraphNode() : base(SecurableObjectType.PersonRelatedPerson) { }
 
         public override void ResolveProperties(int objectID)
         {

@@ -98,7 +98,7 @@ namespace BacchusServiceClient
     class DocumentSecurityGraphNode : SecurityGraphNode
     {
         public DocumentSecurityGraphNode()
-            : base(SecurableObjectType.DocumentObject)
+            : base(SecurableObjectType.Document)
         {
         }
 

@@ -91,8 +91,7 @@ namespace OblaVo.Bacchus.ServiceClient
 			} else {
 				// Not using the service....
 				try {
-					string location = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-					location = location.Replace(@"file:\", "");
+					string location = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 					string absoluteName = Path.Combine(location, "BacchusServer.dll");
 
 					Assembly assembly = Assembly.LoadFrom(absoluteName);

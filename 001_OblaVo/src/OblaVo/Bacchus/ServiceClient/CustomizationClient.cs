@@ -64,7 +64,7 @@ namespace OblaVo.Bacchus.ServiceClient
 
         public System.Collections.Hashtable GetCultureCacheNoSession(string connectionID, string culture)
         {
-            return ApplicationServerClientProxy.DefaultInstance().GetCustomizationServer().GetCustomisations(connectionID, culture);
+            return ApplicationServerClientProxy.DefaultInstance().GetCustomizationServer().GetCustomisationsNoSession(connectionID, culture);
         }
 
 		#region Dispose Pattern

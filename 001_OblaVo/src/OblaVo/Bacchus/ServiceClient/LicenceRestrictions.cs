@@ -78,9 +78,10 @@ namespace OblaVo.Bacchus.ServiceClient
 				{
 					if(Array.IndexOf(existingPermissions, IncidentOccurrencePermissions[i])>-1)
 					{
-						// ArrayList.Remove drops only the first matching entry. In the NONE case,
-						// a command passed in twice keeps one copy after this loop.
-						al.Remove(IncidentOccurrencePermissions[i]);
+						// ArrayList.Remove drops only the first matching entry, so it is repeated
+						// until a command passed in twice has no copy left.
+						while(al.Contains(IncidentOccurrencePermissions[i]))
+							al.Remove(IncidentOccurrencePermissions[i]);
 					}
 				}
 			}

@@ -314,17 +314,17 @@ namespace OblaVo.Bacchus.ServiceClient
 
             //expand the list of permissions, so that if any of the existing perms are implicit
             //due to another permission missing from list, we insert the missing perms
-            perms.ForEach(p =>
+            // The index loop also visits the permissions appended inside it, so implications are
+            // followed transitively.
+            for (int i = 0; i < perms.Count; i++)
                 {
-                    // Adding to perms inside List.ForEach throws InvalidOperationException on the
-                    // next iteration in .NET 4.0 whenever a new implied permission is appended.
-                    List<SecurableCommandID> implies = new List<SecurableCommandID>(ImpliedPermissions.GetImpliedPermissions(p));
+                    List<SecurableCommandID> implies = new List<SecurableCommandID>(ImpliedPermissions.GetImpliedPermissions(perms[i]));
                     implies.ForEach(j =>
                         {
                             if (!perms.Contains(j))
                                 perms.Add(j);
                         });
-                });
+                }
 
             //now look for users that have permission to operate on behalf of this user (deputised users)
             //and include whatever permissions they have that this user should also have
@@ -797,8 +797,7 @@ namespace OblaVo.Bacchus.ServiceClient
                         string deptPath = "";
 
                         // A MatchValue that does not parse leaves deptID at -1 and deptPath empty,
-                        // which makes any object department with a known path match, because every
-                        // string starts with "".
+                        // which DepartmentMatchFound matches to no department.
                         try
                         {
                             deptID = Int32.Parse(condition.MatchValue);
@@ -914,6 +913,10 @@ namespace OblaVo.Bacchus.ServiceClient
         /// </summary>
         private bool DepartmentMatchFound(string DepartmentIDsOnObject, string departmentPathToMatch, string sessionID, string connectionID)
         {
+            // An empty path to match (a user without a department) matches no department.
+            if (string.IsNullOrEmpty(departmentPathToMatch))
+                return false;
+
             string[] departmentIDs = DepartmentIDsOnObject.Split(new char[] { ',' });
 
             foreach (string str in departmentIDs)
@@ -947,9 +950,9 @@ namespace OblaVo.Bacchus.ServiceClient
                     }
                 }
                
-                // A plain prefix test with no trailing separator, so path "\1\23" counts as
-                // starting with "\1\2"; an empty departmentPathToMatch matches any non-empty path.
-                if (path != "" && path.IndexOf(departmentPathToMatch) == 0)
+                // Compared with a trailing separator on both sides, so path "\1\23" does not
+                // count as under "\1\2".
+                if (path != "" && (path + "\\").IndexOf(departmentPathToMatch + "\\") == 0)
                     return true;                
             }
 
@@ -1542,7 +1545,7 @@ namespace OblaVo.Bacchus.ServiceClient
                 {
                     SecurityGraphNode[] childNodes = SecurityGraphNodeFactory.GetChildNodes(type
                                                                                                             , objToExamine
-                                                                                                            , sqlConnectionString);
+                                                                                                            , sqlConnectionString).ToArray();
 
                     foreach (SecurityGraphNode child in childNodes)
                     {
