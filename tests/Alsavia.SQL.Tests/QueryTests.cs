@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Alsavia.SQL;
 using Alsavia.SQL.Elements;
 using Alsavia.SQL.Elements.Terms;
@@ -182,6 +183,16 @@ namespace Alsavia.SQL.Tests
             Assert.Equal(0L, Function.CharIndex("z", "abc").Evaluate(values));
             Assert.Equal("aijklmnef", Function.Stuff("abcdef", 2, 3, "ijklmn").Evaluate(values));
             Assert.Equal(3.0, Function.Round(2.5, 0).Evaluate(values));
+        }
+
+        [Fact]
+        public void FunctionCatalogue_ListsFactoriesWithTheirCategoryAndKind()
+        {
+            var substring = Function.Categories[FunctionCategory.String].Single(m => m.Name == "Substring");
+            Assert.Equal("Substring (Term expression, Term start, Term length)", Function.GetSig(substring, SigFlags.Params));
+            Assert.Equal(FunctionCategory.Mathematical, Function.Round(2.5, 0).Category);
+            Assert.Equal(DataKind.Number, Function.Round(2.5, 0).DataKind);
+            Assert.Equal(DataKind.Integral, Aggregate.Count(Term.Star).DataKind);
         }
 
         [Fact]
