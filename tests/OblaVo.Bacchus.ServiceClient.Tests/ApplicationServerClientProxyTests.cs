@@ -42,6 +42,8 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
             Assert.Equal(1, proxy.LoginAD(@"DOM\ann", "Main", new ServiceCallerArgs()).UserID);
             Assert.Equal(1, proxy.LoginLDAD(@"DOM\ann", "ann-pw", "Main", new ServiceCallerArgs()).UserID);
             Assert.Throws<SecurityException>(() => proxy.Login(null, "ann", "wrong", "Main", new ServiceCallerArgs()));
+            // No session is of type NONE.
+            Assert.Throws<SecurityException>(() => TestServer.Login("tom"));
             Assert.NotNull(proxy.AuthenticateSignature(TestServer.ConnectionID, "ann", "ann-pw", new ServiceCallerArgs()));
             Assert.Null(proxy.AuthenticateSignature(TestServer.ConnectionID, "ann", "wrong", new ServiceCallerArgs()));
             Assert.NotNull(proxy.GetActiveDirectoryUserInfo(@"DOM\ann"));
@@ -51,24 +53,7 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
         }
 
         [Theory, InlineData(false), InlineData(true)]
-        public void TheLicenceServerRefuses(bool overTcp)
-        {
-            TestServer.Connect(overTcp);
-            ApplicationServerClientProxy proxy = ApplicationServerClientProxy.DefaultInstance();
-
-            DateTime expiry;
-            Assert.Empty(proxy.GetLoginAvailabiltyInfo(out expiry));
-            Assert.Null(proxy.GetCurrentLicenceDetails());
-            Assert.Empty(proxy.GetDatabaseLicenceAllocations());
-            Assert.False(proxy.IsFeatureEnabled(BooleanKeyType.ENABLE_INCIDENT_OCCURRENCES));
-            bool signature, lockOut, timeOut;
-            proxy.GetFDALicenceFeatures(out signature, out lockOut, out timeOut);
-            Assert.False(signature || lockOut || timeOut);
-            Assert.Throws<SecurityException>(() => TestServer.Login("tom"));
-        }
-
-        [Theory, InlineData(false), InlineData(true)]
-        public void ReadsAndUpdatesSettings(bool overTcp)
+        public void ReadsSettingsLicenceInformationAndSiteUrls(bool overTcp)
         {
             TestServer.Connect(overTcp);
             ApplicationServerClientProxy proxy = ApplicationServerClientProxy.DefaultInstance();
@@ -87,6 +72,16 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
             proxy.UpdateIncidentReactionTime(TestServer.ConnectionID, 5, 2);
             proxy.GetIncidentReactionTime(TestServer.ConnectionID, out time, out unit);
             Assert.Equal(new[] { 5, 2 }, new[] { time, unit });
+
+            // The licence server refuses.
+            DateTime expiry;
+            Assert.Empty(proxy.GetLoginAvailabiltyInfo(out expiry));
+            Assert.Null(proxy.GetCurrentLicenceDetails());
+            Assert.Empty(proxy.GetDatabaseLicenceAllocations());
+            Assert.False(proxy.IsFeatureEnabled(BooleanKeyType.ENABLE_INCIDENT_OCCURRENCES));
+            bool signature, lockOut, timeOut;
+            proxy.GetFDALicenceFeatures(out signature, out lockOut, out timeOut);
+            Assert.False(signature || lockOut || timeOut);
 
             Assert.True(proxy.OccurrenceRoutingEnabled(TestServer.ConnectionID));
             Assert.Equal(4, proxy.GetOccurrenceCatchAllUserID(TestServer.ConnectionID));
