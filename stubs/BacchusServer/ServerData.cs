@@ -194,6 +194,8 @@ namespace OblaVo.Bacchus.Server
                         string file = ConfigurationManager.AppSettings["BacchusServerDataFile"];
                         if (string.IsNullOrEmpty(file))
                             throw new ConfigurationErrorsException("The app setting BacchusServerDataFile names no data file.");
+                        // A relative name is read beside the program.
+                        file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
                         using (FileStream stream = File.OpenRead(file))
                             mData = (ServerData)new XmlSerializer(typeof(ServerData)).Deserialize(stream);
                         DataVersion = File.GetLastWriteTimeUtc(file);
