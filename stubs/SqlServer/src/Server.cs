@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using Mono.Data.Sqlite;
 
@@ -26,11 +25,16 @@ namespace SqlServer
         /// <summary>
         /// Starts listening on 127.0.0.1 at the given port; port 0 picks a free one (see Port).
         /// </summary>
+        static Server()
+        {
+            // Registered once, before any session opens a connection that binds them.
+            SqliteFunction.RegisterFunction(typeof(ObjectName));
+            SqliteFunction.RegisterFunction(typeof(ColName));
+        }
+
         public Server(string databaseFile, int port)
         {
             mDatabaseFile = databaseFile;
-            SqliteFunction.RegisterFunction(typeof(ObjectName));
-            SqliteFunction.RegisterFunction(typeof(ColName));
             mListener = new TcpListener(IPAddress.Loopback, port);
             mListener.Start();
             Port = ((IPEndPoint)mListener.LocalEndpoint).Port;
@@ -119,7 +123,8 @@ namespace SqlServer
 
         /// <summary>
         /// Runs the statements of a batch, or of an sp_executesql call, and writes their result
-        /// sets; an SQLite error is answered as an SQL error (class 16, numbered by its SQLite code).
+        /// sets. SQLite reads the project's T-SQL as it is ([names], SELECT ALL, @parameters). An
+        /// SQLite error is answered as an SQL error (class 16, numbered by its SQLite code).
         /// </summary>
         private static void Run(SqliteConnection db, string text, List<KeyValuePair<string, object>> parameters, Tds reply, bool procedure)
         {
@@ -128,7 +133,7 @@ namespace SqlServer
             {
                 using (SqliteCommand command = db.CreateCommand())
                 {
-                    command.CommandText = TSql.ToSqlite(text);
+                    command.CommandText = text;
                     if (parameters != null)
                         foreach (KeyValuePair<string, object> parameter in parameters)
                             command.Parameters.AddWithValue(parameter.Key, parameter.Value);

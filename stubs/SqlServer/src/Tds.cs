@@ -108,48 +108,34 @@ namespace SqlServer
             return parameters;
         }
 
+        /// <summary>
+        /// A parameter value: text (nvarchar or ntext, as the statement and its declarations come)
+        /// or an integer, the kinds that the project's statements send.
+        /// </summary>
         private static object ReadValue(BinaryReader reader)
         {
             byte type = reader.ReadByte();
+            byte[] data;
             switch (type)
             {
-                case 0xE7: case 0xA7: case 0xA5: case 0xAF: case 0xAD:
+                case 0xE7:
                     ushort maxLength = reader.ReadUInt16();
-                    if (type != 0xA5 && type != 0xAD)
-                        reader.ReadBytes(5);
-                    byte[] data = maxLength == 0xFFFF ? ReadPlp(reader) : ReadShortBytes(reader);
-                    if (data == null)
-                        return DBNull.Value;
-                    if (type == 0xE7)
-                        return Encoding.Unicode.GetString(data);
-                    if (type == 0xA7 || type == 0xAF)
-                        return Encoding.GetEncoding(1252).GetString(data);
-                    return data;
-                case 0x63: case 0x23: case 0x22:
-                    reader.ReadInt32();
-                    if (type != 0x22)
-                        reader.ReadBytes(5);
-                    int longLength = reader.ReadInt32();
-                    if (longLength == -1)
-                        return DBNull.Value;
-                    data = reader.ReadBytes(longLength);
-                    return type == 0x63 ? Encoding.Unicode.GetString(data) : type == 0x23 ? Encoding.GetEncoding(1252).GetString(data) : (object)data;
-                default:
+                    reader.ReadBytes(5);
+                    data = maxLength == 0xFFFF ? ReadPlp(reader) : ReadShortBytes(reader);
+                    break;
+                case 0x63:
+                    reader.ReadBytes(4 + 5);
+                    int length = reader.ReadInt32();
+                    data = length == -1 ? null : reader.ReadBytes(length);
+                    break;
+                case 0x26:
                     reader.ReadByte();
-                    byte length = reader.ReadByte();
-                    if (length == 0)
-                        return DBNull.Value;
-                    byte[] value = reader.ReadBytes(length);
-                    switch (type)
-                    {
-                        case 0x26: return length == 8 ? BitConverter.ToInt64(value, 0) : length == 4 ? BitConverter.ToInt32(value, 0) : length == 2 ? BitConverter.ToInt16(value, 0) : (object)value[0];
-                        case 0x68: return value[0] != 0;
-                        case 0x6D: return length == 8 ? BitConverter.ToDouble(value, 0) : BitConverter.ToSingle(value, 0);
-                        case 0x6F: return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(value, 0)).AddMilliseconds(BitConverter.ToUInt32(value, 4) * 10 / 3.0);
-                        case 0x24: return new Guid(value);
-                        default: throw new NotSupportedException("Parameter type " + type);
-                    }
+                    data = reader.ReadBytes(reader.ReadByte());
+                    return data.Length == 0 ? DBNull.Value : data.Length == 8 ? BitConverter.ToInt64(data, 0) : data.Length == 4 ? BitConverter.ToInt32(data, 0) : data.Length == 2 ? BitConverter.ToInt16(data, 0) : (object)data[0];
+                default:
+                    throw new NotSupportedException("Parameter type " + type);
             }
+            return data == null ? (object)DBNull.Value : Encoding.Unicode.GetString(data);
         }
 
         private static byte[] ReadShortBytes(BinaryReader reader)
@@ -295,7 +281,6 @@ namespace SqlServer
             byte[] info = type == typeof(bool) ? new byte[] { 0x68, 1 }
                 : type == typeof(double) || type == typeof(float) || type == typeof(decimal) ? new byte[] { 0x6D, 8 }
                 : type == typeof(DateTime) ? new byte[] { 0x6F, 8 }
-                : type == typeof(Guid) ? new byte[] { 0x24, 16 }
                 : new byte[] { 0x26, (byte)(type == typeof(long) ? 8 : type == typeof(short) ? 2 : type == typeof(byte) ? 1 : 4) };
             mOut.Write(info);
         }
@@ -340,11 +325,6 @@ namespace SqlServer
                 mOut.Write((byte)8);
                 mOut.Write((int)Math.Floor(time.TotalDays));
                 mOut.Write((uint)Math.Round((time.TotalDays - Math.Floor(time.TotalDays)) * 86400 * 300));
-            }
-            else if (type == typeof(Guid))
-            {
-                mOut.Write((byte)16);
-                mOut.Write(((Guid)value).ToByteArray());
             }
             else if (type == typeof(long))
             {
