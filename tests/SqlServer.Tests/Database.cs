@@ -5,7 +5,7 @@ using System.IO;
 namespace SqlServer.Tests
 {
     /// <summary>The SQL Server stand-in on a new database file, with the tables and rows a test makes.</summary>
-    public sealed class Database : IDisposable
+    public class Database : IDisposable
     {
         private readonly string mFile = Path.GetTempFileName();
         private readonly Server mServer;
