@@ -91,6 +91,7 @@ namespace SqlServer.Tests
                 var row = table.Rows.Cast<DataRow>().Single();
                 Assert.Equal("Person", row["Entity"]);
                 Assert.Equal(2, System.Convert.ToInt32(row["ReferenceCount"]));
+                Assert.Null(model.RefCheck("Person", 1));
             }
         }
     }

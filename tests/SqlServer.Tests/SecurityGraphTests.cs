@@ -24,6 +24,7 @@ namespace SqlServer.Tests
   <Role ID='21' ObjectType='CopyHolder' Commands='COMMAND_1025'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>PersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='22' ObjectType='Action' Commands='COMMAND_1026'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>OwnerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='23' ObjectType='Document' Commands='COMMAND_1027'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>DocumentRelatedDepartmentID</PropertyName><MatchDepartmentID>true</MatchDepartmentID></MatchCondition></MatchConditions></Definition></Role>
+  <Role ID='27' ObjectType='Comment' Commands='COMMAND_1031'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>CreatedByPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='24' ObjectType='Stage' Commands='COMMAND_1028'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>OwnerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='25' ObjectType='Incident' Commands='COMMAND_1029'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>OwnerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='26' ObjectType='IncidentLogItem' Commands='COMMAND_1030'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>OwnerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
@@ -31,7 +32,8 @@ namespace SqlServer.Tests
 
         /// <summary>
         /// Revision 10 of document 5 (department 2) has a change request and a copy holder of
-        /// Ann's and an action of Bob's (2); Ann's action 2 is on another revision. Log item 30
+        /// Ann's and an action of Bob's (2); Ann's action 2 is on another revision; Ann's comment
+        /// is on document 5, which comments name instead of the revision. Log item 30
         /// of Bob's is on Ann's stage 20 of Ann's incident 40.
         /// </summary>
         public class GraphDatabase : Database
@@ -57,6 +59,7 @@ namespace SqlServer.Tests
                     "INSERT INTO ChangeRequest VALUES (1, 2, 1, 10)",
                     "INSERT INTO CopyHolder VALUES (1, 1, 10)",
                     "INSERT INTO DocumentAction VALUES (1, 1, 2, 10), (2, 1, 1, 99)",
+                    "INSERT INTO DocumentNote VALUES (1, 1, 5)",
                     "INSERT INTO Incident VALUES (40, 1, 2, 2, 1, 2)",
                     "INSERT INTO IncidentStage VALUES (20, 2, 1, 40)",
                     "INSERT INTO IncidentStageAction VALUES (30, 1, 2, 20)")
@@ -76,7 +79,7 @@ namespace SqlServer.Tests
         {
             var permissions = Permissions(SecurableObjectType.Document, 10);
 
-            Assert.Equal(new[] { SecurableCommandID.COMMAND_1024, SecurableCommandID.COMMAND_1025, SecurableCommandID.COMMAND_1027 },
+            Assert.Equal(new[] { SecurableCommandID.COMMAND_1024, SecurableCommandID.COMMAND_1025, SecurableCommandID.COMMAND_1027, SecurableCommandID.COMMAND_1031 },
                 permissions.OrderBy(c => c).ToArray());
         }
 
