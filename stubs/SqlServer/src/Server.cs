@@ -22,9 +22,6 @@ namespace SqlServer
         private readonly string mDatabaseFile;
         private readonly List<TcpClient> mClients = new List<TcpClient>();
 
-        /// <summary>
-        /// Starts listening on 127.0.0.1 at the given port; port 0 picks a free one (see Port).
-        /// </summary>
         static Server()
         {
             // Registered once, before any session opens a connection that binds them.
@@ -32,6 +29,9 @@ namespace SqlServer
             SqliteFunction.RegisterFunction(typeof(ColName));
         }
 
+        /// <summary>
+        /// Starts listening on 127.0.0.1 at the given port; port 0 picks a free one (see Port).
+        /// </summary>
         public Server(string databaseFile, int port)
         {
             mDatabaseFile = databaseFile;
@@ -99,6 +99,7 @@ namespace SqlServer
                     while ((message = Tds.Read(stream, out type)) != null)
                     {
                         Tds reply = new Tds();
+                        // PRELOGIN, LOGIN7, SQL batch, RPC (sp_executesql) and attention.
                         switch (type)
                         {
                             case 0x12: reply.PreLogin(); break;
