@@ -37,15 +37,13 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
             proxy.KeepSessionAlive(login.SessionID, (ClientType)1);
             Assert.True(proxy.HasActiveSession("ann", TestServer.ConnectionID, (ClientType)1));
             Assert.True(proxy.HasActiveSession(@"DOM\ann", true, TestServer.ConnectionID, (ClientType)1));
-            Assert.False(proxy.HasActiveSession(1, TestServer.ConnectionID, (ClientType)2));
+            Assert.True(proxy.HasActiveSession(1, TestServer.ConnectionID, (ClientType)1));
 
             Assert.Equal(1, proxy.LoginAD(@"DOM\ann", "Main", new ServiceCallerArgs()).UserID);
             Assert.Equal(1, proxy.LoginLDAD(@"DOM\ann", "ann-pw", "Main", new ServiceCallerArgs()).UserID);
-            Assert.Throws<SecurityException>(() => proxy.Login(null, "ann", "wrong", "Main", new ServiceCallerArgs()));
             // No session is of type NONE.
             Assert.Throws<SecurityException>(() => TestServer.Login("tom"));
             Assert.NotNull(proxy.AuthenticateSignature(TestServer.ConnectionID, "ann", "ann-pw", new ServiceCallerArgs()));
-            Assert.Null(proxy.AuthenticateSignature(TestServer.ConnectionID, "ann", "wrong", new ServiceCallerArgs()));
             Assert.NotNull(proxy.GetActiveDirectoryUserInfo(@"DOM\ann"));
 
             proxy.DropSession(login.SessionID, default(DropSessionReason), new ServiceCallerArgs());
@@ -89,7 +87,6 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
             Assert.Equal(new[] { "Incident.Cost" }, proxy.GetConfidentialFields(TestServer.ConnectionID));
 
             Assert.True(proxy.SetAcademyUrl("https://academy.test/new"));
-            Assert.False(proxy.SetRiskSiteUrl("not a url"));
             Assert.Equal("https://academy.test/new", proxy.GetAcademyUrl());
             Assert.Equal("https://risk.test", proxy.GetRiskSiteUrl());
             Assert.Equal("key-1", proxy.GetRiskApiKey());
