@@ -21,6 +21,7 @@ namespace SqlServer
         private readonly TcpListener mListener;
         private readonly string mDatabaseFile;
         private readonly List<TcpClient> mClients = new List<TcpClient>();
+        private readonly int mPort;
 
         static Server()
         {
@@ -30,24 +31,21 @@ namespace SqlServer
         }
 
         /// <summary>
-        /// Starts listening on 127.0.0.1 at the given port; port 0 picks a free one (see Port).
+        /// Starts listening on 127.0.0.1 at the given port; port 0 picks a free one.
         /// </summary>
         public Server(string databaseFile, int port)
         {
             mDatabaseFile = databaseFile;
             mListener = new TcpListener(IPAddress.Loopback, port);
             mListener.Start();
-            Port = ((IPEndPoint)mListener.LocalEndpoint).Port;
+            mPort = ((IPEndPoint)mListener.LocalEndpoint).Port;
             new Thread(Accept) { IsBackground = true }.Start();
         }
-
-        /// <summary>The port listened on.</summary>
-        public int Port { get; private set; }
 
         /// <summary>A connection string for System.Data.SqlClient that reaches this server.</summary>
         public string ConnectionString
         {
-            get { return "Data Source=127.0.0.1," + Port + ";User ID=sa;Password=sa"; }
+            get { return "Data Source=127.0.0.1," + mPort + ";User ID=sa;Password=sa"; }
         }
 
         public void Dispose()
@@ -99,7 +97,7 @@ namespace SqlServer
                     while ((message = Tds.Read(stream, out type)) != null)
                     {
                         Tds reply = new Tds();
-                        // PRELOGIN, LOGIN7, SQL batch, RPC (sp_executesql) and attention.
+                        // PRELOGIN, LOGIN7, SQL batch and RPC (sp_executesql).
                         switch (type)
                         {
                             case 0x12: reply.PreLogin(); break;
@@ -109,7 +107,6 @@ namespace SqlServer
                                 List<KeyValuePair<string, object>> parameters = Tds.Rpc(message);
                                 Run(db, (string)parameters[0].Value, parameters.GetRange(2, parameters.Count - 2), reply, true);
                                 break;
-                            case 0x06: reply.Done(0xFD, 0x20, 0); break;
                             default: reply.Error(50000, "Unsupported request type " + type); reply.Done(0xFD, 0x02, 0); break;
                         }
                         reply.Send(stream);

@@ -85,19 +85,14 @@ namespace SqlServer
         }
 
         /// <summary>
-        /// The parameters of an RPC request (sp_executesql: the statement, its declarations, then
-        /// the named values), as name and value.
+        /// The parameters of an RPC request (sp_executesql, which the client names by its procedure
+        /// ID: the statement, its declarations, then the named values), as name and value.
         /// </summary>
         public static List<KeyValuePair<string, object>> Rpc(byte[] message)
         {
             BinaryReader reader = new BinaryReader(new MemoryStream(message), Encoding.Unicode);
-            reader.BaseStream.Position = reader.ReadInt32();
-            ushort nameLength = reader.ReadUInt16();
-            if (nameLength == 0xFFFF)
-                reader.ReadUInt16();
-            else
-                reader.ReadBytes(nameLength * 2);
-            reader.ReadUInt16();
+            // After ALL_HEADERS: 0xFFFF, the procedure ID and the option flags.
+            reader.BaseStream.Position = reader.ReadInt32() + 6;
             List<KeyValuePair<string, object>> parameters = new List<KeyValuePair<string, object>>();
             while (reader.BaseStream.Position < message.Length)
             {
@@ -109,49 +104,23 @@ namespace SqlServer
         }
 
         /// <summary>
-        /// A parameter value: text (nvarchar or ntext, as the statement and its declarations come)
-        /// or an integer, the kinds that the project's statements send.
+        /// A parameter value: text (nvarchar, as the statement and its declarations come) or an
+        /// int, the kinds that the project's statements send.
         /// </summary>
         private static object ReadValue(BinaryReader reader)
         {
             byte type = reader.ReadByte();
-            byte[] data;
             switch (type)
             {
                 case 0xE7:
-                    ushort maxLength = reader.ReadUInt16();
-                    reader.ReadBytes(5);
-                    data = maxLength == 0xFFFF ? ReadPlp(reader) : ReadShortBytes(reader);
-                    break;
-                case 0x63:
-                    reader.ReadBytes(4 + 5);
-                    int length = reader.ReadInt32();
-                    data = length == -1 ? null : reader.ReadBytes(length);
-                    break;
+                    reader.ReadBytes(2 + 5);
+                    return Encoding.Unicode.GetString(reader.ReadBytes(reader.ReadUInt16()));
                 case 0x26:
-                    reader.ReadByte();
-                    data = reader.ReadBytes(reader.ReadByte());
-                    return data.Length == 0 ? DBNull.Value : data.Length == 8 ? BitConverter.ToInt64(data, 0) : data.Length == 4 ? BitConverter.ToInt32(data, 0) : data.Length == 2 ? BitConverter.ToInt16(data, 0) : (object)data[0];
+                    reader.ReadBytes(2);
+                    return reader.ReadInt32();
                 default:
                     throw new NotSupportedException("Parameter type " + type);
             }
-            return data == null ? (object)DBNull.Value : Encoding.Unicode.GetString(data);
-        }
-
-        private static byte[] ReadShortBytes(BinaryReader reader)
-        {
-            ushort length = reader.ReadUInt16();
-            return length == 0xFFFF ? null : reader.ReadBytes(length);
-        }
-
-        private static byte[] ReadPlp(BinaryReader reader)
-        {
-            if (reader.ReadUInt64() == ulong.MaxValue)
-                return null;
-            MemoryStream data = new MemoryStream();
-            for (int length; (length = reader.ReadInt32()) != 0; )
-                data.Write(reader.ReadBytes(length), 0, length);
-            return data.ToArray();
         }
 
         /// <summary>The PRELOGIN answer: a version, encryption not supported, no instance, no MARS.</summary>
