@@ -22,7 +22,10 @@ namespace Alsavia.SQL.Tests
             var customer = model.Tables.AddNewTable("Customer", "Customer", "ID", "Name");
             customer.AddPrimaryKey("ID");
             customer.AddNewColumn("Notes", "xml", true, -1, 0, 0).XmlNamespace = "urn:notes";
-            model.Tables.AddNewTable("Order", "Orders", "ID", "CustomerID").AddForeignKey("Customer", "CustomerID");
+            var order = model.Tables.AddNewTable("Order", "Orders", "ID", "CustomerID");
+            order.AddForeignKey("Customer", "CustomerID");
+            // A second namespace under the same prefix.
+            order.AddNewColumn("Notes", "xml", true, -1, 0, 0).XmlNamespace = "urn:orders";
             var tag = model.Tables.AddNewTable("Tag", "dbo.Tag", "ID", "Customers");
             tag.AddForeignKey("Customer", "Customers");
             tag["Customers"].IsMultiSelect = true;

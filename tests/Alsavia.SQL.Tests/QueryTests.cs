@@ -132,6 +132,23 @@ namespace Alsavia.SQL.Tests
             Assert.Equal(string.Format("N1.[Total] < '{0}0101'", DateTime.Today.Year), Sql(!new Expression(total, Operator.Since, Period.ThisYear)));
         }
 
+        private class WithinAsInBuilder : QueryBuilder
+        {
+            protected override Expression NormWithin(Expression expression)
+            {
+                return new Expression(expression[0], Operator.In, expression[1]);
+            }
+        }
+
+        [Fact]
+        public void Within_IsNormedByTheBuilder()
+        {
+            var queryBuilder = new WithinAsInBuilder();
+            queryBuilder.AddTable("Order", "ID", "CategoryID");
+            var query = new SelectQuery(queryBuilder);
+            Assert.Equal("N1.[CategoryID] IN (1, 2)", Sql(new Expression(query["Order.CategoryID"], Operator.Within, Function.List(new[] { 1, 2 }))));
+        }
+
         [Fact]
         public void UndoAndRedo_StepThroughTheEdits()
         {

@@ -76,9 +76,11 @@ namespace Alsavia.SQL.Metadata
             // element that WriteXml writes inside it.
             reader.Read();
 
+            // An empty dictionary is written as <dictionary />, which has no closing tag of its own.
+            bool isEmpty = reader.IsEmptyElement;
             reader.ReadStartElement("dictionary");
-            // Each item is key then value; the loop stops at the closing tag of "dictionary", so
-            // an empty dictionary reads no items.
+            // Each item is key then value; the loop stops at the closing tag of "dictionary", or of
+            // the wrapper after an empty one, so an empty dictionary reads no items.
             while (reader.NodeType != XmlNodeType.EndElement)
             {
                 reader.ReadStartElement("item");
@@ -96,7 +98,8 @@ namespace Alsavia.SQL.Metadata
 
                 reader.ReadEndElement();
             }
-            reader.ReadEndElement();
+            if (!isEmpty)
+                reader.ReadEndElement();
 
             // Consumes the end tag of the wrapper, leaving the reader after this dictionary as
             // IXmlSerializable requires.
@@ -125,7 +128,7 @@ namespace Alsavia.SQL.Metadata
 
                 writer.WriteEndElement();
             }
-            writer.WriteFullEndElement();
+            writer.WriteEndElement();
         }
 
         private static XmlSerializer GetKeySerializer()

@@ -140,7 +140,7 @@ namespace Alsavia.SQL.Metadata
 
         /// <summary>
         /// Every XML column with a namespace adds an entry under the same prefix "NS", so a table
-        /// with two such columns yields two entries.
+        /// with two such columns yields two entries; GetUnionRefCheck keeps the first.
         /// </summary>
         private List<XmlNamespace> GetXmlNamespaces(string sourceEntityName)
         {
@@ -240,9 +240,13 @@ namespace Alsavia.SQL.Metadata
             foreach (var sourceEntityName in Tables.Keys)
             {
                 // Namespaces are gathered from every table, including tables that add no query to
-                // the union.
-                var xmlNamespaces = GetXmlNamespaces(sourceEntityName);
-                withItems.AddRange(xmlNamespaces);
+                // the union. SQL Server takes each prefix once, so the first namespace of a prefix
+                // is kept, as ColumnTerm keeps it.
+                foreach (var xmlNamespace in GetXmlNamespaces(sourceEntityName))
+                {
+                    if (!withItems.Exists(item => ((XmlNamespace)item).Prefix == xmlNamespace.Prefix))
+                        withItems.Add(xmlNamespace);
+                }
                 var selectQuery = GetQueryRefCheck(union, sourceEntityName, targetEntityName, ids);
                 if (selectQuery != null)
                 {

@@ -107,6 +107,8 @@ namespace Alsavia.SQL.Metadata
             // The first Read moves past the wrapper element's start tag before the dictionary
             // element is read.
             reader.Read();
+            // An empty dictionary is written as <dictionary />, which has no closing tag of its own.
+            bool isEmpty = reader.IsEmptyElement;
             reader.ReadStartElement(@"dictionary");
 
             while (reader.NodeType != XmlNodeType.EndElement)
@@ -128,7 +130,8 @@ namespace Alsavia.SQL.Metadata
                 reader.ReadEndElement();
             }
 
-            reader.ReadEndElement();
+            if (!isEmpty)
+                reader.ReadEndElement();
 
             // The second ReadEndElement closes the wrapper element entered by the first Read.
             reader.ReadEndElement();
@@ -161,7 +164,7 @@ namespace Alsavia.SQL.Metadata
                 writer.WriteEndElement();
             }
 
-            writer.WriteFullEndElement();
+            writer.WriteEndElement();
         }
         
         private static XmlSerializer GetKeySerializer()

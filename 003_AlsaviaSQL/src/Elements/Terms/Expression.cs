@@ -63,16 +63,16 @@ namespace Alsavia.SQL.Elements.Terms
         /// <summary>
         /// A period operator with a Period operand becomes comparisons with the bounds of the
         /// period's range, taken from now and the builder's PeriodRanges. A midnight end stands
-        /// for the whole end day.
+        /// for the whole end day. Any other WITHIN is normed by the builder's NormWithin.
         /// </summary>
         protected internal override Term Norm
         {
             get
             {
+                QueryBuilder queryBuilder = QueryBuilder;
                 Constant constant = Count == 2 ? this[1] as Constant : null;
                 if (!Operator.IsPeriod() || constant == null || !(constant.Value is Period))
-                    return this;
-                QueryBuilder queryBuilder = QueryBuilder;
+                    return Operator == Operator.Within && queryBuilder != null ? queryBuilder.NormWithin(this) : this;
                 DateTimeRange range = ((Period)constant.Value).GetDateRange(DateTime.Now, queryBuilder == null ? null : queryBuilder.PeriodRanges);
                 Term lower = this[0] >= range.Start;
                 Term upper = range.End.TimeOfDay == TimeSpan.Zero ? this[0] < range.End.AddDays(1) : this[0] <= range.End;
