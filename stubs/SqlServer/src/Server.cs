@@ -3,7 +3,6 @@
 // SQLite. Written from the TDS protocol description and from what the client sends.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
