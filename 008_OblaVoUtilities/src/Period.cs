@@ -77,8 +77,8 @@ namespace OblaVo.Utilities {
 		}
 
 		/// <summary>
-		/// The kinds that read period values (InPeriod, PeriodYear, PeriodRange) need the form
-		/// that is given them.
+		/// Without period values: the kinds that read them (InPeriod, PeriodYear, PeriodRange)
+		/// throw here and need the form below.
 		/// </summary>
 		public DateTimeRange GetDateRange(DateTime now) {
 			return GetDateRange(now, null);
