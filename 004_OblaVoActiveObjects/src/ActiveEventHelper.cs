@@ -151,21 +151,21 @@ namespace OblaVo.ActiveObjects
             {
                 Type lt = list.GetType();
 
-                foreach (Attribute att in lt.GetCustomAttributes(false))
+                // Inherited attributes count, as in RegisterToChild.
+                foreach (Attribute att in lt.GetCustomAttributes(true))
                 {
                     if (att is RegisterAttribute || att is RegisterNotifyAttribute)
                     {
                         string[] parts = ((RegisterAttribute)att).EventNames.Split(',');
 
-                        // A single enumerator is shared, so only the first matching attribute
-                        // walks the items; it is never reset.
+                        // Each matching attribute walks the items with an enumerator of its own.
+                        ie = list.GetEnumerator();
+
                         while (ie.MoveNext())
                         {
                             object pvalue = ie.Current;
 
-                            // The item is tested as IObserver but cast to IObservable, so an item
-                            // that is an observer but not observable throws here.
-                            if (pvalue is IObserver)
+                            if (pvalue is IObservable)
                             {
                                 foreach (string narrow in parts)
                                     Register((IObservable)pvalue, (IObserver)list, narrow, register); 
@@ -285,8 +285,7 @@ namespace OblaVo.ActiveObjects
         }
 
         /// <summary>
-        /// The first field with RegisterNotify that holds an observable decides the result, even if
-        /// that field is not the sender.
+        /// The field with RegisterNotify that holds the sender decides the result.
         /// </summary>
         public static string IsRegisterNotify(object observer, IObservable observable, string eventName)
         {
@@ -300,7 +299,7 @@ namespace OblaVo.ActiveObjects
                     {
                         object pvalue = fi.GetValue(observer);
 
-                        if (pvalue != null && pvalue is IObservable)
+                        if (pvalue != null && ReferenceEquals(pvalue, observable))
                         {
                             string[] parts = att.EventNames.Split(',');
 
@@ -335,9 +334,9 @@ namespace OblaVo.ActiveObjects
 
                 if (firstPart.Equals(eventName))
                 {
-                    // The alias is returned untrimmed, so "A: B" gives " B".
+                    // The alias is returned trimmed, so "A: B" gives "B".
                     if (parts.Length > 1)
-                        return parts[1];
+                        return parts[1].Trim();
                     else
                         return parts[0];
                 }

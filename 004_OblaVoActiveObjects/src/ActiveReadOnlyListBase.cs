@@ -261,10 +261,9 @@ namespace OblaVo.ActiveObjects
 
             // EndUpdate from a child turns into ItemChanged for that child's index, so bound views
             // refresh that row.
-            if (e.Name == "EndUpdate")
+            // The type test keeps an EndUpdate from a non-child sender from reaching the cast.
+            if (e.Name == "EndUpdate" && e.Value is C)
             {
-                // e.Value is cast to C here without a type test, so an EndUpdate whose value is
-                // not a C throws.
                 this.OnListChanged(new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemChanged, this.IndexOf((C)e.Value)));
 
             }

@@ -221,6 +221,11 @@ namespace OblaVo.ActiveObjects
             {
                 try
                 {
+                    // The dictionaries fill themselves only after every [OnDeserialized]
+                    // callback has run, so they are filled here before they are read.
+                    mSubscribeBuffer?.OnDeserialization(null);
+                    mUnsubscribeBuffer?.OnDeserialization(null);
+
                     if (mSubscribeBuffer != null)
                     {
                         // Subscribes are replayed before unsubscribes; if a channel is in both,

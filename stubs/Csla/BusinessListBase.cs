@@ -17,6 +17,16 @@ namespace Csla
         [OnDeserialized()]
         private void OnDeserializedHandler(StreamingContext context)
         {
+            // Children come back without the list's PropertyChanged handler; putting each one back
+            // in its place hooks it again, with no ListChanged raised.
+            bool raise = RaiseListChangedEvents;
+            RaiseListChangedEvents = false;
+
+            for (int i = 0; i < Count; i++)
+                base.SetItem(i, this[i]);
+
+            RaiseListChangedEvents = raise;
+
             OnDeserialized(context);
         }
 
