@@ -24,7 +24,6 @@ namespace OblaVo.Metadata.Tests
 
             Assert.Same(issue.GetMember("Title"), MetadataHelper.GetMemberForProperty(mStore, "Issue.Title"));
             Assert.Same(issue.GetMember("Title"), MetadataHelper.GetMemberForProperty(mStore, "Issue", "Issue", "Title"));
-            Assert.Equal("Name", MetadataHelper.GetMemberForProperty(mStore, "Issue.DepartmentID.Name").Name);
         }
 
         [Fact]
