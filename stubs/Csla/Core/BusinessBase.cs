@@ -17,14 +17,8 @@ namespace Csla.Core
         /// <summary>
         /// Not serialized, so bound views and parent lists do not travel with the object.
         /// </summary>
-        [NonSerialized()]
-        private PropertyChangedEventHandler mPropertyChanged;
-
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add { mPropertyChanged = (PropertyChangedEventHandler)Delegate.Combine(mPropertyChanged, value); }
-            remove { mPropertyChanged = (PropertyChangedEventHandler)Delegate.Remove(mPropertyChanged, value); }
-        }
+        [field: NonSerialized()]
+        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// True once any property has changed.
@@ -45,8 +39,8 @@ namespace Csla.Core
 
         protected virtual void OnPropertyChanged(string propertyName)
         {
-            if (mPropertyChanged != null)
-                mPropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         [OnDeserialized()]
