@@ -222,5 +222,19 @@ namespace Alsavia.SQL.Tests
             Assert.True(DataKind.LookupHier.IsLookup());
             Assert.False(DataKind.AlphaNumeric.IsLookup());
         }
+
+        private class KeptLogger : Loggers.StringsLogger
+        {
+            public string[] Messages { get { return Strings.Cast<string>().ToArray(); } }
+        }
+
+        [Fact]
+        public void Logger_KeepsEachFormattedMessage()
+        {
+            var logger = new KeptLogger();
+            logger.Log("{0} rows from {1}", 3, "Order");
+            logger.Log("done");
+            Assert.Equal(new[] { "3 rows from Order", "done" }, logger.Messages);
+        }
     }
 }
