@@ -488,6 +488,8 @@ namespace OblaVo.Filters.Conditions
 		{
 			Period period = (Period)Values[0];
 			DateTimeRange expected = period.GetDateRange(DateTime.Now);
+			if (expected.End.TimeOfDay.Ticks == 0)
+				return (date.CompareTo(expected.End.AddDays(1)) < 0);
 			return (date.CompareTo(expected.End) < 1);
 		}
 

@@ -36,6 +36,7 @@ namespace OblaVo.Filters.Conditions.Tests
 			Assert.False(new CompoundCondition(new SimpleCondition("Issue.Count", "eq", 3)) { Junction = Junction.Nand }.Evaluate(row));
 			Assert.True(new SimpleCondition("Issue.DueDate", "in", Period.ThisMonth).Evaluate(row));
 			Assert.False(new SimpleCondition("Issue.DueDate", "in", Period.LastYear).Evaluate(row));
+			Assert.True(new SimpleCondition("Issue.DueDate", "ut", Period.Today).Evaluate(new Hashtable { { "Issue.DueDate", DateTime.Today.AddHours(9) } }));
 		}
 
 		[Fact]
