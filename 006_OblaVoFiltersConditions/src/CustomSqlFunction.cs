@@ -19,7 +19,7 @@ namespace OblaVo.Filters.Conditions
 
         public override string Format(Type providerType, params string[] operands)
         {
-            return string.Format("({0})", operands[0]);
+            return string.Format("({0})", Strip(operands[0]).Replace("''", "'"));
         }
     }
 }

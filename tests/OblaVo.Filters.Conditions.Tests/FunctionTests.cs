@@ -30,6 +30,7 @@ namespace OblaVo.Filters.Conditions.Tests
 			Assert.Equal("OccurrenceAlias.ReportDataXml.value('/NS:" + field + "[1]/NS:Value[1]','nvarchar(max)')",
 				Function("DynamicFieldGetValue").Format(provider, "N'" + field + "'", "N'nvarchar(max)'"));
 			Assert.Equal("CONTAINS([Title], N'foo')", Function("FullTextContains").Format(provider, "[Title]", "N'foo'"));
+			Assert.Equal("(Voyage.Port = 'Oslo')", Function("CustomSql").Format(provider, "N'Voyage.Port = ''Oslo'''"));
 		}
 
 		[Fact]
