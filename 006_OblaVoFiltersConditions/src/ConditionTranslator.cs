@@ -793,8 +793,7 @@ namespace OblaVo.Filters.Conditions
                                 var opResult = new GroupOperator();
                                 foreach (var str in operands)
                                 {
-                                    var agg = new AggregateOperand(collectionName, Aggregate.Count, NewBinaryOperator(condition.GetLHS(), BinaryOperatorType.Equal, str));
-                                    opResult.Operands.Add(agg);
+                                    opResult.Operands.Add(GetCollectionContainsCriteria(collectionName, NewBinaryOperator(condition.Crop().GetLHS(), BinaryOperatorType.Equal, str)));
                                 }
                                 criteria.Operands.Add(opResult);
                                 removedInternal.Add(condition);
@@ -1517,7 +1516,7 @@ namespace OblaVo.Filters.Conditions
         private static List<string> GetContainsChildCollectionCriteriaOperands(this SimpleCondition source)
         {
             // Only the double-quoted terms are taken. For example, "a" "b" gives [a, b]. Two or
-            // more terms are needed to form the per-term count aggregates.
+            // more terms are needed to form one collection condition per term.
             return Regex.Matches(source.Values[0].ToString(), ContainsChildCollectionCriteriaRegex).Cast<Match>().Select(m => m.Value.Replace("\"", string.Empty)).ToList();
         }
 
@@ -1545,8 +1544,7 @@ namespace OblaVo.Filters.Conditions
                     var opResult = new GroupOperator();
                     foreach (var str in operands)
                     {
-                        var agg = new AggregateOperand(collectionName, Aggregate.Count, NewBinaryOperator(source.GetLHS(), BinaryOperatorType.Equal, str));
-                        opResult.Operands.Add(agg);
+                        opResult.Operands.Add(GetCollectionContainsCriteria(collectionName, NewBinaryOperator(source.GetLHS(), BinaryOperatorType.Equal, str)));
                     }
                     return opResult;
                 }

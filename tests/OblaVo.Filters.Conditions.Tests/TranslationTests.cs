@@ -127,6 +127,10 @@ namespace OblaVo.Filters.Conditions.Tests
 				// Names qualified with the context group the same way.
 				Assert.Equal("[Actions][[Title] = 'a' And [Summary] Like '%b%']",
 					Criteria(new SimpleCondition("Issue.Actions.Title", "eq", "a") & new SimpleCondition("Issue.Actions.Summary", "co", "b")));
+				// Each term of a "contains" on a collection is a condition on any of its items.
+				Assert.Equal("[Actions][[Title] = 'rust'] And [Actions][[Title] = 'dent']", Criteria(new SimpleCondition("Actions.Title", "co", "\"rust\" \"dent\"")));
+				Assert.Equal("([Actions][[Title] = 'rust'] And [Actions][[Title] = 'dent']) And [Actions][[Summary] = 'b']",
+					Criteria(new SimpleCondition("Issue.Actions.Title", "co", "\"rust\" \"dent\"") & new SimpleCondition("Issue.Actions.Summary", "eq", "b")));
 			}
 			// Disposed, the translator's hooks are gone.
 			Assert.Equal("[Owner] = 'x'", Criteria(new SimpleCondition("Issue.Owner", "eq", "x")));
