@@ -91,6 +91,9 @@ namespace OblaVo.ActiveObjects
             // client.
             if (CodeRunning.OnServer() == true)
             {
+                // An unsubscribe buffered before this subscribe is dropped, so that with the
+                // replay order below the last call for a channel decides.
+                UnsubscribeBuffer.Remove(channelName);
                 if (SubscribeBuffer.ContainsKey(channelName) == false)
                 {
                     SubscribeBuffer.Add(channelName, eventNames);
@@ -228,8 +231,8 @@ namespace OblaVo.ActiveObjects
 
                     if (mSubscribeBuffer != null)
                     {
-                        // Subscribes are replayed before unsubscribes; if a channel is in both,
-                        // the unsubscribe wins.
+                        // Subscribes are replayed before unsubscribes; a channel is in both only
+                        // when the unsubscribe came last.
                         foreach (string channel in mSubscribeBuffer.Keys)
                         {
                             OblaVo.Observer.EventChannels.Subscribe(channel, publisherSubscriber, mSubscribeBuffer[channel]);

@@ -40,6 +40,7 @@ namespace OblaVo.ActiveObjects.Tests
             RemotingConfiguration.RegisterWellKnownServiceType(typeof(Csla.Server.Hosts.RemotingPortal), "RemotingPortal.rem", WellKnownObjectMode.SingleCall);
 
             var listener = new Listener();
+            listener.SafeUnsubscribe("Active.Server");
             listener.SafeSubscribe("Active.Server", "Saved");
             listener.Publish("Active.Server", "Saved", 7);
 
