@@ -261,8 +261,9 @@ namespace OblaVo.ActiveObjects
 
             // EndUpdate from a child turns into ItemChanged for that child's index, so bound views
             // refresh that row.
-            // The type test keeps an EndUpdate from a non-child sender from reaching the cast.
-            if (e.Name == "EndUpdate" && e.Value is C)
+            // The type test keeps an EndUpdate from a non-child sender from reaching the cast; an
+            // item the list no longer holds changes no row.
+            if (e.Name == "EndUpdate" && e.Value is C && this.Contains((C)e.Value))
             {
                 this.OnListChanged(new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemChanged, this.IndexOf((C)e.Value)));
 

@@ -251,8 +251,9 @@ namespace OblaVo.ActiveObjects
             // The hook runs first and always, even with the manager disabled.
             OnNotification(sender, e);
 
-            // The type test keeps an EndUpdate from a non-child sender from reaching the cast.
-            if (e.Name == "EndUpdate" && e.Value is C)
+            // The type test keeps an EndUpdate from a non-child sender from reaching the cast; an
+            // item the list no longer holds changes no row.
+            if (e.Name == "EndUpdate" && e.Value is C && this.Contains((C)e.Value))
             {
                 // Turns a child's EndUpdate into ItemChanged at its index so bound views refresh
                 // that row.

@@ -154,6 +154,10 @@ namespace OblaVo.ActiveObjects.Tests
             Assert.Equal(1, changes[0].NewIndex);
             Assert.Equal(new[] { "IsDirty", "Ended" }, rec.Names);
             Assert.Same(second, rec.Last("Ended"));
+
+            list.Remove(second);
+            second.EndUpdate();
+            Assert.Equal(ListChangedType.ItemDeleted, changes[changes.Count - 1].ListChangedType);
         }
 
         [Fact]
@@ -185,6 +189,10 @@ namespace OblaVo.ActiveObjects.Tests
             Assert.Equal("r", rec.Last("ItemName"));
             Assert.Same(item, rec.Last("EndUpdate"));
             Assert.Equal(new[] { ListChangedType.ItemChanged, ListChangedType.ItemChanged }, changes.ConvertAll(e => e.ListChangedType).ToArray());
+
+            list.Remove(item);
+            item.EndUpdate();
+            Assert.Equal(ListChangedType.ItemDeleted, changes[changes.Count - 1].ListChangedType);
         }
 
         [Fact]
