@@ -206,8 +206,8 @@ namespace Observer
                     // all-channel list outside any lock.
                     CleanSubscribersList(channelList);
 
-                    // notify subscribers
-                    foreach (WeakReference subEntry in channelList)
+                    // notify subscribers, over a copy so that one may unregister in its callback
+                    foreach (WeakReference subEntry in new ArrayList(channelList))
                     {
                         // is the receiver still alive?
                         if (subEntry.Target != null)
@@ -220,7 +220,7 @@ namespace Observer
             // this notification scheme is slow, especially when subscribers outnumber publishers
             // a better way, but less easy to use approach is to notify subscribers immediately
             // when they register
-            foreach (WeakReference subEntry in mAllChannelSubscribers)
+            foreach (WeakReference subEntry in mAllChannelSubscribers.ToArray())
             {
                 // is the receiver still alive?
                 if (subEntry.Target != null)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Observer;
 using Xunit;
@@ -14,12 +15,24 @@ namespace Observer.Tests
             public void ChannelNotification(ChannelEvent evt) { Events.Add(evt); }
         }
 
+        class Quitter : ISubscriber
+        {
+            public void ChannelNotification(ChannelEvent evt)
+            {
+                EventChannels.UnRegister(evt.Channel, this);
+                EventChannels.UnregisterFromAllChannels(this);
+            }
+        }
+
         [Fact]
         public void PublishReachesRegisteredSubscribersUntilUnregistered()
         {
             var publisher = new Publisher();
             var one = new Subscriber();
             var all = new Subscriber();
+            var quitters = new[] { new Quitter(), new Quitter() };
+            EventChannels.Register("007.A", quitters[0]);
+            EventChannels.RegisterForAllChannels(quitters[1]);
             EventChannels.Register("007.A", one);
             EventChannels.Register("007.A", one);
             EventChannels.RegisterForAllChannels(all);
@@ -38,6 +51,7 @@ namespace Observer.Tests
             EventChannels.Publish(publisher, "007.A", "Saved", 43);
             Assert.Single(one.Events);
             Assert.Equal(2, all.Events.Count);
+            GC.KeepAlive(quitters);
         }
 
         [Fact]
