@@ -4,8 +4,8 @@ using System.Reflection;
 namespace OblaVo.Observer
 {
 	/// <summary>
-	/// Holds the target weakly plus the method name, invoking by reflection so the subscription
-	/// does not keep the target alive.
+	/// Holds the target weakly plus the method (or its name), invoking by reflection so the
+	/// subscription does not keep the target alive.
 	/// </summary>
 	[Serializable]
 	public class WeakDelegate
@@ -18,6 +18,9 @@ namespace OblaVo.Observer
 
 		/// <summary>The name of the method to invoke</summary>
 		protected string mMethodName = string.Empty;
+
+		/// <summary>The delegate's method; null when made from a method name</summary>
+		protected MethodInfo mMethod;
 
 		// ----- Constructors -----
 
@@ -34,6 +37,7 @@ namespace OblaVo.Observer
 			// collected.
 			mTargetHashCode = mWeakRef.Target.GetHashCode();
 			mMethodName  = d.Method.Name;
+			mMethod      = d.Method;
 		}
 
 		/// <summary>Initialize a WeakDelegate based on a target object and a method name</summary>
@@ -56,8 +60,14 @@ namespace OblaVo.Observer
 		///
 		public void Invoke(object[] args)
 		{
-			// Calls by name, so a same-named overload is chosen by argument types; throws if the
-			// target has already been collected.
+			// A delegate's method is called as it is, so an explicit interface implementation of a
+			// base class is reached; by name, a same-named overload is chosen by argument types.
+			// Throws if the target has already been collected.
+			if (mMethod != null)
+			{
+				mMethod.Invoke(mWeakRef.Target, args);
+				return;
+			}
 			mWeakRef.Target.GetType().InvokeMember(mMethodName,
 				BindingFlags.InvokeMethod | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance,
 				null, mWeakRef.Target, args);

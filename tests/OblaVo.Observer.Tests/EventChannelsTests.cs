@@ -33,6 +33,14 @@ namespace OblaVo.Observer.Tests
             public void SafeUnsubscribe(string channelName, params string[] eventNames) { EventChannels.Unsubscribe(channelName, this, eventNames); }
         }
 
+        class ExplicitSubscriber : ISubscriber
+        {
+            public int Count;
+            void ISubscriber.ChannelNotification(IPublisher sender, string channelName, ObserverEventArgs e) { Count++; }
+        }
+
+        class InheritedSubscriber : ExplicitSubscriber { }
+
         /// <summary>Reads the channel table that EventChannels keeps.</summary>
         class Channels : EventChannels
         {
@@ -53,6 +61,8 @@ namespace OblaVo.Observer.Tests
             EventChannels.Subscribe("Issues", one);
             EventChannels.Subscribe("Issues", two);
             EventChannels.Subscribe("Issues", two);
+            var inherited = new InheritedSubscriber();
+            EventChannels.Subscribe("Issues", inherited);
 
             EventChannels.Publish("Issues", publisher, "Saved", 42);
             EventChannels.Publish("Risks", publisher, "Saved");
@@ -61,7 +71,8 @@ namespace OblaVo.Observer.Tests
             Assert.Equal(new[] { "Issues/Saved" }, two.Received.ToArray());
             Assert.Same(publisher, one.LastSender);
             Assert.Equal(42, one.LastArgs.Value);
-            Assert.Equal(2, EventChannels.GetSubscriberCount("Issues"));
+            Assert.Equal(1, inherited.Count);
+            Assert.Equal(3, EventChannels.GetSubscriberCount("Issues"));
             Assert.True(EventChannels.ContainsSubscriber("Issues", one));
         }
 
