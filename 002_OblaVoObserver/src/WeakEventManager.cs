@@ -30,7 +30,11 @@ namespace OblaVo.Observer
 			// Only this constructor builds the self reference and registers it with WeakEventGC;
 			// the other leaves it null, so its removal calls into WeakEventGC pass null.
 			mWeakReference = new WeakReference(this);
-			WeakEventGC.AddEventManager(mWeakReference);
+			// Under the lock, as the collector reads the list under it.
+			lock (EventLock.Lock)
+			{
+				WeakEventGC.AddEventManager(mWeakReference);
+			}
 		}
 
 		/// <summary>Constructor for WeakEventManager setting defining
