@@ -20,11 +20,15 @@ public static class DynamicMethodCompiler
         DynamicMethod method = new DynamicMethod("Get" + propertyInfo.Name, typeof(object), new Type[] { typeof(object) }, type, true);
         ILGenerator il = method.GetILGenerator();
 
-        il.Emit(OpCodes.Ldarg_0);
-        if (type.IsValueType)
-            il.Emit(OpCodes.Unbox, type);
-        else
-            il.Emit(OpCodes.Castclass, type);
+        // A static getter takes no instance.
+        if (!getter.IsStatic)
+        {
+            il.Emit(OpCodes.Ldarg_0);
+            if (type.IsValueType)
+                il.Emit(OpCodes.Unbox, type);
+            else
+                il.Emit(OpCodes.Castclass, type);
+        }
         il.Emit(getter.IsVirtual && !type.IsValueType ? OpCodes.Callvirt : OpCodes.Call, getter);
         if (propertyInfo.PropertyType.IsValueType)
             il.Emit(OpCodes.Box, propertyInfo.PropertyType);

@@ -102,14 +102,15 @@ namespace OblaVo.Bacchus.Server
         }
 
         /// <summary>
-        /// Null when the session is not open.
+        /// A copy of the session's information; null when the session is not open.
         /// </summary>
         public SessionInfo GetSessionInfo(string sessionID)
         {
             lock (mState.Sessions)
             {
                 Session session;
-                return mState.Sessions.TryGetValue(sessionID, out session) ? session.Info : null;
+                return mState.Sessions.TryGetValue(sessionID, out session)
+                    ? new SessionInfo { SessionType = session.Info.SessionType, ConnectionID = session.Info.ConnectionID } : null;
             }
         }
 
@@ -165,11 +166,11 @@ namespace OblaVo.Bacchus.Server
         }
 
         /// <summary>
-        /// The user with that Windows account, or null.
+        /// What IActiveDirectoryUserInfo gives of the user with that Windows account, or null.
         /// </summary>
         public IActiveDirectoryUserInfo GetActiveDirectoryUserInfo(string accountName)
         {
-            return mState.Data.GetUserByAccount(accountName);
+            return mState.Data.GetUserByAccount(accountName) == null ? null : new ActiveDirectoryUserInfo();
         }
 
         #endregion

@@ -63,7 +63,7 @@ namespace OblaVo.Bacchus.Server
         /// </summary>
         public void ClearCache(string connectionString, string culture)
         {
-            mState.Reload();
+            mState.Reload((data, file) => data.Labels = file.Labels);
         }
     }
 }

@@ -65,11 +65,17 @@ namespace OblaVo.Bacchus.Server
         }
 
         /// <summary>
-        /// The data file is read again on the next call.
+        /// The users, hierarchies, roles and deputies are read again from the data file.
         /// </summary>
         public void ClearSecurityCache()
         {
-            mState.Reload();
+            mState.Reload((data, file) =>
+            {
+                data.Users = file.Users;
+                data.Nodes = file.Nodes;
+                data.Roles = file.Roles;
+                data.Deputies = file.Deputies;
+            });
         }
 
         public List<SecurableCommandID> GetNISPermissions(string sessionID)
@@ -164,13 +170,15 @@ namespace OblaVo.Bacchus.Server
         }
 
         /// <summary>
-        /// Every department under the given one, at any depth.
+        /// Every department under the given one, at any depth; none under an unknown one.
         /// </summary>
         public int[] GetChildDepartmentIDs(string sessionID, int deptID)
         {
             mState.GetSession(sessionID);
             ServerData data = mState.Data;
             string path = data.GetPath(DepartmentTable, deptID) + "\\";
+            if (path == "\\")
+                return new int[0];
             return data.Nodes.Where(n => n.Table == DepartmentTable && data.GetPath(DepartmentTable, n.ID).StartsWith(path, StringComparison.Ordinal))
                 .Select(n => n.ID).ToArray();
         }

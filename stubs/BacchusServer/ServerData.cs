@@ -90,8 +90,7 @@ namespace OblaVo.Bacchus.Server
         [XmlIgnore] public IServerSettings Settings;
     }
 
-    [Serializable]
-    public class UserData : IActiveDirectoryUserInfo
+    public class UserData
     {
         [XmlAttribute] public int ID;
         [XmlAttribute] public string UserName;
@@ -169,7 +168,7 @@ namespace OblaVo.Bacchus.Server
     }
 
     /// <summary>
-    /// What the server and its parts share: the data, read again after Reload, the sessions and
+    /// What the server and its parts share: the data, in part read again by Reload, the sessions and
     /// the general cache.
     /// </summary>
     public class ServerState
@@ -205,10 +204,19 @@ namespace OblaVo.Bacchus.Server
             }
         }
 
-        public void Reload()
+        /// <summary>
+        /// Reads the data file again; take copies what is read again from it into the data kept.
+        /// </summary>
+        public void Reload(Action<ServerData, ServerData> take)
         {
             lock (mLock)
+            {
+                ServerData kept = Data;
+                // Data reads the file while none is kept.
                 mData = null;
+                take(kept, Data);
+                mData = kept;
+            }
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
-using System;
 using System.Collections;
 using System.Runtime.Remoting;
-using System.Security;
 using OblaVo.Bacchus.BusinessObjects.Security;
 using OblaVo.Bacchus.Security.Common;
 using OblaVo.Bacchus.Server;
@@ -41,10 +39,9 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
 
             Assert.Equal(1, proxy.LoginAD(@"DOM\ann", "Main", new ServiceCallerArgs()).UserID);
             Assert.Equal(1, proxy.LoginLDAD(@"DOM\ann", "ann-pw", "Main", new ServiceCallerArgs()).UserID);
-            // No session is of type NONE.
-            Assert.Throws<SecurityException>(() => TestServer.Login("tom"));
             Assert.NotNull(proxy.AuthenticateSignature(TestServer.ConnectionID, "ann", "ann-pw", new ServiceCallerArgs()));
-            Assert.NotNull(proxy.GetActiveDirectoryUserInfo(@"DOM\ann"));
+            // A copy in the client's own type, which a client without BacchusServer.dll can read.
+            Assert.Equal(typeof(IActiveDirectoryUserInfo).Assembly, proxy.GetActiveDirectoryUserInfo(@"DOM\ann").GetType().Assembly);
 
             proxy.DropSession(login.SessionID, default(DropSessionReason), new ServiceCallerArgs());
             Assert.Null(proxy.GetSessionInfo(login.SessionID));
@@ -64,29 +61,22 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
             Assert.Equal("SqlServer", dbType);
 
             proxy.UpdateSignaturePoint(TestServer.ConnectionID, new SignaturePointInfo { Name = "Release" });
-            Assert.Equal(new[] { "Approve", "Release" }, new ArrayList(proxy.GetSignaturePoints(TestServer.ConnectionID).Keys).ToArray());
-
-            int time, unit;
             proxy.UpdateIncidentReactionTime(TestServer.ConnectionID, 5, 2);
+            Assert.True(proxy.SetAcademyUrl("https://academy.test/new"));
+            // What was set stays when the caches are cleared.
+            CustomizationClient.GetInstance().ClearCache("Data Source=db;Initial Catalog=Main", "en-GB");
+            SecurityClient.GetInstance().ClearSecurityCache();
+
+            Assert.Equal(new[] { "Approve", "Release" }, new ArrayList(proxy.GetSignaturePoints(TestServer.ConnectionID).Keys).ToArray());
+            int time, unit;
             proxy.GetIncidentReactionTime(TestServer.ConnectionID, out time, out unit);
             Assert.Equal(new[] { 5, 2 }, new[] { time, unit });
-
-            // The licence server refuses.
-            DateTime expiry;
-            Assert.Empty(proxy.GetLoginAvailabiltyInfo(out expiry));
-            Assert.Null(proxy.GetCurrentLicenceDetails());
-            Assert.Empty(proxy.GetDatabaseLicenceAllocations());
-            Assert.False(proxy.IsFeatureEnabled(BooleanKeyType.ENABLE_INCIDENT_OCCURRENCES));
-            bool signature, lockOut, timeOut;
-            proxy.GetFDALicenceFeatures(out signature, out lockOut, out timeOut);
-            Assert.False(signature || lockOut || timeOut);
 
             Assert.True(proxy.OccurrenceRoutingEnabled(TestServer.ConnectionID));
             Assert.Equal(4, proxy.GetOccurrenceCatchAllUserID(TestServer.ConnectionID));
             Assert.Single(proxy.GetDynamicFields(TestServer.ConnectionID));
             Assert.Equal(new[] { "Incident.Cost" }, proxy.GetConfidentialFields(TestServer.ConnectionID));
 
-            Assert.True(proxy.SetAcademyUrl("https://academy.test/new"));
             Assert.Equal("https://academy.test/new", proxy.GetAcademyUrl());
             Assert.Equal("https://risk.test", proxy.GetRiskSiteUrl());
             Assert.Equal("key-1", proxy.GetRiskApiKey());

@@ -17,6 +17,26 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
             public int StatusID { get; set; }
         }
 
+        public class Plant
+        {
+            /// <summary>
+            /// Of the same short name as the record above.
+            /// </summary>
+            public class IncidentRecord
+            {
+                public int OwnerPersonID { get; set; }
+                public int StatusID { get; set; }
+            }
+        }
+
+        /// <summary>
+        /// Every such record is Ann's.
+        /// </summary>
+        public class AnnsRecord
+        {
+            public static int OwnerPersonID { get { return 1; } }
+        }
+
         public class DocumentRecord
         {
             public string DocumentRelatedDepartmentID { get; set; }
@@ -46,7 +66,10 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
             // The static role grants COMMAND_121 COMMAND_136 INC_COMMAND_ID_09001 INC_COMMAND_ID_09014 CanOpenIncident.
             Assert.Equal(new[] { SecurableCommandID.COMMAND_121, SecurableCommandID.INC_COMMAND_ID_09014 }, NonInstancePermissions("ann"));
             Assert.Equal(new[] { SecurableCommandID.COMMAND_121, SecurableCommandID.COMMAND_136, SecurableCommandID.INC_COMMAND_ID_09014 }, NonInstancePermissions("sue"));
-            Assert.Equal(new[] { SecurableCommandID.SEC_ADD_ADMIN_USER }, NonInstancePermissions("adm"));
+            // What a caller does with its copy of the session leaves the session as it is.
+            string admSessionID = TestServer.Login("adm").SessionID;
+            ApplicationServerClientProxy.DefaultInstance().GetSessionInfo(admSessionID).SessionType = CountableKeyType.NONE;
+            Assert.Equal(new[] { SecurableCommandID.SEC_ADD_ADMIN_USER }, SecurityClient.GetInstance().GetNonInstanceSpecificPermissions(admSessionID));
 
             SecurableCommandID[] granted = { SecurableCommandID.INC_COMMAND_ID_09001, SecurableCommandID.COMMAND_121, SecurableCommandID.INC_COMMAND_ID_09001, SecurableCommandID.CanOpenIncident };
             Assert.Equal(new[] { SecurableCommandID.COMMAND_121, SecurableCommandID.CanOpenIncident }, LicenceRestrictions.FilterSecurableCommands(granted, CountableKeyType.NONE));
@@ -69,12 +92,15 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
 
             // Ann owns the incident (dynamic role 10: COMMAND_103 and CanSaveIncident, which implies
             // CanOpenIncident), its status is 3 (rule: COMMAND_100), and she deputises for Bob, who
-            // holds COMMAND_140. Can commands are in no licence list and no session is unlimited, so
+            // holds COMMAND_140 and, by his own rule, COMMAND_100 too. Can commands are in no licence list and no session is unlimited, so
             // the filter drops them from the result; the implied CanOpenIncident is added before it,
             // which throws if the permission list is changed while it is enumerated.
             SecurableCommandID[] owned = InstancePermissions("ann", new IncidentRecord { OwnerPersonID = 1, StatusID = 3 }, SecurableObjectType.Incident);
             Assert.Equal(new[] { SecurableCommandID.COMMAND_100, SecurableCommandID.COMMAND_103, SecurableCommandID.COMMAND_140 }, owned.OrderBy(c => c).ToArray());
             Assert.Contains(SecurableCommandID.CanOpenIncident, ImpliedPermissions.GetImpliedPermissions(SecurableCommandID.CanSaveIncident));
+            // Read the same from a type of the same short name, and from a static property.
+            Assert.Equal(owned.OrderBy(c => c), InstancePermissions("ann", new Plant.IncidentRecord { OwnerPersonID = 1, StatusID = 3 }, SecurableObjectType.Incident).OrderBy(c => c));
+            Assert.Contains(SecurableCommandID.COMMAND_103, InstancePermissions("ann", new AnnsRecord(), SecurableObjectType.Incident));
 
             SecurableCommandID[] other = InstancePermissions("ann", new IncidentRecord { OwnerPersonID = 2, StatusID = 1 }, SecurableObjectType.Incident);
             Assert.Equal(new[] { SecurableCommandID.COMMAND_140 }, other);
@@ -133,6 +159,7 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
             Assert.Equal(new[] { 10 }, client.GetDynamicRolesWithPermission(sessionID, SecurableCommandID.COMMAND_103));
             Assert.Equal(new[] { 2 }, client.GetActiveDeputorIDs(sessionID, SecurableCommandID.COMMAND_140, 1));
             Assert.Equal(new[] { 1, 2, 23, 3 }, client.GetDepartmentsToEvaluate(sessionID, 1));
+            Assert.Equal(new[] { 99 }, client.GetDepartmentsToEvaluate(sessionID, 99));
             Assert.Equal(new[] { SecurableCommandID.COMMAND_100, SecurableCommandID.COMMAND_103 },
                 client.AddChildPermissions(new[] { SecurableCommandID.COMMAND_100 }, new[] { SecurableCommandID.COMMAND_103, SecurableCommandID.COMMAND_100 }));
             Assert.Equal(SecurableObjectType.Incident, SecurityClient.GetSecurableObjectType(SecurableCommandID.CanCreateIncident));

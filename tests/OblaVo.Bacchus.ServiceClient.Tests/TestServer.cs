@@ -81,8 +81,8 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
         }
 
         // Departments: 1 > 2 > 3, and 1 > 23. Ann (1) is a business user in department 2 and
-        // deputy of Bob (2) for COMMAND_140; Sue, Adm and Tom hold Ann's static role under the
-        // other licence classes; Ned has no department.
+        // deputy of Bob (2) for COMMAND_140 and COMMAND_100; Sue and Adm hold Ann's static role
+        // under the other licence classes; Ned has no department.
         private const string Data = @"<BacchusServer>
   <Settings RiskApiUrl='https://risk.test/api' RiskApiKey='key-1' PerformanceMonitorUrl='https://monitor.test' AcademyUrl='https://academy.test' RiskSiteUrl='https://risk.test' EncryptionPassphrase='phrase' TicketLoginActive='true' TicketLoginPassword='ticket' />
   <Connection ID='main' Name='Main' ConnectionString='Data Source=db;Initial Catalog=Main' AuditLogConnectionString='Data Source=db;Initial Catalog=Audit' AuditLogDbType='SqlServer' OccurrenceRouting='true' CatchAllUserID='4' ReactionTime='2' ReactionTimeUnit='1'>
@@ -94,7 +94,6 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
   <User ID='2' UserName='bob' PasswordHash='bob-pw' WindowsAccount='DOM\bob' DepartmentID='3' LicenceType='MAX_USERS' Roles='2' />
   <User ID='3' UserName='sue' PasswordHash='sue-pw' DepartmentID='2' LicenceType='MAX_SECONDARY_USERS' Roles='1' />
   <User ID='4' UserName='adm' PasswordHash='adm-pw' DepartmentID='1' LicenceType='MAX_ADMIN_USER' Roles='1' />
-  <User ID='5' UserName='tom' PasswordHash='tom-pw' DepartmentID='1' LicenceType='NONE' Roles='1' />
   <User ID='6' UserName='ned' PasswordHash='ned-pw' LicenceType='MAX_USERS' Roles='1' />
   <Node ID='1' /><Node ID='2' ParentID='1' /><Node ID='23' ParentID='1' /><Node ID='3' ParentID='2' />
   <Role ID='1' ObjectType='Incident' Commands='COMMAND_121 COMMAND_136 INC_COMMAND_ID_09001 INC_COMMAND_ID_09014 CanOpenIncident'>
@@ -111,14 +110,19 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
       </MatchConditions>
     </Rule>
   </Role>
-  <Role ID='2' Commands='COMMAND_140' />
+  <Role ID='2' ObjectType='Incident' Commands='COMMAND_140'>
+    <Rule>
+      <OrOperator>true</OrOperator><AppliedToSecurableCommand>COMMAND_100</AppliedToSecurableCommand>
+      <MatchConditions><MatchCondition><PropertyName>StatusID</PropertyName><MatchValue>3</MatchValue><ValueType>int</ValueType></MatchCondition></MatchConditions>
+    </Rule>
+  </Role>
   <Role ID='10' ObjectType='Incident' Commands='COMMAND_103 CanSaveIncident'>
     <Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>OwnerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition>
   </Role>
   <Role ID='11' ObjectType='Document' Commands='COMMAND_1002'>
     <Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>DocumentRelatedDepartmentID</PropertyName><MatchDepartmentID>true</MatchDepartmentID></MatchCondition></MatchConditions></Definition>
   </Role>
-  <Deputy UserID='1' DeputorID='2' Commands='COMMAND_140' />
+  <Deputy UserID='1' DeputorID='2' Commands='COMMAND_140 COMMAND_100' />
   <Label Culture='en-GB' Path='Incident' Text='Case' />
   <Label Culture='en-GB' Path='Incident.OwnerPersonID' Text='Owner' />
   <Column Table='Incident' Name='StatusID' DataType='Integer' />

@@ -15,7 +15,8 @@ namespace SqlServer.Tests
     public class SecurityGraphTests : IClassFixture<SecurityGraphTests.GraphDatabase>
     {
         // Ann (1) is in department 2 and holds no static role; each dynamic role matches her on
-        // one kind of object of the graph.
+        // one kind of object of the graph. Role 23's rule reads the int StatusID as a string,
+        // which matches no value.
         private const string Data = @"<BacchusServer>
   <Connection ID='main' Name='Main' ConnectionString='{0}' />
   <User ID='1' UserName='ann' PasswordHash='ann-pw' DepartmentID='2' LicenceType='MAX_USERS' />
@@ -23,7 +24,8 @@ namespace SqlServer.Tests
   <Role ID='20' ObjectType='DocumentChangeRequest' Commands='COMMAND_1024'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>OwnerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='21' ObjectType='CopyHolder' Commands='COMMAND_1025'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>PersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='22' ObjectType='Action' Commands='COMMAND_1026'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>OwnerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
-  <Role ID='23' ObjectType='Document' Commands='COMMAND_1027'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>DocumentRelatedDepartmentID</PropertyName><MatchDepartmentID>true</MatchDepartmentID></MatchCondition></MatchConditions></Definition></Role>
+  <Role ID='23' ObjectType='Document' Commands='COMMAND_1027'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>DocumentRelatedDepartmentID</PropertyName><MatchDepartmentID>true</MatchDepartmentID></MatchCondition></MatchConditions></Definition>
+    <Rule><AppliedToSecurableCommand>COMMAND_1032</AppliedToSecurableCommand><MatchConditions><MatchCondition><PropertyName>StatusID</PropertyName><MatchValue>1</MatchValue><ValueType>string</ValueType></MatchCondition></MatchConditions></Rule></Role>
   <Role ID='27' ObjectType='Comment' Commands='COMMAND_1031'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>CreatedByPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='24' ObjectType='Stage' Commands='COMMAND_1028'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>OwnerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='25' ObjectType='Incident' Commands='COMMAND_1029'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>OwnerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>

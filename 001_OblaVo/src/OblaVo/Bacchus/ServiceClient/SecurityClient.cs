@@ -56,9 +56,9 @@ namespace OblaVo.Bacchus.ServiceClient
         private static readonly Dictionary<string, Hashtable> drdCache = new Dictionary<string, Hashtable>();
         private static readonly Dictionary<string, List<int>> drteCache = new Dictionary<string, List<int>>();
 
-        private static Dictionary<string, GetHandler> intPropGetterCache = new Dictionary<string, GetHandler>();
-        private static Dictionary<string, GetHandler> boolPropGetterCache = new Dictionary<string, GetHandler>();
-        private static Dictionary<string, GetHandler> stringPropGetterCache = new Dictionary<string, GetHandler>();
+        private static Dictionary<Tuple<Type, string>, GetHandler> intPropGetterCache = new Dictionary<Tuple<Type, string>, GetHandler>();
+        private static Dictionary<Tuple<Type, string>, GetHandler> boolPropGetterCache = new Dictionary<Tuple<Type, string>, GetHandler>();
+        private static Dictionary<Tuple<Type, string>, GetHandler> stringPropGetterCache = new Dictionary<Tuple<Type, string>, GetHandler>();
         #endregion
         #region Constructor
 
@@ -379,9 +379,7 @@ namespace OblaVo.Bacchus.ServiceClient
                 for (int i = 0; i < deputorPerms.Count; i++)
                 {
                     SecurableCommandID cmd = deputorPerms[i];
-                    // Duplicates are possible here because perms.Add does not check Contains;
-                    // callers that care use Distinct or Union afterwards.
-                    if (CommandDeputisedByDeputor(deputyInfo, deputorID, cmd))
+                    if (!perms.Contains(cmd) && CommandDeputisedByDeputor(deputyInfo, deputorID, cmd))
                         perms.Add(cmd);
                 }
             }
@@ -978,18 +976,17 @@ namespace OblaVo.Bacchus.ServiceClient
             try
             {
                 GetHandler handler;
-                // Getter caches are keyed by the short type name plus property name, so two types
-                // with the same name in different namespaces share a getter; these dictionaries
+                // Getter caches are keyed by the type and the property name; these dictionaries
                 // are written without a lock.
-                if (!intPropGetterCache.ContainsKey(obj.GetType().Name + fieldName))
+                if (!intPropGetterCache.ContainsKey(Tuple.Create(obj.GetType(), fieldName)))
                 {
                     var prop = obj.GetType().GetProperty(fieldName);
                     handler = DynamicMethodCompiler.CreateGetHandler(obj.GetType(), prop);
-                    intPropGetterCache.Add(obj.GetType().Name + fieldName, handler);
+                    intPropGetterCache.Add(Tuple.Create(obj.GetType(), fieldName), handler);
                 }
                 else
                 {
-                    handler = intPropGetterCache[obj.GetType().Name + fieldName];
+                    handler = intPropGetterCache[Tuple.Create(obj.GetType(), fieldName)];
                 }
                 // A missing property, a null object or a non-int value throws inside the try and
                 // returns defaultValue; the failure is not cached, so it is retried every call.
@@ -1014,15 +1011,15 @@ namespace OblaVo.Bacchus.ServiceClient
             try
             {
                 GetHandler handler;
-                if (!boolPropGetterCache.ContainsKey(obj.GetType().Name + fieldName))
+                if (!boolPropGetterCache.ContainsKey(Tuple.Create(obj.GetType(), fieldName)))
                 {
                     var prop = obj.GetType().GetProperty(fieldName);
                     handler = DynamicMethodCompiler.CreateGetHandler(obj.GetType(), prop);
-                    boolPropGetterCache.Add(obj.GetType().Name + fieldName, handler);
+                    boolPropGetterCache.Add(Tuple.Create(obj.GetType(), fieldName), handler);
                 }
                 else
                 {
-                    handler = boolPropGetterCache[obj.GetType().Name + fieldName];
+                    handler = boolPropGetterCache[Tuple.Create(obj.GetType(), fieldName)];
                 }
                 return (bool)handler(obj);
             }
@@ -1037,7 +1034,7 @@ namespace OblaVo.Bacchus.ServiceClient
             if (obj is SecurityGraphNode)
             {
                 SecurityGraphNode sgn = (SecurityGraphNode)obj;
-                if (sgn.Properties.ContainsKey(fieldName))
+                if (sgn.Properties.ContainsKey(fieldName) && sgn.Properties[fieldName] is string)
                     return (string)sgn.Properties[fieldName];
                 return defaultValue;
             }
@@ -1045,15 +1042,15 @@ namespace OblaVo.Bacchus.ServiceClient
             try
             {
                 GetHandler handler;
-                if (!stringPropGetterCache.ContainsKey(obj.GetType().Name + fieldName))
+                if (!stringPropGetterCache.ContainsKey(Tuple.Create(obj.GetType(), fieldName)))
                 {
                     var prop = obj.GetType().GetProperty(fieldName);
                     handler = DynamicMethodCompiler.CreateGetHandler(obj.GetType(), prop);
-                    stringPropGetterCache.Add(obj.GetType().Name + fieldName, handler);
+                    stringPropGetterCache.Add(Tuple.Create(obj.GetType(), fieldName), handler);
                 }
                 else
                 {
-                    handler = stringPropGetterCache[obj.GetType().Name + fieldName];
+                    handler = stringPropGetterCache[Tuple.Create(obj.GetType(), fieldName)];
                 }
                 return (string)handler(obj);
             }

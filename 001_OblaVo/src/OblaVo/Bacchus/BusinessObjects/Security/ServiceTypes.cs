@@ -46,6 +46,15 @@ namespace OblaVo.Bacchus.BusinessObjects.Security
     {
     }
 
+    /// <summary>
+    /// A directory user as the application server hands it out: what IActiveDirectoryUserInfo
+    /// gives, and nothing more.
+    /// </summary>
+    [Serializable]
+    public class ActiveDirectoryUserInfo : IActiveDirectoryUserInfo
+    {
+    }
+
     public interface IServerSettings
     {
     }
