@@ -48,7 +48,7 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
         }
 
         [Theory, InlineData(false), InlineData(true)]
-        public void ReadsSettingsLicenceInformationAndSiteUrls(bool overTcp)
+        public void ReadsSettingsAndSiteUrls(bool overTcp)
         {
             TestServer.Connect(overTcp);
             ApplicationServerClientProxy proxy = ApplicationServerClientProxy.DefaultInstance();

@@ -92,9 +92,10 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
 
             // Ann owns the incident (dynamic role 10: COMMAND_103 and CanSaveIncident, which implies
             // CanOpenIncident), its status is 3 (rule: COMMAND_100), and she deputises for Bob, who
-            // holds COMMAND_140 and, by his own rule, COMMAND_100 too. Can commands are in no licence list and no session is unlimited, so
-            // the filter drops them from the result; the implied CanOpenIncident is added before it,
-            // which throws if the permission list is changed while it is enumerated.
+            // holds COMMAND_140 and, by his own rule, COMMAND_100, which she gets once. Can commands
+            // are in no licence list and no session is unlimited, so the filter drops them from the
+            // result; the implied CanOpenIncident is added before it, which throws if the permission
+            // list is changed while it is enumerated.
             SecurableCommandID[] owned = InstancePermissions("ann", new IncidentRecord { OwnerPersonID = 1, StatusID = 3 }, SecurableObjectType.Incident);
             Assert.Equal(new[] { SecurableCommandID.COMMAND_100, SecurableCommandID.COMMAND_103, SecurableCommandID.COMMAND_140 }, owned.OrderBy(c => c).ToArray());
             Assert.Contains(SecurableCommandID.CanOpenIncident, ImpliedPermissions.GetImpliedPermissions(SecurableCommandID.CanSaveIncident));
