@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Alsavia.SQL;
 using Alsavia.SQL.Elements;
 using Alsavia.SQL.Elements.Terms;
@@ -86,6 +87,14 @@ namespace Alsavia.SQL.Tests
                 "FROM\n" +
                 "  [BigOrder] N2\n",
                 Sql(union));
+
+            // A CTE in a member's WITH is written once, in the union's WITH, after later edits too.
+            var cheap = new SelectQuery(queryBuilder, union);
+            cheap.Select(cheap["Order.ID"]);
+            second.WithClause.Add(new CommonTableExpression(false, cheap, "CheapOrder", "OrderID"));
+            second.OrderBy("BigOrder.Total");
+            Assert.Single(Regex.Matches(Sql(union), "CheapOrder"));
+            Assert.Single(Regex.Matches(Sql(union), "WITH"));
         }
 
         [Fact]
@@ -97,6 +106,7 @@ namespace Alsavia.SQL.Tests
             Assert.Equal("1 + 2 + 3", Sql(one + (two + three)));
             Assert.Equal("(1 + 2) * 3", Sql((one + two) * three));
             Assert.Equal("1 + 2 * 3", Sql(one + two * three));
+            Assert.Equal("1 | (2 + 3)", Sql(new Expression(one, Operator.BitwiseOr, two + three)));
             Assert.Equal("- (1 + 2)", Sql(new Expression(Operator.Negative, one + two)));
             Assert.Equal("NOT (1 < 2 AND\n2 > 3)", Sql(!(one < two & two > three)));
         }
@@ -205,11 +215,19 @@ namespace Alsavia.SQL.Tests
         [Fact]
         public void FunctionCatalogue_ListsFactoriesWithTheirCategoryAndKind()
         {
+            // In a new domain, where no aggregate has been used yet.
+            var domain = AppDomain.CreateDomain("Catalogue", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("Categories", Function.Categories.Keys.ToArray()));
+            Assert.Contains(FunctionCategory.Aggregate, (FunctionCategory[])domain.GetData("Categories"));
+            AppDomain.Unload(domain);
             var substring = Function.Categories[FunctionCategory.String].Single(m => m.Name == "Substring");
             Assert.Equal("Substring (Term expression, Term start, Term length)", Function.GetSig(substring, SigFlags.Params));
             Assert.Equal(FunctionCategory.Mathematical, Function.Round(2.5, 0).Category);
             Assert.Equal(DataKind.Number, Function.Round(2.5, 0).DataKind);
             Assert.Equal(DataKind.Integral, Aggregate.Count(Term.Star).DataKind);
+            Assert.Equal(FunctionCategory.Unknown, Function.List(new[] { 1, 2 }).Category);
+            Assert.Equal(DataKind.Unknown, Function.List(new[] { 1, 2 }).DataKind);
+            Assert.Equal("OBJECTPROPERTY(OBJECT_ID('dbo.Book'), 'IsUserTable')", Sql(Function.ObjectProperty(Function.ObjectID("dbo.Book"), ObjectProperty.IsUserTable)));
         }
 
         [Fact]

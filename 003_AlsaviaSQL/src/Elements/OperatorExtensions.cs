@@ -256,14 +256,13 @@ namespace Alsavia.SQL.Elements
                 case Operator.Positive:
                 case Operator.Plus:
                 case Operator.BitwiseAnd:
+                case Operator.BitwiseOr:
+                case Operator.BitwiseXor:
                     return 3;
                 case Operator.Equal: // 4
                 case Operator.LessThan:
                 case Operator.GreaterThan:
                     return 4;
-                case Operator.BitwiseOr: // 5
-                case Operator.BitwiseXor:
-                    return 5;
                 case Operator.Not: // 6
                     return 6;
                 case Operator.And: // 7

@@ -79,9 +79,9 @@ namespace Alsavia.SQL.Elements.Clauses
 
     protected internal override void GetWithItems(List<WithItem> withItems)
     {
-      // This query is deferred, so it is enumerated twice, once for AddRange and once for the
-      // loop.
-      var newWithItems = List.OfType<WithItem>().Where(withItem => !withItem.IsVirtual);
+      // An item collected already, as the root's WITH holds what it gathered at the last change,
+      // is skipped, so each is written once.
+      var newWithItems = List.OfType<WithItem>().Where(withItem => !withItem.IsVirtual && !withItems.Contains(withItem)).ToList();
       withItems.AddRange(newWithItems);
       // Nested items are appended after their parents, so the list holds outer items before inner
       // ones.
@@ -95,6 +95,12 @@ namespace Alsavia.SQL.Elements.Clauses
       // stay until the next change of the query.
       Clear();
       List.AddRange(withItems);
+    }
+
+    protected override SqlBuilder Write(SqlBuilder s)
+    {
+      // Only the root query writes WITH; it holds the items of the queries under it.
+      return Query.RootQuery == Query ? base.Write(s) : s;
     }
 
     protected override SqlBuilder WriteData(SqlBuilder s)

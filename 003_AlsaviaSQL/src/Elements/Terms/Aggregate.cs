@@ -11,14 +11,6 @@ namespace Alsavia.SQL.Elements.Terms {
 	/// </summary>
 	public class Aggregate : Function {
 
-		/// <summary>
-		/// Registers this type's static factory methods with Function, so they have to be public
-		/// and static and carry the Result and Category attributes to be found.
-		/// </summary>
-		static Aggregate() {
-			Function.AddMethodInfos(typeof(Aggregate));
-		}
-
 		public Aggregate(AggregateFunction aggregateFunction, Term term)
 			: this(aggregateFunction, term, Selectivity.ALL) {
 		}

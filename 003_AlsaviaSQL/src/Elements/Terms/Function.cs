@@ -34,10 +34,15 @@ namespace Alsavia.SQL.Elements.Terms
 		static MethodInfo[]? MethodInfos;
 
 		/// <summary>
-		/// Registers this class's own factories once, before first use. A derived type that calls
+		/// Registers this class's own factories and the aggregates once, before first use, so the
+		/// catalogue lists every category whatever is used first. A derived type that calls
 		/// AddMethodInfos appends its methods after these.
 		/// </summary>
-		static Function() => AddMethodInfos(typeof(Function));
+		static Function()
+		{
+			AddMethodInfos(typeof(Function));
+			AddMethodInfos(typeof(Aggregate));
+		}
 
 		// -- CONSTRUCTOR --
 
@@ -153,8 +158,8 @@ namespace Alsavia.SQL.Elements.Terms
 			Body = body;
 			return this;
 		}
-		public FunctionCategory Category => GetCategory(MethodInfo);
-		public override DataKind DataKind => GetDataKind(MethodInfo);
+		public FunctionCategory Category => MethodInfo is MethodInfo methodInfo ? GetCategory(methodInfo) : FunctionCategory.Unknown;
+		public override DataKind DataKind => MethodInfo is MethodInfo methodInfo ? GetDataKind(methodInfo) : DataKind.Unknown;
 		private MethodInfo? MethodInfo
 		{
 			get
@@ -310,10 +315,10 @@ namespace Alsavia.SQL.Elements.Terms
 				else
 				{
 					// Values that are not elements, such as Datepart or property enums, are
-					// written through ToString. For an enum that is the member name, so
-					// Datepart.year is written unquoted as "year", the bare keyword form SQL
-					// Server expects.
-					s.Add(parameter.ToString());
+					// written through ToString. For an enum that is the member name: Datepart.year
+					// is written unquoted as "year", the bare keyword form SQL Server expects, and
+					// a property name such as IsUserTable is written as the string 'IsUserTable'.
+					s.Add(parameter is Enum && !(parameter is Datepart) ? "'" + parameter + "'" : parameter.ToString());
 				}
 				// The separator goes only between arguments, so there is no trailing comma.
 				if (i < lastIndex)
