@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using Alsavia.SQL.Elements.Terms;
 using Alsavia.SQL.Metadata;
+using OblaVo.Utilities;
 using Xunit;
 
 namespace SqlServer.Tests
@@ -16,7 +17,7 @@ namespace SqlServer.Tests
                 using (var connection = new SqlConnection(connectionString))
                 {
                     connection.Open();
-                    InitTables(connection, MetadataOptions.None);
+                    InitTables(connection, MetadataOptions.IncludeDynamicColumns);
                 }
             }
 
@@ -27,10 +28,10 @@ namespace SqlServer.Tests
         }
 
         // Department (1) and Person (2) with a view PersonName (3); Person.DepartmentID refers to
-        // Department.ID.
-        private static Database NewDatabase()
+        // Department.ID. The catalogue may name more.
+        private static Database NewDatabase(params string[] catalogue)
         {
-            return new Database(
+            return new Database(new[] {
                 "CREATE TABLE Department (ID int, Name nvarchar(50))",
                 "CREATE TABLE Person (ID int, Name nvarchar(50), DepartmentID int)",
                 "INSERT INTO Department VALUES (1, 'Quality'), (2, 'Sales')",
@@ -52,18 +53,33 @@ namespace SqlServer.Tests
                 "INSERT INTO sys.indexes VALUES (1, 1, 'PK_Department', 1), (2, 1, 'PK_Person', 1), (2, 2, 'IX_Person_Name', 0)",
                 "INSERT INTO sys.index_columns VALUES (1, 1, 1), (2, 1, 1), (2, 2, 2)",
                 "INSERT INTO sys.foreign_keys VALUES (4, 'FK_Person_Department', 2, 1)",
-                "INSERT INTO sys.foreign_key_columns VALUES (4, 2, 3, 1, 1)");
+                "INSERT INTO sys.foreign_key_columns VALUES (4, 2, 3, 1, 1)" }.Concat(catalogue).ToArray());
         }
 
         [Fact]
         public void InitTables_ReadsTablesColumnsAndKeysFromTheCatalogue()
         {
-            using (var database = NewDatabase())
+            // Department.Notes is xml of the schema collection Notes, whose schema has an element Due.
+            using (var database = NewDatabase(
+                "INSERT INTO sys.types VALUES (241, 'xml')",
+                "INSERT INTO sys.columns VALUES (1, 3, 'Notes', 241, -1, 0, 0, 1, 7)",
+                "CREATE TABLE sys.schemas (schema_id int, name nvarchar(128))",
+                "CREATE TABLE sys.xml_schema_collections (xml_collection_id int, schema_id int, name nvarchar(128))",
+                "CREATE TABLE sys.xml_schema_namespaces (xml_collection_id int, name nvarchar(128), definition nvarchar)",
+                "INSERT INTO sys.schemas VALUES (1, 'dbo')",
+                "INSERT INTO sys.xml_schema_collections VALUES (7, 1, 'Notes')",
+                "INSERT INTO sys.xml_schema_namespaces VALUES (7, 'urn:notes', '<xsd:schema xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" targetNamespace=\"urn:notes\">" +
+                "<xsd:element name=\"Due\"><xsd:complexType><xsd:sequence><xsd:element name=\"Value\" type=\"xsd:dateTime\" nillable=\"true\" /></xsd:sequence></xsd:complexType></xsd:element></xsd:schema>')"))
             {
                 var model = new Model();
                 model.Load(database.ConnectionString);
 
                 Assert.Equal(new[] { "Department", "Person", "PersonName" }, model.TableKeys);
+                var department = model.Tables["Department"];
+                Assert.Equal(new[] { "Due", "ID", "Name", "Notes" }, department.ColumnKeys);
+                Assert.Equal("urn:notes", department["Notes"].XmlNamespace);
+                Assert.Equal("Notes", department["Due"].ParentKey);
+                Assert.Equal(DataKind.DateTime, department["Due"].DataKind);
                 var person = model.Tables["Person"];
                 Assert.Equal(new[] { "DepartmentID", "ID", "Name" }, person.ColumnKeys);
                 Assert.Equal("nvarchar", person["Name"].SqlType);

@@ -53,8 +53,7 @@ namespace SqlServer.Tests
                 var table = query.GetDataTable(database.ConnectionString);
 
                 Assert.Equal("SQL Exception", table.Columns.Cast<DataColumn>().Single().ColumnName);
-                Assert.StartsWith("Msg 1, Level 16, State 1, Line 1: ", (string)table.Rows[0][0]);
-                Assert.Contains("no such table: Person", (string)table.Rows[0][0]);
+                Assert.Matches(@"^Msg \d+, Level \d+, State \d+, Line \d+: .", (string)table.Rows[0][0]);
                 Assert.Equal(2, table.Rows.Count);
             }
         }

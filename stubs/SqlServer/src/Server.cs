@@ -27,6 +27,7 @@ namespace SqlServer
             // Registered once, before any session opens a connection that binds them.
             SqliteFunction.RegisterFunction(typeof(ObjectName));
             SqliteFunction.RegisterFunction(typeof(ColName));
+            SqliteFunction.RegisterFunction(typeof(XmlSchemaNamespace));
         }
 
         /// <summary>
@@ -154,8 +155,10 @@ namespace SqlServer
     }
 
     /// <summary>
-    /// OBJECT_NAME and COL_NAME, answered from the caller's sys.tables, sys.views and sys.columns
-    /// through the connection of the session that runs them.
+    /// OBJECT_NAME, COL_NAME and xml_schema_namespace, answered from the caller's sys.tables,
+    /// sys.views and sys.columns, and sys.schemas, sys.xml_schema_collections and
+    /// sys.xml_schema_namespaces (whose column <c>definition</c> keeps each schema's text), through
+    /// the connection of the session that runs them.
     /// </summary>
     internal static class Catalogue
     {
@@ -189,6 +192,16 @@ namespace SqlServer
         public override object Invoke(object[] args)
         {
             return Catalogue.Lookup("SELECT name FROM sys.columns WHERE object_id = @p0 AND column_id = @p1", args);
+        }
+    }
+
+    [SqliteFunction(Name = "xml_schema_namespace", Arguments = 2, FuncType = FunctionType.Scalar)]
+    internal class XmlSchemaNamespace : SqliteFunction
+    {
+        public override object Invoke(object[] args)
+        {
+            return Catalogue.Lookup("SELECT group_concat(n.definition, '') FROM sys.xml_schema_collections c JOIN sys.schemas s ON s.schema_id = c.schema_id " +
+                "JOIN sys.xml_schema_namespaces n ON n.xml_collection_id = c.xml_collection_id WHERE s.name = @p0 AND c.name = @p1", args);
         }
     }
 }
