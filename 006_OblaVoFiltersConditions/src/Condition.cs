@@ -105,6 +105,9 @@ namespace OblaVo.Filters.Conditions
             {
                 if (c.Junction == j || c.Count < 2)
                 {
+                    // A copy takes the new term, so the operand stays as it was.
+                    c = (CompoundCondition)c.Clone();
+                    c.LookupValues = c1.LookupValues;
                     c.Junction = j;
                     c.Add(c2);
                     return c;
@@ -115,6 +118,8 @@ namespace OblaVo.Filters.Conditions
             {
                 if (c.Junction == j || c.Count < 2)
                 {
+                    c = (CompoundCondition)c.Clone();
+                    c.LookupValues = c2.LookupValues;
                     c.Junction = j;
                     c.Add(c1);
                     return c;
@@ -231,7 +236,8 @@ namespace OblaVo.Filters.Conditions
         {
             get
             {
-                return new BinaryFormatter();
+                // Only the types that a saved condition or field collection holds are made.
+                return new BinaryFormatter { Binder = new SavedConditionBinder() };
             }
         }
 
@@ -329,5 +335,24 @@ namespace OblaVo.Filters.Conditions
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// Binds the types that a saved condition or field collection holds: this library's own,
+    /// Period, Periods, DataType and ArrayList. Any other type stops the read.
+    /// </summary>
+    internal sealed class SavedConditionBinder : SerializationBinder
+    {
+        private static readonly Type[] mSavedTypes = { typeof(Period), typeof(Periods), typeof(OblaVo.Metadata.DataType), typeof(System.Collections.ArrayList) };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            string name = new System.Reflection.AssemblyName(assemblyName).Name;
+            Type type = name == typeof(Condition).Assembly.GetName().Name ? typeof(Condition).Assembly.GetType(typeName) : null;
+            if (type != null) return type;
+            foreach (Type savedType in mSavedTypes)
+                if (savedType.FullName == typeName && savedType.Assembly.GetName().Name == name) return savedType;
+            throw new SerializationException(string.Format("A saved condition holds no {0}.", typeName));
+        }
     }
 }

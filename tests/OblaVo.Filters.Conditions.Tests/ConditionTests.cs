@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using OblaVo.Metadata;
 using OblaVo.QueryBuilder;
 using OblaVo.Utilities;
@@ -22,9 +24,14 @@ namespace OblaVo.Filters.Conditions.Tests
 			Condition negation = !both;
 			negation.LookupValues = mLookups;
 			Assert.Equal("Title nc foo OR Department ne Quality", negation.ToString());
+			// Combining a compound leaves it as it was.
+			Condition more = both & new SimpleCondition("Issue.Count", "gt", 2);
+			Assert.Equal("Title co foo AND Department eq Quality AND Count gt 2", more.ToString());
+			Assert.Equal("Title co foo AND Department eq Quality", both.ToString());
 			Assert.Equal("NOT(Title co foo AND Department eq Quality)", new CompoundCondition(title, department) { Junction = Junction.Nand, LookupValues = mLookups }.ToString());
 			Assert.Equal("DueDate in This month", new SimpleCondition("Issue.DueDate", "in", Period.ThisMonth).ToString());
 			Assert.Equal("not less than", new Verb(DataType.Integer, Operator.NotLessThan).Caption);
+			Assert.Equal("", Words.Say(Junction.Nand, TextCase.Upper));
 		}
 
 		[Fact]
@@ -92,6 +99,13 @@ namespace OblaVo.Filters.Conditions.Tests
 				tree.SaveAsXml(stream);
 				stream.Position = 0;
 				Assert.Null(SimpleCondition.FromXml(stream));
+			}
+			// A stream of another type is refused before that type is made.
+			using (MemoryStream stream = new MemoryStream())
+			{
+				new BinaryFormatter().Serialize(stream, new Hashtable { { "Issue.Title", "a" } });
+				stream.Position = 0;
+				Assert.Throws<SerializationException>(() => Condition.FromStream(stream));
 			}
 		}
 

@@ -465,7 +465,7 @@ namespace OblaVo.QueryBuilder
         }
 
 
-        protected static System.Runtime.Serialization.IFormatter Formatter { get { return new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter(); } }
+        protected static System.Runtime.Serialization.IFormatter Formatter { get { return new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new SavedConditionBinder() }; } }
         [XmlIgnore()]
         public static System.Xml.Serialization.XmlSerializer XmlSerializer
         {
