@@ -1254,12 +1254,12 @@ namespace OblaVo.Filters.Conditions
 
             criteria.Add(new GroupOperator(GroupOperatorType.Or, f1, f2));
 
-            // With no list check the single group is negated whole. Otherwise each part is negated
-            // separately and the parts are joined with And.
+            // With no list check the single group is negated whole. Otherwise the parts are joined
+            // with And; negated, each part is negated and the parts are joined with Or.
             if (criteria.Count == 1)
                 return invertCriteria ? new NotOperator(criteria[0]) : criteria[0];
 
-            GroupOperator groupedResult = new GroupOperator { OperatorType = GroupOperatorType.And };
+            GroupOperator groupedResult = new GroupOperator { OperatorType = invertCriteria ? GroupOperatorType.Or : GroupOperatorType.And };
             criteria.ForEach(c => groupedResult.Operands.Add((invertCriteria) ? new UnaryOperator(UnaryOperatorType.Not, c) : c));
 
             return groupedResult;

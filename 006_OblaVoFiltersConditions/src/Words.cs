@@ -32,9 +32,10 @@ namespace OblaVo.Filters.Conditions
 
 		public static string Say(Junction junction, TextCase textCase)
 		{
-			// There is no fallback here. A junction with no resource entry, or no word at all,
-			// passes null to ToCase.
-			return ToCase(Translate(DoSay(junction)), textCase);
+			// A junction with no resource entry, or no word at all, gives its untranslated word, as
+			// the operator phrases do.
+			string s = DoSay(junction);
+			return ToCase(Translate(s) ?? s, textCase);
 		}
 
 		public static string Say(OblaVo.Metadata.DataType dataType, Operator code)

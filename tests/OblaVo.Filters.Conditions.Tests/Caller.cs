@@ -27,7 +27,7 @@ namespace OblaVo.Filters.Conditions.Tests
 
 		public string GetFieldCaption(string path) { return path == "Issue.DepartmentID" ? "Department" : string.Empty; }
 		public IList GetLookupList(string path) { return new ArrayList(); }
-		public string GetReferenceTypeName(string path) { return path.EndsWith("LocationID") ? "Location" : null; }
+		public string GetReferenceTypeName(string path) { return path.Contains("LocationID") ? "Location" : null; }
 		public string GetValueCaption(string path, int key) { return key == 5 ? "Quality" : key.ToString(); }
 		public string GetCalculatedFieldName() { return "Path"; }
 		public string GetCalculatedPath(string path, int itemID) { return "Item" + itemID; }

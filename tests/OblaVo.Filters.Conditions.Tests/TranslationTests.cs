@@ -81,6 +81,10 @@ namespace OblaVo.Filters.Conditions.Tests
 			// The token of the root condition is the user's department.
 			Assert.Equal(@"[Location.ID] = 7 Or [Location.CalculatedPath] Like 'Sites\North\%'",
 				Criteria(new SimpleCondition("Issue.LocationID", "in", (int)Token.MyDepartment)));
+			// A field of managed list 3: outside the item is outside the list or outside the item's tree.
+			mLookups.Types["Issue.LocationID/3"] = DataType.HierarchicalLookup;
+			Assert.Equal(@"Not ([LocationID/3.List.ID] = 3) Or Not ([LocationID/3.ID] = 7 Or [LocationID/3.CalculatedPath] Like 'Sites\North\%')",
+				Criteria(new SimpleCondition("Issue.LocationID/3", "ni", 7)));
 		}
 
 		[Fact]
