@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Alsavia.SQL.Elements.Terms;
 using Alsavia.SQL.Metadata;
@@ -40,6 +41,10 @@ namespace Alsavia.SQL.Tests
             model.Tables.AddNewTable("Empty", "Empty");
 
             var loaded = new Model { AsXml = model.AsXml };
+            // Saving and loading again makes no new serializer code.
+            int generated = AppDomain.CurrentDomain.GetAssemblies().Count(assembly => assembly.IsDynamic);
+            loaded.AsXml = model.AsXml;
+            Assert.Equal(generated, AppDomain.CurrentDomain.GetAssemblies().Count(assembly => assembly.IsDynamic));
 
             Assert.Equal(new[] { "Customer", "Empty", "Order", "Tag" }, loaded.TableKeys);
             Assert.Equal(new[] { "ID", "Name", "Notes" }, loaded.Tables["Customer"].ColumnKeys);
@@ -54,6 +59,18 @@ namespace Alsavia.SQL.Tests
             Assert.Same(loaded.Tables["Customer"], loaded.Tables["Tag"]["Customers"].ReferenceTable);
             Assert.Equal(model.AsXml, loaded.AsXml);
             Assert.Empty(new Model { AsXml = new Model().AsXml }.TableKeys);
+        }
+
+        [Fact]
+        public void EntityName_IsTheKeyOfThatTable()
+        {
+            var model = NewModel();
+            model.Tables.AddNewTable("Client", "Customer", "ID");
+            var customer = model.Tables["Customer"];
+            Assert.Equal("Customer", customer.EntityName);
+            customer.EntityName = "Buyer";
+            Assert.Equal(new[] { "Buyer", "Client", "Order", "Tag" }, model.TableKeys);
+            Assert.Same(customer, model.Tables["Buyer"]);
         }
 
         [Fact]

@@ -112,6 +112,46 @@ namespace Alsavia.SQL.Tests
         }
 
         [Fact]
+        public void Constants_AreWrittenAsTheServerReadsThemUnderAnyCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
+            try
+            {
+                Assert.Equal("2.5", Sql(new Constant(2.5)));
+                Assert.Equal("'20240105 13:45:00'", Sql(new Constant(new DateTime(2024, 1, 5, 13, 45, 0))));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void MissingTerms_AreWrittenAsNullOrAsTheNameAlone()
+        {
+            var query = new SelectQuery(NewQueryBuilder());
+            query.SelectAs(null, "Nothing");
+            query.WithClause.Add(new CommonTableExpression(false, null, "Ids", "ID"));
+            var sql = Sql(query);
+            Assert.StartsWith("WITH\n  Ids (ID)\n", sql);
+            Assert.EndsWith("SELECT ALL\n  NULL AS [Nothing]\n", sql);
+        }
+
+        [Fact]
+        public void AdditionalColumnName_StaysInsideItsLiterals()
+        {
+            var queryBuilder = new QueryBuilder();
+            var item = queryBuilder.AddTable("ReferenceListItem", "ID", "AdditionalColumns");
+            item.AddNewColumn("Buyer's \"code\"", "nvarchar", true, 50, 0, 0).ParentKey = "AdditionalColumns";
+            var query = new SelectQuery(queryBuilder);
+            Assert.Equal(
+                "N1.[AdditionalColumns].exist('/AdditionalData/Column[@name=\"Buyer''s &quot;code&quot;\"]') = 1 AND " +
+                "N1.[AdditionalColumns].value('data((/AdditionalData/Column[@name=\"Buyer''s &quot;code&quot;\"]/Value)[1])','nvarchar')",
+                Sql(query["ReferenceListItem.Buyer's \"code\""]));
+        }
+
+        [Fact]
         public void Paths_ReuseSourcesAndJoinOverKeysInBothDirections()
         {
             var query = new SelectQuery(NewQueryBuilder());
@@ -210,6 +250,13 @@ namespace Alsavia.SQL.Tests
             Assert.Equal(0L, Function.CharIndex("z", "abc").Evaluate(values));
             Assert.Equal("aijklmnef", Function.Stuff("abcdef", 2, 3, "ijklmn").Evaluate(values));
             Assert.Equal(3.0, Function.Round(2.5, 0).Evaluate(values));
+            Assert.Equal("abc", Function.Left("abc", 5).Evaluate(values));
+            Assert.Equal("abc", Function.Right("abc", 5).Evaluate(values));
+            Assert.Equal(7, Function.DatePart(Datepart.weekday, new DateTime(2024, 1, 6)).Evaluate(values));
+            var now = DateTime.Now;
+            Assert.InRange((DateTime)Function.GetDate().Evaluate(values), now, DateTime.Now);
+            var utcNow = DateTime.UtcNow;
+            Assert.InRange((DateTime)Function.GetUtcDate().Evaluate(values), utcNow, DateTime.UtcNow);
         }
 
         [Fact]

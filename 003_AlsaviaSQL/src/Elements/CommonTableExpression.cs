@@ -30,7 +30,8 @@ namespace Alsavia.SQL.Elements
     protected internal override void GetWithItems(System.Collections.Generic.List<WithItem> withItems)
     {
       // Lets nested CTEs inside the defining term be hoisted into the enclosing WITH clause.
-      Term.GetWithItems(withItems);
+      if (Term != null)
+        Term.GetWithItems(withItems);
     }
 
     protected override SqlBuilder Write(SqlBuilder s)

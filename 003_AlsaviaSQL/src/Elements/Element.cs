@@ -16,7 +16,7 @@ namespace Alsavia.SQL.Elements
     public string Comment
     {
       get { return mComment; }
-      set { mComment = string.Format(" /* {0} */ ", value.Replace("*/", "* /")); }
+      set { mComment = value == null ? null : string.Format(" /* {0} */ ", value.Replace("*/", "* /")); }
     }
 
     public abstract QueryBuilder QueryBuilder { get; }

@@ -58,7 +58,10 @@ namespace Alsavia.SQL.Elements
 
 		protected internal override void GetWithItems(List<WithItem> withItems)
 		{
-            this.Term.GetWithItems(withItems);
+            if (this.Term != null)
+            {
+                this.Term.GetWithItems(withItems);
+            }
 		}
 
         protected override SqlBuilder Write(SqlBuilder s)

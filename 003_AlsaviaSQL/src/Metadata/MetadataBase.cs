@@ -103,9 +103,11 @@ namespace Alsavia.SQL.Metadata
 
         public void LoadFromFile(string fileName)
         {
-            var fs = new FileStream(fileName, FileMode.Open);
-            LoadFromStream(fs);
-            fs.Close();
+            using (var fs = new FileStream(fileName, FileMode.Open))
+            {
+                LoadFromStream(fs);
+                fs.Close();
+            }
         }
 
         /// <summary>
@@ -123,10 +125,12 @@ namespace Alsavia.SQL.Metadata
 
         public void SaveToFile(string fileName)
         {
-            var fs = new FileStream(fileName, FileMode.Create);
-            SaveToStream(fs);
-            fs.Flush();
-            fs.Close();
+            using (var fs = new FileStream(fileName, FileMode.Create))
+            {
+                SaveToStream(fs);
+                fs.Flush();
+                fs.Close();
+            }
         }
 
         public void SaveToStream(Stream stream)

@@ -61,9 +61,9 @@ namespace Alsavia.SQL.Metadata
 
 			foreach (string tableKey in this.Keys)
 			{
-				// Matches by TableName, so two entries sharing a name always resolve to the first
-				// key in sorted order.
-				if (this[tableKey].TableName == table.TableName)
+				// Matches the table itself, so two entries sharing a TableName each give their own
+				// key.
+				if (this[tableKey] == table)
 				{
 					return tableKey;
 				}
@@ -171,16 +171,18 @@ namespace Alsavia.SQL.Metadata
         {
             return new XmlSerializer(typeof(string));
         }
+        private static XmlSerializer mTableSerializer;
         private static XmlSerializer GetTableSerializer()
         {
             // ForeignKey is listed as an extra type so the serializer handles the ForeignKeys
-            // list.
-            return new XmlSerializer(
+            // list. A serializer made with extra types is not cached by the framework, so it is
+            // made once.
+            return mTableSerializer ?? (mTableSerializer = new XmlSerializer(
                 typeof(Table),
                 new Type[] {
                     typeof(ForeignKey)
                 }
-            );
+            ));
         }
     }
 }

@@ -147,11 +147,13 @@ namespace Alsavia.SQL.Elements.Terms
             else if (HasParentColumn && IsMultiColumnReferenceField)
             {
                 // The exist test comes before the value read so rows lacking this named column are
-                // filtered out; ColumnName is inserted into the XPath as written.
-                s.Add(TableAlias + ".[AdditionalColumns].exist('/AdditionalData/Column[@name=\"" + ColumnName + "\"]') = 1");
+                // filtered out; ColumnName goes into the XPath string with its quotes and ampersands
+                // as entity references, and its apostrophes doubled for the SQL string around it.
+                string name = ColumnName.Replace("&", "&amp;").Replace("\"", "&quot;").Replace("'", "''");
+                s.Add(TableAlias + ".[AdditionalColumns].exist('/AdditionalData/Column[@name=\"{0}\"]') = 1", name);
                 s.Add(" AND ");
                 s.AddRes("ColumnTermFormat", TableAlias, childColumnName);
-                s.Add(".value").Add("('data((/AdditionalData/Column[@name=\"{0}\"]/Value)[1])','{1}')", ColumnName, SqlType);
+                s.Add(".value").Add("('data((/AdditionalData/Column[@name=\"{0}\"]/Value)[1])','{1}')", name, SqlType);
             }
             else
                 s.AddRes("ColumnTermFormat", TableAlias, childColumnName);

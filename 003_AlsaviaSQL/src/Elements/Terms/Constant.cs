@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Alsavia.SQL;
 using Alsavia.SQL.Elements;
 
@@ -23,10 +24,11 @@ namespace Alsavia.SQL.Elements.Terms
             if (Value is DateTime) {
                DateTime dt = (DateTime)Value;
                // A midnight value is written date-only, e.g. 20240105; otherwise as 20240105
-               // 13:45:00.
-               return dt.ToString(dt.TimeOfDay == TimeSpan.Zero ? "yyyyMMdd" : "yyyyMMdd HH:mm:ss"); // This flags our midnight shadow which can be overwritten by a sufficiently specific range
+               // 13:45:00, whatever the culture.
+               return dt.ToString(dt.TimeOfDay == TimeSpan.Zero ? "yyyyMMdd" : "yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture); // This flags our midnight shadow which can be overwritten by a sufficiently specific range
             }
-            return Value.ToString();
+            // Numbers are written with a decimal point, as SQL reads them, whatever the culture.
+            return Convert.ToString(Value, CultureInfo.InvariantCulture);
          }
       }
 

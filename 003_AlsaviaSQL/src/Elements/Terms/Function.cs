@@ -388,8 +388,9 @@ namespace Alsavia.SQL.Elements.Terms
 						// and the first partial week counts as week 1. For Jan 8 of a year whose
 						// Jan 1 is a Wednesday: 1 + (7+3)/7 = 2.
 						case Datepart.week: return 1 + ((d - january1).Days + (int)january1.DayOfWeek) / 7;
-						// .NET numbers Sunday as 0, so the result runs 0–6 rather than 1–7.
-						case Datepart.weekday: return (int)d.DayOfWeek;
+						// .NET numbers Sunday as 0, so one is added to run 1–7 from Sunday, as the
+						// server does by default.
+						case Datepart.weekday: return (int)d.DayOfWeek + 1;
 						case Datepart.hour: return d.Hour;
 						case Datepart.minute: return d.Minute;
 						case Datepart.second: return d.Second;
@@ -409,13 +410,13 @@ namespace Alsavia.SQL.Elements.Terms
 		[Result(DataKind.DateTime)]
 		public static Function GetDate()
 			=> new Function("GETDATE")
-				.Does(() => DateTime.Today);
+				.Does(() => DateTime.Now);
 
 		[Category(FunctionCategory.DateTime)]
 		[Result(DataKind.DateTime)]
 		public static Function GetUtcDate()
 			=> new Function("GETUTCDATE")
-				.Does(() => DateTime.Today.ToUniversalTime());
+				.Does(() => DateTime.UtcNow);
 
 		[Category(FunctionCategory.DateTime)]
 		[Result(DataKind.Int)]
@@ -737,7 +738,7 @@ namespace Alsavia.SQL.Elements.Terms
 		[Category(FunctionCategory.String)]
 		public static Function Left(Term character_expression, Term integer_expression)
 			=> new Function("LEFT", character_expression, integer_expression)
-				.Does((string s, int n) => s.Substring(0, n));
+				.Does((string s, int n) => s.Substring(0, Math.Min(n, s.Length)));
 
 		[Category(FunctionCategory.String)]
 		public static Function Lower(Term character_expression)
@@ -784,7 +785,7 @@ namespace Alsavia.SQL.Elements.Terms
 		[Category(FunctionCategory.String)]
 		public static Function Right(Term character_expression, Term integer_expression)
 			=> new Function("RIGHT", character_expression, integer_expression)
-				.Does((string s, int n) => s.Substring(s.Length - n));
+				.Does((string s, int n) => s.Substring(s.Length - Math.Min(n, s.Length)));
 
 		[Category(FunctionCategory.String)]
 		public static Function RTrim(Term character_expression)
