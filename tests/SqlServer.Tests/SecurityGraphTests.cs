@@ -26,6 +26,7 @@ namespace SqlServer.Tests
   <Role ID='22' ObjectType='Action' Commands='COMMAND_1026'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>OwnerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='23' ObjectType='Document' Commands='COMMAND_1027'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>DocumentRelatedDepartmentID</PropertyName><MatchDepartmentID>true</MatchDepartmentID></MatchCondition></MatchConditions></Definition>
     <Rule><AppliedToSecurableCommand>COMMAND_1032</AppliedToSecurableCommand><MatchConditions><MatchCondition><PropertyName>StatusID</PropertyName><MatchValue>1</MatchValue><ValueType>string</ValueType></MatchCondition></MatchConditions></Rule></Role>
+  <Role ID='28' ObjectType='ReviewAction' Commands='COMMAND_1033'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>ReviewerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='27' ObjectType='Comment' Commands='COMMAND_1031'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>CreatedByPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='24' ObjectType='Stage' Commands='COMMAND_1028'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>OwnerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
   <Role ID='25' ObjectType='Incident' Commands='COMMAND_1029'><Definition><OrOperator>true</OrOperator><MatchConditions><MatchCondition><PropertyName>OwnerPersonID</PropertyName><MatchUserID>true</MatchUserID></MatchCondition></MatchConditions></Definition></Role>
@@ -35,7 +36,8 @@ namespace SqlServer.Tests
         /// <summary>
         /// Revision 10 of document 5 (department 2) has a change request and a copy holder of
         /// Ann's and an action of Bob's (2); Ann's action 2 is on another revision; Ann's comment
-        /// is on document 5, which comments name instead of the revision. Log item 30
+        /// is on document 5, which comments name instead of the revision, and so is Bob's review 1,
+        /// whose review action Ann is to review. Log item 30
         /// of Bob's is on Ann's stage 20 of Ann's incident 40.
         /// </summary>
         public class GraphDatabase : Database
@@ -48,6 +50,7 @@ namespace SqlServer.Tests
                     "CREATE TABLE ChangeRequest (ID int, RaisedByPersonID int, OwnerPersonID int, RaisedAgainstRevisionID int)",
                     "CREATE TABLE DocumentNote (ID int, CreatedByPersonID int, DocumentID int)",
                     "CREATE TABLE DocumentReview (ID int, ReviewedByPersonID int, DocumentID int)",
+                    "CREATE TABLE DocumentReviewAction (ID int, CreatedByPersonID int, ReviewerPersonID int, ReviewID int)",
                     "CREATE TABLE CopyHolder (ID int, PersonID int, RevisionID int)",
                     "CREATE TABLE NotifiedOnly (ID int, PersonID int, RevisionID int)",
                     "CREATE TABLE DocumentAction (ID int, CreatedByPersonID int, OwnerPersonID int, RevisionID int)",
@@ -62,6 +65,8 @@ namespace SqlServer.Tests
                     "INSERT INTO CopyHolder VALUES (1, 1, 10)",
                     "INSERT INTO DocumentAction VALUES (1, 1, 2, 10), (2, 1, 1, 99)",
                     "INSERT INTO DocumentNote VALUES (1, 1, 5)",
+                    "INSERT INTO DocumentReview VALUES (1, 2, 5)",
+                    "INSERT INTO DocumentReviewAction VALUES (1, 2, 1, 1)",
                     "INSERT INTO Incident VALUES (40, 1, 2, 2, 1, 2)",
                     "INSERT INTO IncidentStage VALUES (20, 2, 1, 40)",
                     "INSERT INTO IncidentStageAction VALUES (30, 1, 2, 20)")
@@ -81,7 +86,7 @@ namespace SqlServer.Tests
         {
             var permissions = Permissions(SecurableObjectType.Document, 10);
 
-            Assert.Equal(new[] { SecurableCommandID.COMMAND_1024, SecurableCommandID.COMMAND_1025, SecurableCommandID.COMMAND_1027, SecurableCommandID.COMMAND_1031 },
+            Assert.Equal(new[] { SecurableCommandID.COMMAND_1024, SecurableCommandID.COMMAND_1025, SecurableCommandID.COMMAND_1027, SecurableCommandID.COMMAND_1031, SecurableCommandID.COMMAND_1033 },
                 permissions.OrderBy(c => c).ToArray());
         }
 

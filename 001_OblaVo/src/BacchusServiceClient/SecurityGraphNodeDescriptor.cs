@@ -204,7 +204,8 @@ namespace BacchusServiceClient
                             PKField = "ID",
                             SelectFields = new[] { "ID", "ReviewedByPersonID", "DocumentID" },
                             ParentIDField = "DocumentID",
-                            ParentSecurableType = SecurableObjectType.Document
+                            ParentSecurableType = SecurableObjectType.Document,
+                            ChildCollectionTypes = new List<SecurableObjectType> { SecurableObjectType.ReviewAction }
                         };
 
                 case SecurableObjectType.ReviewAction:

@@ -100,6 +100,8 @@ namespace BacchusServiceClient
                 {
                     // A new node is built per row so each child keeps its own populated values.
                     SecurityGraphNode node = GetNode(childType);
+                    if (childType == SecurableObjectType.Document)
+                        ((DocumentSecurityGraphNode)node).ConnectionString = connectionString;
                     node.Populate(row);
                     rv.Add(node);
                 }
