@@ -165,8 +165,7 @@ namespace OblaVo.Bacchus.Server
 
         public string GetHierarchicalPath(string sessionID, string sourceTable, int objectID)
         {
-            mState.GetSession(sessionID);
-            return mState.Data.GetPath(sourceTable, objectID);
+            return mState.Data.GetPath(sourceTable, objectID, mState.GetSession(sessionID).Info.ConnectionID);
         }
 
         /// <summary>

@@ -28,15 +28,15 @@ namespace OblaVo.Bacchus.Server
         [XmlElement("Column")] public List<ColumnData> Columns = new List<ColumnData>();
 
         /// <summary>
-        /// The backslash path of a node, such as \1\2 for node 2 under root 1; empty when the
-        /// node is unknown.
+        /// The backslash path of a node, such as \1\2 for node 2 under root 1, in the database of
+        /// the connection; empty when the node is unknown there.
         /// </summary>
-        public string GetPath(string table, int id)
+        public string GetPath(string table, int id, string connectionID = null)
         {
-            HierarchyNode node = Nodes.FirstOrDefault(n => n.Table == table && n.ID == id);
+            HierarchyNode node = Nodes.FirstOrDefault(n => n.Table == table && n.ID == id && (n.Connection == null || n.Connection == connectionID));
             if (node == null)
                 return "";
-            return (node.ParentID == 0 ? "" : GetPath(table, node.ParentID)) + "\\" + node.ID;
+            return (node.ParentID == 0 ? "" : GetPath(table, node.ParentID, connectionID)) + "\\" + node.ID;
         }
 
         public UserData GetUser(int userID)
@@ -109,6 +109,8 @@ namespace OblaVo.Bacchus.Server
         [XmlAttribute] public int ID;
         /// <summary>0 for a root.</summary>
         [XmlAttribute] public int ParentID;
+        /// <summary>The ID of the only connection whose database holds the node; not set for all.</summary>
+        [XmlAttribute] public string Connection;
     }
 
     /// <summary>

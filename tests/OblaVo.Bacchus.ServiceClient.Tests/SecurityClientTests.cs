@@ -117,6 +117,11 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
             Assert.Contains(SecurableCommandID.COMMAND_1002, InstancePermissions("ann", new DocumentRecord { DocumentRelatedDepartmentID = "23,3" }, SecurableObjectType.Document));
             Assert.DoesNotContain(SecurableCommandID.COMMAND_1002, InstancePermissions("ann", new DocumentRecord { DocumentRelatedDepartmentID = "23" }, SecurableObjectType.Document));
             Assert.DoesNotContain(SecurableCommandID.COMMAND_1002, InstancePermissions("ned", new DocumentRecord { DocumentRelatedDepartmentID = "3" }, SecurableObjectType.Document));
+
+            // Department 5 is under Ann's 2 in database Other alone.
+            Assert.DoesNotContain(SecurableCommandID.COMMAND_1002, InstancePermissions("ann", new DocumentRecord { DocumentRelatedDepartmentID = "5" }, SecurableObjectType.Document));
+            var other = TestServer.Login("ann", "Other");
+            Assert.Contains(SecurableCommandID.COMMAND_1002, SecurityClient.GetInstance().GetInstanceSpecificPermissions(other.SessionID, new DocumentRecord { DocumentRelatedDepartmentID = "5" }, SecurableObjectType.Document, other.UserID, 10));
         }
 
         [Theory, InlineData(false), InlineData(true)]

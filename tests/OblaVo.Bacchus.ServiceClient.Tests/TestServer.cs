@@ -56,11 +56,12 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
         }
 
         /// <summary>
-        /// Logs the user in with the password the data gives every user: its name and "-pw".
+        /// Logs the user in to the database, Main unless another is named, with the password the
+        /// data gives every user: its name and "-pw".
         /// </summary>
-        public static AuthenticationInfo Login(string userName)
+        public static AuthenticationInfo Login(string userName, string dbName = "Main")
         {
-            return ApplicationServerClientProxy.DefaultInstance().Login(null, userName, userName + "-pw", "Main", new ServiceCallerArgs());
+            return ApplicationServerClientProxy.DefaultInstance().Login(null, userName, userName + "-pw", dbName, new ServiceCallerArgs());
         }
 
         private static void SetAppSettings(params string[] keysAndValues)
@@ -83,6 +84,7 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
         // Departments: 1 > 2 > 3, and 1 > 23. Ann (1) is a business user in department 2 and
         // deputy of Bob (2) for COMMAND_140 and COMMAND_100; Sue and Adm hold Ann's static role
         // under the other licence classes; Ned has no department.
+        // Database Other also has department 5 under 2.
         private const string Data = @"<BacchusServer>
   <Settings RiskApiUrl='https://risk.test/api' RiskApiKey='key-1' PerformanceMonitorUrl='https://monitor.test' AcademyUrl='https://academy.test' RiskSiteUrl='https://risk.test' EncryptionPassphrase='phrase' TicketLoginActive='true' TicketLoginPassword='ticket' />
   <Connection ID='main' Name='Main' ConnectionString='Data Source=db;Initial Catalog=Main' AuditLogConnectionString='Data Source=db;Initial Catalog=Audit' AuditLogDbType='SqlServer' OccurrenceRouting='true' CatchAllUserID='4' ReactionTime='2' ReactionTimeUnit='1'>
@@ -90,12 +92,13 @@ namespace OblaVo.Bacchus.ServiceClient.Tests
     <DynamicField />
     <SignaturePoint><Name>Approve</Name></SignaturePoint>
   </Connection>
+  <Connection ID='other' Name='Other' ConnectionString='Data Source=db;Initial Catalog=Other' />
   <User ID='1' UserName='ann' PasswordHash='ann-pw' WindowsAccount='DOM\ann' FullName='Ann Smith' DepartmentID='2' LicenceType='MAX_USERS' Roles='1' />
   <User ID='2' UserName='bob' PasswordHash='bob-pw' WindowsAccount='DOM\bob' DepartmentID='3' LicenceType='MAX_USERS' Roles='2' />
   <User ID='3' UserName='sue' PasswordHash='sue-pw' DepartmentID='2' LicenceType='MAX_SECONDARY_USERS' Roles='1' />
   <User ID='4' UserName='adm' PasswordHash='adm-pw' DepartmentID='1' LicenceType='MAX_ADMIN_USER' Roles='1' />
   <User ID='6' UserName='ned' PasswordHash='ned-pw' LicenceType='MAX_USERS' Roles='1' />
-  <Node ID='1' /><Node ID='2' ParentID='1' /><Node ID='23' ParentID='1' /><Node ID='3' ParentID='2' />
+  <Node ID='1' /><Node ID='2' ParentID='1' /><Node ID='23' ParentID='1' /><Node ID='3' ParentID='2' /><Node ID='5' ParentID='2' Connection='other' />
   <Role ID='1' ObjectType='Incident' Commands='COMMAND_121 COMMAND_136 INC_COMMAND_ID_09001 INC_COMMAND_ID_09014 CanOpenIncident'>
     <Rule>
       <OrOperator>true</OrOperator><AppliedToSecurableCommand>COMMAND_100</AppliedToSecurableCommand>

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Text;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Remoting;
@@ -52,13 +53,13 @@ namespace OblaVo.Bacchus.ServiceClient
         private static readonly Dictionary<string, List<SecurableCommandID>> nispCache = new Dictionary<string, List<SecurableCommandID>>();
         private static readonly Dictionary<string, SecurableCommandID[]> nisCache = new Dictionary<string, SecurableCommandID[]>();
         private static readonly Dictionary<string, string> hierPathCache = new Dictionary<string, string>();
-        private static readonly Dictionary<int, string> deptPathCache = new Dictionary<int, string>();
+        private static readonly Dictionary<Tuple<string, int>, string> deptPathCache = new Dictionary<Tuple<string, int>, string>();
         private static readonly Dictionary<string, Hashtable> drdCache = new Dictionary<string, Hashtable>();
         private static readonly Dictionary<string, List<int>> drteCache = new Dictionary<string, List<int>>();
 
-        private static Dictionary<Tuple<Type, string>, GetHandler> intPropGetterCache = new Dictionary<Tuple<Type, string>, GetHandler>();
-        private static Dictionary<Tuple<Type, string>, GetHandler> boolPropGetterCache = new Dictionary<Tuple<Type, string>, GetHandler>();
-        private static Dictionary<Tuple<Type, string>, GetHandler> stringPropGetterCache = new Dictionary<Tuple<Type, string>, GetHandler>();
+        private static ConcurrentDictionary<Tuple<Type, string>, GetHandler> intPropGetterCache = new ConcurrentDictionary<Tuple<Type, string>, GetHandler>();
+        private static ConcurrentDictionary<Tuple<Type, string>, GetHandler> boolPropGetterCache = new ConcurrentDictionary<Tuple<Type, string>, GetHandler>();
+        private static ConcurrentDictionary<Tuple<Type, string>, GetHandler> stringPropGetterCache = new ConcurrentDictionary<Tuple<Type, string>, GetHandler>();
         #endregion
         #region Constructor
 
@@ -172,10 +173,8 @@ namespace OblaVo.Bacchus.ServiceClient
                     nisCache.Add(sessionID + userID, perms)
 ;
                 }
+                return nisCache[sessionID + userID];
             }
-            // The read happens outside the lock; it relies on the entry having been added above
-            // and no code path ever removing it.
-            return nisCache[sessionID + userID];
         }
 
         /// <summary>
@@ -221,8 +220,8 @@ namespace OblaVo.Bacchus.ServiceClient
                     perms = LicenceRestrictions.FilterSecurableCommands(perms, sessionType);
                     nisCache.Add(sessionID, perms);
                 }
+                return nisCache[sessionID];
             }
-            return nisCache[sessionID];
         }
 
         public SecurableCommandID[] GetInstanceSpecificPermissions(string sessionID, object objToExamine, SecurableObjectType objectType, int userID, int instanceID)
@@ -932,18 +931,18 @@ namespace OblaVo.Bacchus.ServiceClient
 
                 if (id != -1)
                 {
-                    // This cache is keyed by department ID alone, so the first connection's path
-                    // is reused for every session and connection.
+                    // This cache is keyed by connection and department ID, as each connection's
+                    // database has its own departments.
                     lock (deptPathCacheSynchRoot)
                     {
-                        if (!deptPathCache.ContainsKey(id))
+                        if (!deptPathCache.ContainsKey(Tuple.Create(connectionID, id)))
                         {
                             path = GetHierarchicalPath(sessionID, connectionID, "yDepartment", id);
-                            deptPathCache.Add(id, path);
+                            deptPathCache.Add(Tuple.Create(connectionID, id), path);
                         }
                         else
                         {
-                            path = deptPathCache[id];
+                            path = deptPathCache[Tuple.Create(connectionID, id)];
                         }
                     }
                 }
@@ -976,13 +975,13 @@ namespace OblaVo.Bacchus.ServiceClient
             try
             {
                 GetHandler handler;
-                // Getter caches are keyed by the type and the property name; these dictionaries
-                // are written without a lock.
+                // Getter caches are keyed by the type and the property name; a handler that another
+                // thread added first is kept.
                 if (!intPropGetterCache.ContainsKey(Tuple.Create(obj.GetType(), fieldName)))
                 {
                     var prop = obj.GetType().GetProperty(fieldName);
                     handler = DynamicMethodCompiler.CreateGetHandler(obj.GetType(), prop);
-                    intPropGetterCache.Add(Tuple.Create(obj.GetType(), fieldName), handler);
+                    intPropGetterCache.TryAdd(Tuple.Create(obj.GetType(), fieldName), handler);
                 }
                 else
                 {
@@ -1015,7 +1014,7 @@ namespace OblaVo.Bacchus.ServiceClient
                 {
                     var prop = obj.GetType().GetProperty(fieldName);
                     handler = DynamicMethodCompiler.CreateGetHandler(obj.GetType(), prop);
-                    boolPropGetterCache.Add(Tuple.Create(obj.GetType(), fieldName), handler);
+                    boolPropGetterCache.TryAdd(Tuple.Create(obj.GetType(), fieldName), handler);
                 }
                 else
                 {
@@ -1046,7 +1045,7 @@ namespace OblaVo.Bacchus.ServiceClient
                 {
                     var prop = obj.GetType().GetProperty(fieldName);
                     handler = DynamicMethodCompiler.CreateGetHandler(obj.GetType(), prop);
-                    stringPropGetterCache.Add(Tuple.Create(obj.GetType(), fieldName), handler);
+                    stringPropGetterCache.TryAdd(Tuple.Create(obj.GetType(), fieldName), handler);
                 }
                 else
                 {
