@@ -185,12 +185,16 @@ namespace OblaVo.Observer
 				// The lock is taken per item so publishers are blocked only briefly between steps.
 				lock (EventLock.Lock)
 				{
+					// Items removed while the lock was free shorten the list.
+					if (i >= lMulticastDelegates.Count)
+						continue;
 					WeakReference lItem = (WeakReference) lMulticastDelegates[i];
+					// The target is read once, as it may be collected between two reads.
+					WeakMulticastDelegate lMulticastDelegate = (WeakMulticastDelegate) lItem.Target;
 
-					if (lItem.IsAlive)
+					if (lMulticastDelegate != null)
 					{
 						// tell each multicast delegate to remove any dead weak delegates in it
-						WeakMulticastDelegate lMulticastDelegate = (WeakMulticastDelegate) lItem.Target;
 						lMulticastDelegate.RemoveObsoleteDelegates();
 					}
 					else
@@ -212,13 +216,15 @@ namespace OblaVo.Observer
 			{
 				lock (EventLock.Lock)
 				{
+					if (i >= EventManagers.Count)
+						continue;
 					WeakReference lItem = (WeakReference) EventManagers[i];
+					WeakEventManager lEventManager = (WeakEventManager) lItem.Target;
 
-					if (lItem.IsAlive)
+					if (lEventManager != null)
 					{
 						// tell each event manager that holds onto multicast delegates to remove any
 						// unused multicast delegates
-						WeakEventManager lEventManager = (WeakEventManager) lItem.Target;
 						lEventManager.RemoveObsoleteMulticastDelegates();
 					}
 					else
@@ -234,8 +240,11 @@ namespace OblaVo.Observer
 		///
 		private static void CollectEventManagers()
 		{
-			// Runs without EventLock.Lock, unlike the other collection steps.
-			EventChannels.RemoveObsoleteChannels();
+			// Under EventLock.Lock, as Subscribe adds to the channel it finds under it.
+			lock (EventLock.Lock)
+			{
+				EventChannels.RemoveObsoleteChannels();
+			}
 		}	// end of CollectEventManagers()
 	}
 }
