@@ -122,18 +122,15 @@ namespace OblaVo.Observer
 		///
 		public static void Publish(string channelName, IPublisher publisher, ObserverEventArgs e)
 		{
-			// Send blocks until the context has run the delivery, and the lock is held throughout;
-			// a context thread that itself waits on EventLock.Lock would deadlock here.
-			lock (EventLock.Lock)
+			// Send blocks until the context has run the delivery, so the lock is taken by the
+			// delivery, not held around Send, where the context thread would wait on it.
+			if (mAsyncOp != null)
 			{
-				if (mAsyncOp != null)
-				{
-					mAsyncOp.SynchronizationContext.Send(new SendOrPostCallback(Publish), new PublishEventArgs(channelName, publisher, e));
-				}
-				else
-				{
-					Publish(new PublishEventArgs(channelName, publisher, e));
-				}
+				mAsyncOp.SynchronizationContext.Send(new SendOrPostCallback(Publish), new PublishEventArgs(channelName, publisher, e));
+			}
+			else
+			{
+				Publish(new PublishEventArgs(channelName, publisher, e));
 			}
 		}
 
@@ -148,12 +145,15 @@ namespace OblaVo.Observer
 			IPublisher lPublisher = lArgs.Publisher;
 			ObserverEventArgs lEventArgs = lArgs.EventArgs;
 
-			WeakEventManager lEventManager = (WeakEventManager) GetChannels()[lChannelName];
-			if (lEventManager != null)
+			lock (EventLock.Lock)
 			{
-				// Subscribers receive publisher, channel name and event args, matching
-				// ISubscriber.ChannelNotification's parameter order.
-				lEventManager.Invoke(lEventArgs.Name, new object[] {lPublisher, lChannelName, lEventArgs});
+				WeakEventManager lEventManager = (WeakEventManager) GetChannels()[lChannelName];
+				if (lEventManager != null)
+				{
+					// Subscribers receive publisher, channel name and event args, matching
+					// ISubscriber.ChannelNotification's parameter order.
+					lEventManager.Invoke(lEventArgs.Name, new object[] {lPublisher, lChannelName, lEventArgs});
+				}
 			}
 		}
 
@@ -219,7 +219,10 @@ namespace OblaVo.Observer
 		{
 			// Drops every channel at once; the managers remain referenced by WeakEventGC until
 			// collected.
-			GetChannels().Clear();
+			lock (EventLock.Lock)
+			{
+				GetChannels().Clear();
+			}
 		}
 
 		/// <summary>Private class used for internal purpose in order

@@ -27,8 +27,8 @@ namespace OblaVo.Observer
 		///
 		public WeakEventManager()
 		{
-			// Only this constructor builds the self reference and registers it with WeakEventGC;
-			// the other leaves it null, so its removal calls into WeakEventGC pass null.
+			// Builds the self reference and registers it with WeakEventGC; the other constructor
+			// runs this one first.
 			mWeakReference = new WeakReference(this);
 			// Under the lock, as the collector reads the list under it.
 			lock (EventLock.Lock)
@@ -40,7 +40,7 @@ namespace OblaVo.Observer
 		/// <summary>Constructor for WeakEventManager setting defining
 		/// whether the event channel is enable by default.</summary>
 		///
-		public WeakEventManager(bool enabled)
+		public WeakEventManager(bool enabled) : this()
 		{
 			mEnabled = enabled;
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -40,6 +41,18 @@ namespace OblaVo.Observer.Tests
         }
 
         class InheritedSubscriber : ExplicitSubscriber { }
+
+        /// <summary>Runs each Send on a thread of its own and waits for it, as a UI thread's context does.</summary>
+        class OtherThreadContext : SynchronizationContext
+        {
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                var thread = new Thread(() => d(state));
+                thread.Start();
+                if (!thread.Join(5000))
+                    throw new TimeoutException("Send did not return");
+            }
+        }
 
         /// <summary>Reads the channel table that EventChannels keeps.</summary>
         class Channels : EventChannels
@@ -130,6 +143,27 @@ namespace OblaVo.Observer.Tests
             Assert.Empty(sub.Received);
             Assert.False(Channels.Has("Departments"));
             Assert.False(EventChannels.ContainsSubscriber("Locations", sub, "Moved"));
+        }
+
+        [Fact]
+        public void PublishThroughAContextOnAnotherThreadReachesTheSubscriber()
+        {
+            var sub = new Subscriber();
+            EventChannels.Subscribe("Contexts", sub);
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new OtherThreadContext());
+            try
+            {
+                EventChannels.mAsyncOp = AsyncOperationManager.CreateOperation(null);
+                EventChannels.Publish("Contexts", new Publisher(), "Saved");
+            }
+            finally
+            {
+                EventChannels.mAsyncOp = null;
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
+            Assert.Equal(new[] { "Contexts/Saved" }, sub.Received.ToArray());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using OblaVo.Observer;
 using Xunit;
 
@@ -76,6 +80,32 @@ namespace OblaVo.Observer.Tests
             observable.Unregister(observer);
             Assert.False(observable.ContainsObserver(observer, "IsDirty"));
             Assert.Equal(0, observable.EventManager.Count);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void AddOneThatNothingKeeps(WeakEventManager manager)
+        {
+            manager.Add(new ObserverNotificationHandler(new Observer().Notification), "Name");
+        }
+
+        [Fact]
+        public void TheCollectorDropsTheEmptiedListOfAManagerMadeWithTheEnabledFlag()
+        {
+            var manager = new WeakEventManager(true);
+            var thread = new Thread(() => AddOneThatNothingKeeps(manager));
+            thread.Start();
+            thread.Join();
+            Assert.Equal(1, manager.Count);
+
+            var watch = Stopwatch.StartNew();
+            while (manager.Count > 0 && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Thread.Sleep(200);
+            }
+
+            Assert.Equal(0, manager.Count);
         }
     }
 }
