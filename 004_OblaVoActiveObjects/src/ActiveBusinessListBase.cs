@@ -74,9 +74,9 @@ namespace OblaVo.ActiveObjects
 
             base.OnListChanged(e);
 
-            // Every list change, including a reset, is reported as dirty with the value true.
+            // Every list change, including a reset, is reported with the list's IsDirty.
             if (EventManager.Enabled)
-                Notify(ActiveConstants.CIsDirty, true);
+                Notify(ActiveConstants.CIsDirty, IsDirty);
         }
 
         /// <summary>

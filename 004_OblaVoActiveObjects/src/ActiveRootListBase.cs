@@ -46,10 +46,10 @@ namespace OblaVo.ActiveObjects
             // Children are wired before the base raises ListChanged.
             base.OnListChanged(e);
 
-            // Every list change is reported to observers as IsDirty with value true.
+            // Every list change is reported to observers with the list's IsDirty.
             if (EventManager.Enabled == true)
             {
-                Notify("IsDirty", true);
+                Notify("IsDirty", IsDirty);
             }
         }
 

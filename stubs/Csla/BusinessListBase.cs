@@ -14,6 +14,21 @@ namespace Csla
         where T : BusinessListBase<T, C>
         where C : Core.BusinessBase
     {
+        /// <summary>
+        /// True while any child is dirty; the stand-in keeps no list of deleted children.
+        /// </summary>
+        public bool IsDirty
+        {
+            get
+            {
+                foreach (C child in this)
+                    if (child.IsDirty)
+                        return true;
+
+                return false;
+            }
+        }
+
         [OnDeserialized()]
         private void OnDeserializedHandler(StreamingContext context)
         {

@@ -88,6 +88,23 @@ namespace OblaVo.ActiveObjects.Tests
         }
 
         [Fact]
+        public void EditableListsSendTheirRealIsDirty()
+        {
+            var list = new ItemList { new Item() };
+            var root = new RootItems { new Item() };
+            var rec = new Recorder();
+            list.Register(rec);
+            root.Register(rec);
+
+            list.ResetBindings();
+            Assert.Equal(false, rec.Last("IsDirty"));
+            list[0].Name = "d";
+            Assert.Equal(true, rec.Last("IsDirty"));
+            root.ResetBindings();
+            Assert.Equal(false, rec.Last("IsDirty"));
+        }
+
+        [Fact]
         public void ListClassAttributesOfEveryKindAndLevelRegisterTheItems()
         {
             var list = new FetchedItemList();
