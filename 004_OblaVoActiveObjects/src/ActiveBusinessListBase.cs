@@ -80,15 +80,19 @@ namespace OblaVo.ActiveObjects
         }
 
         /// <summary>
-        /// Replacing an item registers the list to the new item for all events; the old item is not
-        /// unregistered.
+        /// Replacing an item unregisters the list from the old item and registers it to the new item
+        /// for all events, unless mDisableAutoSubscribe is set.
         /// </summary>
         protected override void SetItem(int index, C item)
         {
+            if (!mDisableAutoSubscribe)
+                this[index].Unregister(this);
+
             base.SetItem(index, item);
 
             // Runs after base.SetItem, so the item is already in the list when it is registered.
-            item.Register(this);
+            if (!mDisableAutoSubscribe)
+                item.Register(this);
         }
 
 #endregion

@@ -67,8 +67,9 @@ namespace OblaVo.ActiveObjects
         /// <param name="item">Item that changed.</param>
         protected override void SetItem(int index, C item)
         {
-            // The replacement is registered after the base stores it, so the list observes it from
-            // the moment it is in place.
+            // The replaced item is unregistered; the replacement is registered after the base stores
+            // it, so the list observes it from the moment it is in place.
+            ((Observer.IObservable)this[index]).Unregister(this);
             base.SetItem(index, item);
 
             //I have to registert item with parent

@@ -60,7 +60,9 @@ namespace OblaVo.ActiveObjects
         /// <param name="item">Item that changed.</param>
         protected override void SetItem(int index, C item)
         {
-            // The replacement is registered with this list after the base stores it.
+            // The replaced item is unregistered; the replacement is registered with this list after
+            // the base stores it.
+            ((Observer.IObservable)this[index]).Unregister(this);
             base.SetItem(index, item);
 
             //I have to registert item with parent

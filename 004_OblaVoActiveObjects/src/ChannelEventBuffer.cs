@@ -235,7 +235,7 @@ namespace OblaVo.ActiveObjects
                         // when the unsubscribe came last.
                         foreach (string channel in mSubscribeBuffer.Keys)
                         {
-                            OblaVo.Observer.EventChannels.Subscribe(channel, publisherSubscriber, mSubscribeBuffer[channel]);
+                            SafeSubscribe(publisherSubscriber, channel, mSubscribeBuffer[channel]);
                         }
 
                     }
@@ -244,7 +244,7 @@ namespace OblaVo.ActiveObjects
                     {
                         foreach (string channel in mUnsubscribeBuffer.Keys)
                         {
-                            OblaVo.Observer.EventChannels.Unsubscribe(channel, publisherSubscriber, mUnsubscribeBuffer[channel]);
+                            SafeUnsubscribe(publisherSubscriber, channel, mUnsubscribeBuffer[channel]);
                         }
 
                     }
