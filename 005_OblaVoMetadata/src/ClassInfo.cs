@@ -55,9 +55,8 @@ namespace OblaVo.Metadata
                 mClassInfosList.Add(info);
                 if (mMetadataStore != null)
                 {
-                    // The child only gets the store reference, not its own members or children;
-                    // SetMetadataStore covers the whole tree.
-                    info.mMetadataStore = mMetadataStore;
+                    // The child's own members and nested types join the store with it.
+                    info.SetMetadataStore(mMetadataStore);
                     mMetadataStore.NotifyClassInfoChanged(ChangeType.Added, this, info);
                 }
             }

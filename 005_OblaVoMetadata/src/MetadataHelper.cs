@@ -97,10 +97,10 @@ public class MetadataHelper
                             subType = CheckFirstLevelClassInfos(store, referenceType);
                         }
                         currentInfo = subType;
-                        // If neither lookup finds the referenced type, subType is null and the
-                        // next line throws.
+                        // If neither lookup finds the referenced type, the key restarts from its
+                        // name and the next segment ends it.
                         customisationKey.Length = 0;
-                        customisationKey.Append(subType.TypeName);  // we need to reset the customisation key, since we are now one level deeper
+                        customisationKey.Append(referenceType);  // we need to reset the customisation key, since we are now one level deeper
                     }
                 }
                 else
@@ -160,7 +160,7 @@ public class MetadataHelper
             && context != nodes[0])
         {
             classInfo = store.GetClassInfo(context);
-            classInfo = FindClassInfo(classInfo, nodes[0]);
+            classInfo = classInfo == null ? null : FindClassInfo(classInfo, nodes[0]);
         }
         else
         {
@@ -319,7 +319,7 @@ public class MetadataHelper
     /// </summary>
     private static MemberInfo GetMemberForProperty(MetadataStore store, ClassInfo current, string[] nodes)
     {
-        for (int count = 1; count < nodes.Length - 1; count++)
+        for (int count = 1; current != null && count < nodes.Length - 1; count++)
         {
 			string typeKey = nodes[count];
 
@@ -334,8 +334,9 @@ public class MetadataHelper
             {
                 MemberInfo member = current.GetMember(typeKey);
                 // A middle segment that is not a reference ends the walk: an Xml member is
-                // returned in place of the final member, anything else gives null. An unknown
-                // member name throws here.
+                // returned in place of the final member, anything else gives null, as does an
+                // unknown member name.
+                if (member == null) return null;
                 if (member.ReferenceType.Trim().Length == 0)
                 {
                     if (member.DataType == DataType.Xml)
@@ -355,7 +356,7 @@ public class MetadataHelper
             }
             current = info;
         }
-        return current.GetMember(nodes[nodes.Length - 1]);
+        return current == null ? null : current.GetMember(nodes[nodes.Length - 1]);
     }
 
     #endregion

@@ -79,7 +79,7 @@ namespace OblaVo.Metadata
             if (!mClassInfosList.Contains(info))
             {
                 mClassInfosList.Add(info);
-                info.mMetadataStore = this;
+                info.SetMetadataStore(this);
                 NotifyClassInfoChanged(ChangeType.Added, null, info);
             }
         }

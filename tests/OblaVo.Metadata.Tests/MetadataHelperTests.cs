@@ -38,12 +38,26 @@ namespace OblaVo.Metadata.Tests
         }
 
         [Fact]
+        public void GetMemberForPropertyGivesNullForAnUnknownTypeOrMember()
+        {
+            mStore.GetClassInfo("Issue").AddMember(new MemberInfo { Name = "SiteID", ReferenceType = "Site" });
+
+            Assert.Null(MetadataHelper.GetMemberForProperty(mStore, "Issue.Owner.Name"));
+            Assert.Null(MetadataHelper.GetMemberForProperty(mStore, "Risk.Title"));
+            Assert.Null(MetadataHelper.GetMemberForProperty(mStore, "Issue", "Risk.Title"));
+            Assert.Null(MetadataHelper.GetMemberForProperty(mStore, "Risk", "Issue.Title"));
+            Assert.Null(MetadataHelper.GetMemberForProperty(mStore, "Issue.SiteID.Owner.Name"));
+        }
+
+        [Fact]
         public void GetBaseObjectCustomisationPathRestartsAtEachType()
         {
             Assert.Equal("Department.Name", MetadataHelper.GetBaseObjectCustomisationPath(mStore, "Issue", "Issue.DepartmentID.Name"));
             Assert.Equal("Action.Summary", MetadataHelper.GetBaseObjectCustomisationPath(mStore, "Issue", "Issue.Action.Summary"));
             Assert.Equal("Issue.Title", MetadataHelper.GetBaseObjectCustomisationPath(mStore, "Issue", "Issue.Title"));
             Assert.Equal("Groups.Name", MetadataHelper.GetBaseObjectCustomisationPath(mStore, "Issue", "Groups.Name"));
+            mStore.GetClassInfo("Issue").AddMember(new MemberInfo { Name = "SiteID", ReferenceType = "Site" });
+            Assert.Equal("Site.Name", MetadataHelper.GetBaseObjectCustomisationPath(mStore, "Issue", "Issue.SiteID.Name"));
         }
 
         [Fact]

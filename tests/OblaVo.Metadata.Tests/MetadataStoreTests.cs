@@ -139,6 +139,26 @@ namespace OblaVo.Metadata.Tests
         }
 
         [Fact]
+        public void ATypeJoiningTheStoreBringsItsMembersAndNestedTypes()
+        {
+            var store = NewStore();
+            int events = 0;
+            store.MetadataClassInfoChanged += (s, e) => events++;
+            store.MetadataMemberInfoChanged += (s, e) => events++;
+            var note = new ClassInfo("Note", "IssueNote", "NoteID");
+            var text = Member("Text", "IssueNote", "Text");
+            note.AddMember(text);
+            var reply = new ClassInfo("Reply", "NoteReply", "ReplyID");
+            note.AddClassInfo(reply);
+            store.GetClassInfo("Issue").AddClassInfo(note);
+            store.GetClassInfo("Department").GetMember("Name").Name = "Title";
+
+            text.Name = "Body";
+            reply.TypeName = "Answer";
+            Assert.Equal(4, events);
+        }
+
+        [Fact]
         public void ALoadedStoreRaisesEventsOnlyAfterAddReferences()
         {
             var writer = new StringWriter();
