@@ -73,6 +73,7 @@ namespace Observer
             }
 
             // clean the all channel subscribers lists as well
+            lock (mAllChannelSubscribers)
             for (int index = mAllChannelSubscribers.Count - 1; index > -1; --index)
             {
                 if (mAllChannelSubscribers[index].IsAlive == false ||
@@ -88,18 +89,18 @@ namespace Observer
             ArrayList channelList;
 
             // new channel?  create list of subscribers
-            if (mChannels.ContainsKey(channel) == false)
+            lock (mChannels.SyncRoot)
             {
-                channelList = new ArrayList();
-                mChannels.Add(channel, channelList);
+                if (mChannels.ContainsKey(channel) == false)
+                {
+                    channelList = new ArrayList();
+                    mChannels.Add(channel, channelList);
+                }
+
+                // get subscriber list
+                channelList = mChannels[channel] as ArrayList;
             }
 
-            // get subscriber list
-            channelList = mChannels[channel] as ArrayList;
-
-            // The lock covers only this channel's list; the check-then-add in the hashtable above
-            // runs unlocked, so two threads adding a new channel at once can make Add throw on a
-            // duplicate key.
             lock (channelList.SyncRoot)
             {
                 // no subscription of the same instance exists
@@ -113,12 +114,14 @@ namespace Observer
         {
             // There is no duplicate check here, unlike Register, so registering twice gives two
             // notifications per event.
-            mAllChannelSubscribers.Add(new WeakReference(subscriber));
+            lock (mAllChannelSubscribers)
+                mAllChannelSubscribers.Add(new WeakReference(subscriber));
         }
 
         public static void UnregisterFromAllChannels(ISubscriber subscriber)
         {
             // remove the subscriber's entry, searching from back to front
+            lock (mAllChannelSubscribers)
             for (int index = mAllChannelSubscribers.Count - 1; index > -1; --index)
             {
                 // Only the last matching entry is removed, so a subscriber registered twice stays
@@ -147,7 +150,8 @@ namespace Observer
 
                     // no more subscribers to this channel?
                     if (channelList.Count == 0)
-                        mChannels.Remove(channel);
+                        lock (mChannels.SyncRoot)
+                            mChannels.Remove(channel);
                 } // end lock
             }
         }
@@ -170,7 +174,8 @@ namespace Observer
 
                     // no more subscribers to this channel?
                     if (channelList.Count == 0)
-                        mChannels.Remove(channels[index]);
+                        lock (mChannels.SyncRoot)
+                            mChannels.Remove(channels[index]);
                 } // end lock
             }
         }
@@ -203,15 +208,16 @@ namespace Observer
                 lock (channelList.SyncRoot)
                 {                // remove dead entries
                     // Dead entries are pruned before notifying, and the same pass also prunes the
-                    // all-channel list outside any lock.
+                    // all-channel list under that list's lock.
                     CleanSubscribersList(channelList);
 
                     // notify subscribers, over a copy so that one may unregister in its callback
                     foreach (WeakReference subEntry in new ArrayList(channelList))
                     {
                         // is the receiver still alive?
-                        if (subEntry.Target != null)
-                            ((ISubscriber)subEntry.Target).ChannelNotification(evt);
+                        object target = subEntry.Target;
+                        if (target != null)
+                            ((ISubscriber)target).ChannelNotification(evt);
                     }
                 } // end lock
             }
@@ -220,11 +226,15 @@ namespace Observer
             // this notification scheme is slow, especially when subscribers outnumber publishers
             // a better way, but less easy to use approach is to notify subscribers immediately
             // when they register
-            foreach (WeakReference subEntry in mAllChannelSubscribers.ToArray())
+            WeakReference[] allChannelSubscribers;
+            lock (mAllChannelSubscribers)
+                allChannelSubscribers = mAllChannelSubscribers.ToArray();
+            foreach (WeakReference subEntry in allChannelSubscribers)
             {
                 // is the receiver still alive?
-                if (subEntry.Target != null)
-                    ((ISubscriber)subEntry.Target).ChannelNotification(evt);
+                object target = subEntry.Target;
+                if (target != null)
+                    ((ISubscriber)target).ChannelNotification(evt);
             }
         }
 

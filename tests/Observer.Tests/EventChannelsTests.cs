@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Observer;
 using Xunit;
 
@@ -64,6 +65,32 @@ namespace Observer.Tests
             EventChannels.NotifySubscribers("007.C", new ChannelEvent(new Publisher(), "007.C", "x", 1));
             EventChannels.NotifySubscribers("007.D", new ChannelEvent(new Publisher(), "007.D", "x", 1));
             Assert.Empty(sub.Events);
+        }
+
+        [Fact]
+        public void ThreadsRegisteringOnANewChannelAtOnceAllSucceed()
+        {
+            Exception error = null;
+            for (int round = 0; round < 2000 && error == null; round++)
+            {
+                var go = new ManualResetEventSlim();
+                var threads = new Thread[8];
+                for (int i = 0; i < threads.Length; i++)
+                {
+                    string channel = "007.E" + round;
+                    threads[i] = new Thread(() =>
+                    {
+                        go.Wait();
+                        try { EventChannels.Register(channel, new Subscriber()); }
+                        catch (Exception e) { error = e; }
+                    });
+                    threads[i].Start();
+                }
+                go.Set();
+                foreach (Thread thread in threads)
+                    thread.Join();
+            }
+            Assert.Null(error);
         }
     }
 }
