@@ -22,12 +22,12 @@ namespace Example
 		{
 			// 001: a login to the application server stand-in, in-process, and the user's non-instance permissions.
 			AuthenticationInfo login = ApplicationServerClientProxy.DefaultInstance().Login(null, "ann", "ann-pw", "Main", new ServiceCallerArgs());
-			Console.WriteLine("001 permissions of ann: " + string.Join(", ", SecurityClient.GetInstance().GetNonInstanceSpecificPermissions(login.SessionID)));
+			Console.WriteLine("ServiceClient: permissions of ann: " + string.Join(", ", SecurityClient.GetInstance().GetNonInstanceSpecificPermissions(login.SessionID)));
 
 			// 006: a condition's display text and criteria text.
 			Condition condition = new SimpleCondition("Issue.Title", "co", "pump") & !new SimpleCondition("Issue.Count", "gt", 2);
 			condition.LookupValues = new IssueFields();
-			Console.WriteLine("006 condition: " + condition + "  =>  " + condition.ToCriteriaString("Issue"));
+			Console.WriteLine("Filters.Conditions: " + condition + "  =>  " + condition.ToCriteriaString("Issue"));
 
 			// 003: a SELECT built with QueryBuilder over two joined tables.
 			QueryBuilder queryBuilder = new QueryBuilder();
@@ -36,7 +36,7 @@ namespace Example
 			SelectQuery query = new SelectQuery(queryBuilder);
 			query.Select(query["Order.Total"], query["Order.CustomerID.Name"]);
 			query.Where = query["Order.Total"] >= 100.0;
-			Console.WriteLine("003 SQL: " + query.ToSQL(" ", ' ', 0));
+			Console.WriteLine("Alsavia.SQL: " + query.ToSQL(" ", ' ', 0));
 
 			// 002: a channel event reaching a subscriber.
 			Subscriber subscriber = new Subscriber();
@@ -53,7 +53,7 @@ namespace Example
 			ClassInfo info = new ClassInfo("Issue", "Issue", "IssueID");
 			info.AddMember(new OblaVo.Metadata.MemberInfo { Name = "Title", DbTable = "Issue", DbColumn = "Title", DataType = DataType.String });
 			store.AddClassInfo(info);
-			Console.WriteLine("005 Issue.Title is stored in column " + store.GetClassInfo("Issue").GetMember("Title").DbColumn);
+			Console.WriteLine("Metadata: Issue.Title is stored in column " + store.GetClassInfo("Issue").GetMember("Title").DbColumn);
 
 			// 007: a channel event of the older library.
 			global::Observer.EventChannels.Register("Risks", subscriber);
@@ -65,17 +65,17 @@ namespace Example
 	{
 		public void ChannelNotification(IPublisher sender, string channelName, ObserverEventArgs e)
 		{
-			Console.WriteLine("002 channel " + channelName + " event " + e.Name + " = " + e.Value);
+			Console.WriteLine("OblaVo.Observer: channel " + channelName + " event " + e.Name + " = " + e.Value);
 		}
 
 		public void Notification(IObservable sender, ObserverEventArgs e)
 		{
-			Console.WriteLine("004 observer got " + e.Name + " = " + e.Value);
+			Console.WriteLine("ActiveObjects: observer got " + e.Name + " = " + e.Value);
 		}
 
 		public void ChannelNotification(global::Observer.ChannelEvent evt)
 		{
-			Console.WriteLine("007 channel " + evt.Channel + " event " + evt.Name + " = " + evt.Value);
+			Console.WriteLine("Observer: channel " + evt.Channel + " event " + evt.Name + " = " + evt.Value);
 		}
 	}
 
