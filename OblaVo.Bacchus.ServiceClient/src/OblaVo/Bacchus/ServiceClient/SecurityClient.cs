@@ -170,8 +170,7 @@ namespace OblaVo.Bacchus.ServiceClient
                     // session and user get the already-filtered array without another server round
                     // trip.
                     perms = LicenceRestrictions.FilterSecurableCommands(perms, sessionType);
-                    nisCache.Add(sessionID + userID, perms)
-;
+                    nisCache.Add(sessionID + userID, perms);
                 }
                 return nisCache[sessionID + userID];
             }
@@ -546,10 +545,7 @@ namespace OblaVo.Bacchus.ServiceClient
                 result = (bool)method.Invoke(objectToQuery, param);
             }
 
-            if (result)
-                return true;
-            else
-                return false;
+            return result;
         }
 
         #endregion
@@ -881,9 +877,9 @@ namespace OblaVo.Bacchus.ServiceClient
                                 // Any operator other than Equal is treated as not-equal, for both
                                 // the int and the bool case.
                                 if (condition.Operator == CompareMethod.Equal)
-                                    boolRes = ((GetPropertyBool(objToCheck, condition.PropertyName, false) == bool.Parse(condition.MatchValue))) ? true : false;
+                                    boolRes = GetPropertyBool(objToCheck, condition.PropertyName, false) == bool.Parse(condition.MatchValue);
                                 else
-                                    boolRes = ((GetPropertyBool(objToCheck, condition.PropertyName, false) != bool.Parse(condition.MatchValue)))? true : false;
+                                    boolRes = GetPropertyBool(objToCheck, condition.PropertyName, false) != bool.Parse(condition.MatchValue);
 
                                 if (boolRes)
                                     result = true;
