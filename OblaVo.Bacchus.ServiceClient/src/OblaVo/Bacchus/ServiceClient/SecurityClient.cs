@@ -1071,10 +1071,10 @@ namespace OblaVo.Bacchus.ServiceClient
                 if (stateDef == null)
                     continue;
 
-                var testDynStateDef = new DynamicStateDefinition(stateDef);
-                List<ViewCondition> testViewConditions = BuildViewCondition(testDynStateDef);
+                var stateDefinition = new DynamicStateDefinition(stateDef);
+                List<ViewCondition> conditions = BuildViewCondition(stateDefinition);
 
-                viewConditions.Add(testViewConditions);
+                viewConditions.Add(conditions);
             }
 
             return viewConditions;
