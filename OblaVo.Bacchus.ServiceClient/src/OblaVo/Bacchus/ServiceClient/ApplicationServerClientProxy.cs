@@ -58,8 +58,6 @@ namespace OblaVo.Bacchus.ServiceClient
 
 		private ApplicationServerClientProxy()
 		{
-			string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-
 			// Remote mode is the default. An absent UseService setting, or one bool.Parse rejects,
 			// leaves this true.
 			bool useService = true;
