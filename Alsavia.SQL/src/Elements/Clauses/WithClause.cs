@@ -41,10 +41,10 @@ namespace Alsavia.SQL.Elements.Clauses
     {
       get
       {
-        List<Element> nonVirtuals = new List<Element>();
-        foreach (Recursion item in List.OfType<Recursion>().Select(item => item))
-          nonVirtuals.Add(item);
-        return nonVirtuals;
+        List<Element> recursions = new List<Element>();
+        foreach (Recursion item in List.OfType<Recursion>())
+          recursions.Add(item);
+        return recursions;
       }
     }
 
@@ -52,10 +52,10 @@ namespace Alsavia.SQL.Elements.Clauses
     {
       get
       {
-        List<Element> nonVirtuals = new List<Element>();
-        foreach (XmlNamespace item in List.OfType<XmlNamespace>().Select(item => item))
-          nonVirtuals.Add(item);
-        return nonVirtuals;
+        List<Element> xmlNamespaces = new List<Element>();
+        foreach (XmlNamespace item in List.OfType<XmlNamespace>())
+          xmlNamespaces.Add(item);
+        return xmlNamespaces;
       }
     }
 
