@@ -74,36 +74,34 @@ namespace Alsavia.SQL.Elements
       Table = new Metadata.Table(cteAlias, "ID");
 
       // locals
-      ColumnTerm columnTerm0 = ColumnTerm;
       // Shares the caller's tables so paths like the parent table alias resolve here too.
       QueryBuilder queryBuilder = new QueryBuilder(){Tables = QueryBuilder.Tables};
-      Metadata.Column column1 = columnTerm0.Column;
-      Metadata.Table tableReference1 = column1.ReferenceTable;
-      string cteTableAlias = queryBuilder.Tables.GetKey(tableReference1);
+      Metadata.Table referenceTable = ColumnTerm.Column.ReferenceTable;
+      string referenceTableKey = queryBuilder.Tables.GetKey(referenceTable);
       int count = Terms.Count;
-      Term[] terms2 = new Term[count];
+      Term[] unionTerms = new Term[count];
 
       // Select cteAlias.ID from, getting started
       // Path to cteAlias has just one column so it is just the table alias.
       SelectQuery selectQuery = new SelectQuery(queryBuilder);
       ColumnTerm cteTableIDColumnTerm = new ColumnTerm(new Source(queryBuilder.Sources, Table, cteAlias), "ID");
-      ColumnTerm firstTableParentIDColumnTerm = selectQuery[queryBuilder.MakePath(cteTableAlias, "ParentID")];
+      ColumnTerm firstTableParentIDColumnTerm = selectQuery[queryBuilder.MakePath(referenceTableKey, "ParentID")];
       selectQuery.FromClause.List.Add(new Join(cteTableIDColumnTerm, firstTableParentIDColumnTerm));
 
       // Now the whole thing:
       // Get what we SELECT'ed by ParentID = cteAlias.ID
-      selectQuery.SelectPath(queryBuilder.MakePath(cteTableAlias, tableReference1.PrimaryKey[0]));
+      selectQuery.SelectPath(queryBuilder.MakePath(referenceTableKey, referenceTable.PrimaryKey[0]));
       // The recursive SELECT goes last in the UNION ALL, after the anchor SELECTs built below from
       // terms 1 onward.
-      terms2[count - 1] = selectQuery;
+      unionTerms[count - 1] = selectQuery;
       // Add a SELECT for each further term
       for (int i = 1; i < count; i++)
       {
         selectQuery = new SelectQuery(queryBuilder);
         selectQuery.Select(Terms[i]);
-        terms2[i - 1] = selectQuery;
+        unionTerms[i - 1] = selectQuery;
       }
-      Term = new Expression(Operator.UnionAll, terms2){Comment = string.Format("{0} CTE", cteTableAlias)};
+      Term = new Expression(Operator.UnionAll, unionTerms){Comment = string.Format("{0} CTE", referenceTableKey)};
     }
   }
 }
