@@ -349,19 +349,19 @@ namespace Alsavia.SQL.Metadata
                 indexes.AddPrimaryKey("index_id", "object_id");
                 var indexColumns = queryBuilder.AddTable("sys.index_columns", new[] { "index_id", "object_id", "column_id" });
                 indexColumns.AddForeignKey("sys.indexes", "index_id", "object_id");
-                var queryBuilder1 = new SelectQuery(queryBuilder);
-                var primaryKeyName = queryBuilder1["sys.indexes/name"];
-                var tableName = Function.ObjectName(queryBuilder1["sys.indexes/sys.index_columns/object_id"]);
-                var columnName = Function.ColName(queryBuilder1["sys.indexes/sys.index_columns/object_id"],
-                                                  queryBuilder1["sys.indexes/sys.index_columns/column_id"]);
-                queryBuilder1.SelectAs(primaryKeyName, "Primary Key");
-                queryBuilder1.SelectAs(tableName, "Table Name");
-                queryBuilder1.SelectAs(columnName, "Column Name");
+                var query = new SelectQuery(queryBuilder);
+                var primaryKeyName = query["sys.indexes/name"];
+                var tableName = Function.ObjectName(query["sys.indexes/sys.index_columns/object_id"]);
+                var columnName = Function.ColName(query["sys.indexes/sys.index_columns/object_id"],
+                                                  query["sys.indexes/sys.index_columns/column_id"]);
+                query.SelectAs(primaryKeyName, "Primary Key");
+                query.SelectAs(tableName, "Table Name");
+                query.SelectAs(columnName, "Column Name");
                 // Keeps only primary-key indexes, so unique indexes and other indexes are left
                 // out.
-                queryBuilder1.Where = new Expression(queryBuilder1["sys.indexes/is_primary_key"], Operator.Equal, 1);
-                queryBuilder1.OrderBy(tableName, columnName);
-                return queryBuilder1;
+                query.Where = new Expression(query["sys.indexes/is_primary_key"], Operator.Equal, 1);
+                query.OrderBy(tableName, columnName);
+                return query;
             }
         }
 
@@ -471,13 +471,13 @@ namespace Alsavia.SQL.Metadata
                         if (sqlType == "xml")
                         {
                             string xmlSchemaNamespace;
-                            var xmlSchemaColllectionName = GetXmlSchemaCollectionName(Convert.ToInt32(row[7]), out xmlSchemaNamespace);
-                            if (xmlSchemaColllectionName != string.Empty)
+                            var xmlSchemaCollectionName = GetXmlSchemaCollectionName(Convert.ToInt32(row[7]), out xmlSchemaNamespace);
+                            if (xmlSchemaCollectionName != string.Empty)
                             {
                                 column.XmlNamespace = xmlSchemaNamespace;
                                 if ((metadataOptions & MetadataOptions.OmitOccurrenceModule) == 0 && (metadataOptions & MetadataOptions.IncludeDynamicColumns) != 0)
                                 {
-                                    InitXmlColumns(column, xmlSchemaColllectionName, metadataOptions);
+                                    InitXmlColumns(column, xmlSchemaCollectionName, metadataOptions);
                                 }
                             }
                         }
@@ -590,10 +590,10 @@ namespace Alsavia.SQL.Metadata
         private string GetXmlSchemaCollectionName(int xmlCollectionId, out string xmlSchemaNamespace)
         {
             var queryBuilder = NewQueryBuilder;
-            var s1 = queryBuilder.AddTable("sys.xml_schema_collections", new[] { "xml_collection_id", "schema_id", "principal_id", "name" });
-            s1.AddPrimaryKey("xml_collection_id");
-            var s = queryBuilder.AddTable("sys.xml_schema_namespaces", new[] { "xml_collection_id", "name" });
-            s.AddForeignKey("sys.xml_schema_collections", "xml_collection_id");
+            var collections = queryBuilder.AddTable("sys.xml_schema_collections", new[] { "xml_collection_id", "schema_id", "principal_id", "name" });
+            collections.AddPrimaryKey("xml_collection_id");
+            var namespaces = queryBuilder.AddTable("sys.xml_schema_namespaces", new[] { "xml_collection_id", "name" });
+            namespaces.AddForeignKey("sys.xml_schema_collections", "xml_collection_id");
             var query = new SelectQuery(queryBuilder);
             query.SelectPath("sys.xml_schema_collections/name");
             query.SelectPath("sys.xml_schema_collections/sys.xml_schema_namespaces/name");
