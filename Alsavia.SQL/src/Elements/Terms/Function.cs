@@ -231,10 +231,10 @@ namespace Alsavia.SQL.Elements.Terms
 		}
 		private static DataKind GetDataKind(ICustomAttributeProvider methodInfo)
 		{
-			var categories = methodInfo.GetCustomAttributes(typeof(ResultAttribute), false);
-			if (categories.Length > 0)
+			var results = methodInfo.GetCustomAttributes(typeof(ResultAttribute), false);
+			if (results.Length > 0)
 			{
-				return ((ResultAttribute)categories[0]).DataKind;
+				return ((ResultAttribute)results[0]).DataKind;
 			}
 			return DataKind.Unknown;
 		}
