@@ -45,8 +45,7 @@ namespace Alsavia.SQL.Elements
         /// </summary>
         public static bool HasNegation(this Operator op)
         {
-            var @base = op.Base();
-            if (@base == Operator.In)
+            if (op.Base() == Operator.In)
             {
                 return true;
             }
@@ -111,8 +110,7 @@ namespace Alsavia.SQL.Elements
         /// <param name="op">Specifies the source.</param>
         public static bool IsCommutative(this Operator op)
         {
-            var ordinalOp = op.Base();
-            switch (ordinalOp)
+            switch (op.Base())
             {
                 case Operator.Equal:
                     return true;
