@@ -144,12 +144,12 @@ namespace Alsavia.SQL.Commands
             }
         }
 
-        private CommandStackEventHandler eg; // keeps our multicast stuff off the interface
+        private CommandStackEventHandler update; // keeps our multicast stuff off the interface
         /// <summary>An object's interface for being informedof changein a CommandStack instance.</summary>
         public virtual void OnUpdate(Operation operation)
         {
-            if (eg != null)
-                eg(this, new CommandStackEventArgs(operation));
+            if (update != null)
+                update(this, new CommandStackEventArgs(operation));
         }
 
         /// <summary>Occurs when this CommandStack changes.</summary>
@@ -157,7 +157,7 @@ namespace Alsavia.SQL.Commands
         {
             add
             {
-                CommandStackEventHandler subscribers = eg;
+                CommandStackEventHandler subscribers = update;
                 CommandStackEventHandler subscribersFinal;
                 do
                 {
@@ -165,19 +165,19 @@ namespace Alsavia.SQL.Commands
                     // Lock-free subscription: retries the combine until no other thread has
                     // replaced the delegate in between.
                     CommandStackEventHandler subscribersUpdated = (CommandStackEventHandler)Delegate.Combine(subscribersFinal, value);
-                    subscribers = System.Threading.Interlocked.CompareExchange(ref eg, subscribersUpdated, subscribersFinal);
+                    subscribers = System.Threading.Interlocked.CompareExchange(ref update, subscribersUpdated, subscribersFinal);
                 }
                 while (subscribers != subscribersFinal);
             }
             remove
             {
-                CommandStackEventHandler subscribers = eg;
+                CommandStackEventHandler subscribers = update;
                 CommandStackEventHandler subscribersFinal;
                 do
                 {
                     subscribersFinal = subscribers;
                     CommandStackEventHandler subscribersUpdated = (CommandStackEventHandler)Delegate.Remove(subscribersFinal, value);
-                    subscribers = System.Threading.Interlocked.CompareExchange(ref eg, subscribersUpdated, subscribersFinal);
+                    subscribers = System.Threading.Interlocked.CompareExchange(ref update, subscribersUpdated, subscribersFinal);
                 }
                 while (subscribers != subscribersFinal);
             }
