@@ -79,8 +79,8 @@ namespace Alsavia.SQL.Commands
 
         private void Apply(bool undo)
         {
-            // Undo first decrements Index, so undoing an End raises the level again and undoing a
-            // Begin lowers it; replaying the group loops until the level is back at zero.
+            // Undo first decrements Index, so undoing an End lowers the level and undoing its Begin
+            // raises it again; replaying the group loops until the level is back at zero.
             AdjustNestLevel();
             Active = false;
             Log(undo ? "Undo" : "Redo");
