@@ -140,8 +140,8 @@ namespace Alsavia.SQL.Metadata
         //  Required by the IXmlSerializable interface:
         public void WriteXml(XmlWriter writer)
         {
-			Contract.Requires(writer != null)
-;
+			Contract.Requires(writer != null);
+
             XmlSerializer keySerializer = GetKeySerializer();
             XmlSerializer tableSerializer = GetTableSerializer();
 
