@@ -149,16 +149,16 @@ namespace Alsavia.SQL.Metadata
 
             // Keys are written in sorted order because this is a SortedDictionary; ReadXml
             // restores them through AddTable.
-            foreach (string tableName in this.Keys)
+            foreach (string tableKey in this.Keys)
             {
                 writer.WriteStartElement(@"item");
 
                 writer.WriteStartElement(@"key");
-                keySerializer.Serialize(writer, tableName);
+                keySerializer.Serialize(writer, tableKey);
                 writer.WriteEndElement();
 
                 writer.WriteStartElement(@"value");
-                tableSerializer.Serialize(writer, this[tableName]);
+                tableSerializer.Serialize(writer, this[tableKey]);
                 writer.WriteEndElement();
 
                 writer.WriteEndElement();
