@@ -207,7 +207,7 @@ namespace Alsavia.SQL.Metadata
         }
         public ForeignKey FindKey(params string[] columnNames)
         {
-			Contract.Requires(((IEnumerable<string>)columnNames).Any());
+			Contract.Requires(columnNames.Any());
 			
 			if (this.ForeignKeys.Count == 0)
 			{
@@ -220,15 +220,14 @@ namespace Alsavia.SQL.Metadata
                 foreach (ForeignKey foreignKey in this.ForeignKeys)
                 {
 					Contract.Assume(foreignKey != null);
-					var colNames = foreignKey.ColumnNames;
                     // Keys match only when column count and order are identical; the same columns
                     // in another order do not match.
                     if (foreignKey.ColumnNames.Count == n)
                     {
                         bool eq = true;
-                        for (int i = 0; i < n && eq != false; i++)
+                        for (int i = 0; i < n && eq; i++)
                         {
-                            eq &= colNames[i] == columnNames[i];
+                            eq &= foreignKey.ColumnNames[i] == columnNames[i];
                         }
 
                         if (eq)
