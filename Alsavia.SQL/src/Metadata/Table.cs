@@ -42,9 +42,9 @@ namespace Alsavia.SQL.Metadata
         {
             get
             {
-                string[] columnNames = new string[this.Columns.Count];
-                this.Columns.Keys.CopyTo(columnNames, 0);
-                return columnNames;
+                string[] columnKeys = new string[this.Columns.Count];
+                this.Columns.Keys.CopyTo(columnKeys, 0);
+                return columnKeys;
             }
         }
         
