@@ -57,7 +57,7 @@ namespace Alsavia.SQL {
 			// Negation evaluates the inner term of the negated expression. Only a bool result can
 			// be inverted, and anything else gives null.
 			if (expression.Operator.IsNegation()) {
-				value = this.Evaluate((!(Term)expression).Norm);
+				value = this.Evaluate((!expression).Norm);
 				if (value is bool) {
 					return !((bool)value);
 				}
