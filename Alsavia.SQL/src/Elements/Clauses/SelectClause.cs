@@ -92,7 +92,7 @@ namespace Alsavia.SQL.Elements.Clauses
         {
             Term term = this.Query[path];
 
-            // NONE leaves the column bare; any other function wraps it, e.g. a count over the
+            // None leaves the column bare; any other function wraps it, e.g. a count over the
             // resolved column.
             if (aggregateFunction != AggregateFunction.None)
             {
