@@ -1,6 +1,5 @@
 using System;
 using OblaVo.Utilities;
-using Utils=Alsavia.SQL.Utils;
 #pragma warning disable 1591
 
 namespace Alsavia.SQL.Attributes

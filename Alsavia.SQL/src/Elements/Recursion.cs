@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Alsavia.SQL.Elements.Terms;
 using OblaVo.Utilities;
-using Utils=Alsavia.SQL.Utils;
 
 #pragma warning disable 1591
 

@@ -1,6 +1,5 @@
 using Alsavia.SQL.Elements.Terms;
 using OblaVo.Utilities;
-using Utils=Alsavia.SQL.Utils;
 
 #pragma warning disable 1591
 

@@ -1,5 +1,4 @@
 using OblaVo.Utilities;
-using Utils=Alsavia.SQL.Utils;
 #pragma warning disable 1591
 
 namespace Alsavia.SQL.Elements.Terms

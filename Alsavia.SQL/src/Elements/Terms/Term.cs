@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using OblaVo.Utilities;
-using Utils=Alsavia.SQL.Utils;
 
 #pragma warning disable 1591
 
