@@ -114,7 +114,7 @@ namespace OblaVo.ActiveObjects
         {
             // The marker string means all events; it must match the one GetEventName and the other
             // overloads test for.
-            SafeSubscribe(channelName, "___ALL_EVENTS___");
+            SafeSubscribe(channelName, Constants.CAllEvents);
         }
 
         public void SafeSubscribe(string channelName, params string[] eventNames)
@@ -124,7 +124,7 @@ namespace OblaVo.ActiveObjects
 
         public void SafeUnsubscribe(string channelName)
         {
-            SafeUnsubscribe(channelName, "___ALL_EVENTS___");
+            SafeUnsubscribe(channelName, Constants.CAllEvents);
         }
 
         public void SafeUnsubscribe(string channelName, params string[] eventNames)
@@ -296,7 +296,7 @@ namespace OblaVo.ActiveObjects
 
         public bool ContainsObserver(IObserver observer)
         {
-            return ContainsObserver(observer, "___ALL_EVENTS___");
+            return ContainsObserver(observer, Constants.CAllEvents);
         }
 
         public bool ContainsObserver(IObserver observer, string eventName)
@@ -314,7 +314,7 @@ namespace OblaVo.ActiveObjects
 
         public int GetReferenceCount()
         {
-            return GetReferenceCount("___ALL_EVENTS___");
+            return GetReferenceCount(Constants.CAllEvents);
         }
 
         #endregion

@@ -100,7 +100,7 @@ namespace OblaVo.ActiveObjects
     
         public void SafeSubscribe(string channelName)
         {
-            SafeSubscribe(channelName, "___ALL_EVENTS___");
+            SafeSubscribe(channelName, Constants.CAllEvents);
         }
 
         public void SafeSubscribe(string channelName, params string[] eventNames)
@@ -110,7 +110,7 @@ namespace OblaVo.ActiveObjects
 
         public void SafeUnsubscribe(string channelName)
         {
-            SafeUnsubscribe(channelName, "___ALL_EVENTS___");
+            SafeUnsubscribe(channelName, Constants.CAllEvents);
         }
 
         public void SafeUnsubscribe(string channelName, params string[] eventNames)
@@ -252,7 +252,7 @@ namespace OblaVo.ActiveObjects
 
         public bool ContainsObserver(IObserver observer)
         {
-            return ContainsObserver(observer, "___ALL_EVENTS___");
+            return ContainsObserver(observer, Constants.CAllEvents);
         }
 
         public bool ContainsObserver(IObserver observer, string eventName)

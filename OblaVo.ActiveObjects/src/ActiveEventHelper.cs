@@ -340,7 +340,7 @@ namespace OblaVo.ActiveObjects
                     else
                         return parts[0];
                 }
-                else if (firstPart.Equals("___ALL_EVENTS___"))
+                else if (firstPart.Equals(Constants.CAllEvents))
                 {
                     return eventName;
                 }

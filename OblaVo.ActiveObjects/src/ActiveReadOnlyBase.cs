@@ -78,7 +78,7 @@ namespace OblaVo.ActiveObjects
         {
             // "___ALL_EVENTS___" is the event name that stands for every event, so this overload
             // subscribes to the whole channel.
-            SafeSubscribe(channelName, "___ALL_EVENTS___");
+            SafeSubscribe(channelName, Observer.Constants.CAllEvents);
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace OblaVo.ActiveObjects
         {
             // Uses the same all-events name as SafeSubscribe, so it undoes a whole-channel
             // subscription.
-            SafeUnsubscribe(channelName, "___ALL_EVENTS___");
+            SafeUnsubscribe(channelName, Observer.Constants.CAllEvents);
         }
 
         /// <summary>
@@ -446,7 +446,7 @@ namespace OblaVo.ActiveObjects
         {
             // Asks about the all-events registration only; an observer registered for named events
             // alone may not match.
-            return ContainsObserver(observer, "___ALL_EVENTS___");
+            return ContainsObserver(observer, Observer.Constants.CAllEvents);
         }
 
         /// <summary>

@@ -137,7 +137,7 @@ namespace OblaVo.ActiveObjects
         public void SafeSubscribe(string channelName)
         {
             // "___ALL_EVENTS___" stands for every event, so this subscribes to the whole channel.
-            SafeSubscribe(channelName, "___ALL_EVENTS___");
+            SafeSubscribe(channelName, Observer.Constants.CAllEvents);
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace OblaVo.ActiveObjects
         public void SafeUnsubscribe(string channelName)
         {
             // Uses the all-events name to undo a whole-channel subscription.
-            SafeUnsubscribe(channelName, "___ALL_EVENTS___");
+            SafeUnsubscribe(channelName, Observer.Constants.CAllEvents);
         }
 
         /// <summary>
@@ -501,7 +501,7 @@ namespace OblaVo.ActiveObjects
         public bool ContainsObserver(Observer.IObserver observer)
         {
             // Checks only the all-events registration.
-            return ContainsObserver(observer, "___ALL_EVENTS___");
+            return ContainsObserver(observer, Observer.Constants.CAllEvents);
         }
 
         /// <summary>

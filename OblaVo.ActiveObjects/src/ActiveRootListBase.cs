@@ -133,7 +133,7 @@ namespace OblaVo.ActiveObjects
         public void SafeSubscribe(string channelName)
         {
             // "___ALL_EVENTS___" stands for every event on the channel.
-            SafeSubscribe(channelName, "___ALL_EVENTS___");
+            SafeSubscribe(channelName, Observer.Constants.CAllEvents);
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace OblaVo.ActiveObjects
         public void SafeUnsubscribe(string channelName)
         {
             // Undoes a whole-channel subscription.
-            SafeUnsubscribe(channelName, "___ALL_EVENTS___");
+            SafeUnsubscribe(channelName, Observer.Constants.CAllEvents);
         }
 
         /// <summary>
@@ -485,7 +485,7 @@ namespace OblaVo.ActiveObjects
         public bool ContainsObserver(Observer.IObserver observer)
         {
             // Checks only the all-events registration.
-            return ContainsObserver(observer, "___ALL_EVENTS___");
+            return ContainsObserver(observer, Observer.Constants.CAllEvents);
         }
 
         /// <summary>
