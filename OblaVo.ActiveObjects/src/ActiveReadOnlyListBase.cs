@@ -56,7 +56,7 @@ namespace OblaVo.ActiveObjects
             // value true.
             if (EventManager.Enabled == true)
             {
-                Notify("IsDirty", true);
+                Notify(ActiveConstants.CIsDirty, true);
             }
         }
 

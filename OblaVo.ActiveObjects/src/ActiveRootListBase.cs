@@ -49,7 +49,7 @@ namespace OblaVo.ActiveObjects
             // Every list change is reported to observers with the list's IsDirty.
             if (EventManager.Enabled == true)
             {
-                Notify("IsDirty", IsDirty);
+                Notify(ActiveConstants.CIsDirty, IsDirty);
             }
         }
 

@@ -220,7 +220,7 @@ namespace OblaVo.ActiveObjects
         internal void OnDeserialized(Observer.IPublisherSubscriber publisherSubscriber)
         {
             // With the "Local" data portal proxy nothing is replayed and the buffers are kept.
-            if (CodeRunning.OnClient() == true && ApplicationContext.DataPortalProxy != "Local")
+            if (CodeRunning.OnClient() == true && ApplicationContext.DataPortalProxy != ActiveConstants.CLocalProxy)
             {
                 try
                 {
