@@ -121,8 +121,8 @@ namespace OblaVo.ActiveObjects
                                 {
                                     string[] parts = ((RegisterAttribute)att).EventNames.Split(',');
 
-                                    foreach (string narrow in parts)
-                                        Register((IObservable)pvalue, observer, narrow, register); 
+                                    foreach (string eventName in parts)
+                                        Register((IObservable)pvalue, observer, eventName, register); 
                                 }
                             }
                         }
@@ -167,8 +167,8 @@ namespace OblaVo.ActiveObjects
 
                             if (pvalue is IObservable)
                             {
-                                foreach (string narrow in parts)
-                                    Register((IObservable)pvalue, (IObserver)list, narrow, register); 
+                                foreach (string eventName in parts)
+                                    Register((IObservable)pvalue, (IObserver)list, eventName, register); 
                             }
                         }
                     }
@@ -190,8 +190,8 @@ namespace OblaVo.ActiveObjects
                 {
                     string[] parts = ((RegisterAttribute)att).EventNames.Split(',');
 
-                    foreach (string narrow in parts)
-                        Register((IObservable)child, observer, narrow, register);
+                    foreach (string eventName in parts)
+                        Register((IObservable)child, observer, eventName, register);
                 }
             }
         }
