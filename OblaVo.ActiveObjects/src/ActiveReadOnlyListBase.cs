@@ -69,11 +69,11 @@ namespace OblaVo.ActiveObjects
         {
             // The replaced item is unregistered; the replacement is registered after the base stores
             // it, so the list observes it from the moment it is in place.
-            ((Observer.IObservable)this[index]).Unregister(this);
+            this[index].Unregister(this);
             base.SetItem(index, item);
 
             //I have to registert item with parent
-            ((Observer.IObservable)item).Register(this);
+            item.Register(this);
         }
         #endregion
 

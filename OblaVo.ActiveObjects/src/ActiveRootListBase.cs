@@ -62,12 +62,12 @@ namespace OblaVo.ActiveObjects
         {
             // The replaced item is unregistered; the replacement is registered with this list after
             // the base stores it.
-            ((Observer.IObservable)this[index]).Unregister(this);
+            this[index].Unregister(this);
             base.SetItem(index, item);
 
             //I have to registert item with parent
 
-            ((Observer.IObservable)item).Register(this);
+            item.Register(this);
 
 
         }
