@@ -33,9 +33,8 @@ public class MetadataHelper
 
         StringBuilder customisationKey = new StringBuilder();
 
-        string temp = propertyPath;
         // A single segment has no type to resolve and is returned as it stands.
-        string[] nodes = temp.Split('.');
+        string[] nodes = propertyPath.Split('.');
         if (nodes.GetUpperBound(0) > 0)
         {
             ClassInfo currentInfo = store.GetClassInfo(nodes[0]);
@@ -148,8 +147,7 @@ public class MetadataHelper
             throw new System.InvalidOperationException("Metadata has not been initialised");
         }
 
-        string temp = propertyPath;
-        string[] nodes = temp.Split('.');
+        string[] nodes = propertyPath.Split('.');
 
         ClassInfo classInfo;
 
@@ -181,8 +179,7 @@ public class MetadataHelper
             throw new System.InvalidOperationException("Metadata has not been initialised");
         }
 
-        string temp = propertyPath;
-        string[] nodes = temp.Split('.');
+        string[] nodes = propertyPath.Split('.');
 
         ClassInfo classInfo;
 
