@@ -101,19 +101,12 @@ namespace OblaVo.Metadata
 
         public ClassInfo GetClassInfo(string name)
         {
-            object tmp = ClassInfos[name];
-            if (tmp != null)
-            {
-                return tmp as ClassInfo;
-            }
-
-            return null;
+            return ClassInfos[name] as ClassInfo;
         }
 
         public MemberInfo GetMember(string name)
         {
-            object tmp = Members[name];
-            return tmp as MemberInfo;
+            return Members[name] as MemberInfo;
         }
 
 		/// <summary>

@@ -107,13 +107,7 @@ namespace OblaVo.Metadata
 
         public ClassInfo GetClassInfo(string name)
         {
-            object tmp = ClassInfos[name];
-            if (tmp != null)
-            {
-                return tmp as ClassInfo;
-            }
-
-            return null;
+            return ClassInfos[name] as ClassInfo;
         }
 
         #region "Notification methods"
