@@ -155,7 +155,6 @@ namespace OblaVo.Metadata
 
                 if (!HasData)
                 {
-                    string data = value;
                     MetadataStore store = null;
 
                     // deserialise the metadata
@@ -167,7 +166,7 @@ namespace OblaVo.Metadata
                     settings.DtdProcessing = DtdProcessing.Prohibit;
                     settings.XmlResolver = null;
                     // Read as text, so a declared utf-16 (what a StringWriter gives) is not refused.
-                    using (XmlReader reader = XmlReader.Create(new StringReader(data), settings))
+                    using (XmlReader reader = XmlReader.Create(new StringReader(value), settings))
                     {
                         store =  (MetadataStore) xmlSer.Deserialize(reader);
                     }
