@@ -859,10 +859,9 @@ namespace OblaVo.Filters.Conditions
             int lastParam = values.Count - 1;
             Operator opCode = source.Code;
             Operator opLogical = opCode & ~Verb.Match;
-            // invertCriteria is true when the Match bit is absent, which is the positive form of
-            // the operator. Every later ternary picks the positive operator when it is true and
-            // the negated one otherwise.
-            bool invertCriteria = (opLogical == opCode);
+            // positive is true when the Match bit is absent. Every later ternary picks the
+            // positive operator when it is true and the negated one otherwise.
+            bool positive = (opLogical == opCode);
 
             switch (opLogical)
             {
@@ -872,10 +871,10 @@ namespace OblaVo.Filters.Conditions
                 case Operator.Null:
 
                     if (IsDynamic(source.TargetPath()))
-                        return NewBinaryOperator(source.GetLHS(), invertCriteria ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual, "");
+                        return NewBinaryOperator(source.GetLHS(), positive ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual, "");
 
                     NullOperator nullOp = new NullOperator(source.GetLHS());
-                    return (invertCriteria) ? (CriteriaOperator)nullOp : !nullOp;
+                    return (positive) ? (CriteriaOperator)nullOp : !nullOp;
 
                 // Operators with period values
                 case Operator.LessThan:
@@ -910,7 +909,7 @@ namespace OblaVo.Filters.Conditions
                             case Operator.UpTo:
                                 values[lastParam] = range.End;
                                 opLogical = Operator.GreaterThan;
-                                invertCriteria = !invertCriteria;
+                                positive = !positive;
                                 break;
 
                             // "Since" a period means not before its start. It is rewritten as
@@ -919,7 +918,7 @@ namespace OblaVo.Filters.Conditions
                             case Operator.Since:
                                 values[lastParam] = range.Start;
                                 opLogical = Operator.LessThan;
-                                invertCriteria = !invertCriteria;
+                                positive = !positive;
                                 break;
 
                             case Operator.LessThan:
@@ -948,14 +947,14 @@ namespace OblaVo.Filters.Conditions
                     // With the end bumped to the next day, "greater than day D" becomes ">= D+1".
                     // The inverted form becomes "< D+1", which keeps day D inside the not-greater
                     // set.
-                    if (opLogical == Operator.GreaterThan) return NewBinaryOperator(source.GetLHS(), invertCriteria ? BinaryOperatorType.GreaterOrEqual : BinaryOperatorType.Less, values[0]);
+                    if (opLogical == Operator.GreaterThan) return NewBinaryOperator(source.GetLHS(), positive ? BinaryOperatorType.GreaterOrEqual : BinaryOperatorType.Less, values[0]);
 
                     // Equal gives start <= x < end and is joined with And. The negated form is the
                     // complement, x < start Or x >= end.
                     return new GroupOperator(
-                        invertCriteria ? GroupOperatorType.And : GroupOperatorType.Or,
-                                                NewBinaryOperator(source.GetLHS(), invertCriteria ? BinaryOperatorType.GreaterOrEqual : BinaryOperatorType.Less, values[0]),
-                                                NewBinaryOperator(source.GetLHS(), invertCriteria ? BinaryOperatorType.Less : BinaryOperatorType.GreaterOrEqual, values[1])
+                        positive ? GroupOperatorType.And : GroupOperatorType.Or,
+                                                NewBinaryOperator(source.GetLHS(), positive ? BinaryOperatorType.GreaterOrEqual : BinaryOperatorType.Less, values[0]),
+                                                NewBinaryOperator(source.GetLHS(), positive ? BinaryOperatorType.Less : BinaryOperatorType.GreaterOrEqual, values[1])
                                                 );
                 }
             }
@@ -968,21 +967,21 @@ namespace OblaVo.Filters.Conditions
 
                     return NewBinaryOperator(
                         source.GetLHS(),
-                        invertCriteria ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual,
+                        positive ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual,
                         values[0]);
 
                 case Operator.LessThan:
 
                     return NewBinaryOperator(
                         source.GetLHS(),
-                        invertCriteria ? BinaryOperatorType.Less : BinaryOperatorType.GreaterOrEqual,
+                        positive ? BinaryOperatorType.Less : BinaryOperatorType.GreaterOrEqual,
                         values[0]);
 
                 case Operator.GreaterThan:
 
                     return NewBinaryOperator(
                         source.GetLHS(),
-                        invertCriteria ? BinaryOperatorType.Greater : BinaryOperatorType.LessOrEqual,
+                        positive ? BinaryOperatorType.Greater : BinaryOperatorType.LessOrEqual,
                         values[0]);
 
                 case Operator.Between:
@@ -992,7 +991,7 @@ namespace OblaVo.Filters.Conditions
                         values[0],
                         values[1]);
 
-                    if (invertCriteria) return between;
+                    if (positive) return between;
 
                     return !(between);
             }
@@ -1062,7 +1061,7 @@ namespace OblaVo.Filters.Conditions
 
             Operator opCode = source.Code;
             Operator opLogical = opCode & ~Operator.Match;
-            bool invertCriteria = (opLogical == opCode);
+            bool positive = (opLogical == opCode);
 
             #endregion
 
@@ -1073,7 +1072,7 @@ namespace OblaVo.Filters.Conditions
                 case Operator.Empty:
                 case Operator.Null:
 
-                    return invertCriteria ? (CriteriaOperator)new NullOperator(targetPath) : new NotOperator(new NullOperator(targetPath));
+                    return positive ? (CriteriaOperator)new NullOperator(targetPath) : new NotOperator(new NullOperator(targetPath));
 
                 // Binary operators
 
@@ -1109,7 +1108,7 @@ namespace OblaVo.Filters.Conditions
                         if (!int.TryParse(source.Values[0].ToString(), out userId))
                             return null;
 
-                        return NewBinaryOperator(source.GetReferenceOperand(), invertCriteria ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual, userId);
+                        return NewBinaryOperator(source.GetReferenceOperand(), positive ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual, userId);
                     }
             }
 
@@ -1127,7 +1126,7 @@ namespace OblaVo.Filters.Conditions
 
             Operator opCode = source.Code;
             Operator opLogical = opCode & ~Operator.Match;
-            bool invertCriteria = (opLogical == opCode);
+            bool positive = (opLogical == opCode);
 
             #endregion
 
@@ -1139,7 +1138,7 @@ namespace OblaVo.Filters.Conditions
                 case Operator.Null:
                     return NewBinaryOperator(
                         source.GetLHS(),
-                        invertCriteria ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual,
+                        positive ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual,
                         "");
 
                 case Operator.EqualTo:
@@ -1148,7 +1147,7 @@ namespace OblaVo.Filters.Conditions
                                                                 new ConstantValue(targetPath),
                                                                 new ConstantValue(source.DataType.ToSqlDataType()),
                                                                 new ConstantValue((source.Values[0] as string).Escape()));
-                    return invertCriteria ? equalTo : new NotOperator(equalTo);
+                    return positive ? equalTo : new NotOperator(equalTo);
 
                 case Operator.Containing:
                     CriteriaOperator containing = new FunctionOperator(FunctionOperatorType.CustomNonDeterministic,
@@ -1156,7 +1155,7 @@ namespace OblaVo.Filters.Conditions
                                                                    new ConstantValue(targetPath),
                                                                    new ConstantValue(source.DataType.ToSqlDataType()),
                                                                    new ConstantValue((source.Values[0] as string).Escape()));
-                    return invertCriteria ? containing : new NotOperator(containing);
+                    return positive ? containing : new NotOperator(containing);
             }
 
             return null;
@@ -1289,7 +1288,7 @@ namespace OblaVo.Filters.Conditions
 
             Operator opCode = source.Code;
             Operator opLogical = opCode & ~Operator.Match;
-            bool invertCriteria = (opLogical == opCode);
+            bool positive = (opLogical == opCode);
 
             #endregion
 
@@ -1300,7 +1299,7 @@ namespace OblaVo.Filters.Conditions
                 case Operator.Empty:
 
                     // An empty dynamic hierarchical lookup is stored as "-1" and not as null.
-                    return NewBinaryOperator(source.GetLHS(), invertCriteria ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual, "-1");
+                    return NewBinaryOperator(source.GetLHS(), positive ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual, "-1");
 
                 case Operator.EqualTo:
 
@@ -1311,7 +1310,7 @@ namespace OblaVo.Filters.Conditions
                                                                 new ConstantValue(source.DataType.ToSqlDataType()),
                                                                 new ConstantValue(source.Values[0]));
 
-                    return invertCriteria ? equalTo : new NotOperator(equalTo);
+                    return positive ? equalTo : new NotOperator(equalTo);
 
                 case Operator.Within:
 
@@ -1322,7 +1321,7 @@ namespace OblaVo.Filters.Conditions
                                                                 new ConstantValue(source.DataType.ToSqlDataType()),
                                                                 new ConstantValue(source.Values[0]));
 
-                    return invertCriteria ? within : new NotOperator(within);
+                    return positive ? within : new NotOperator(within);
 
                 case Operator.Containing:
 
@@ -1333,7 +1332,7 @@ namespace OblaVo.Filters.Conditions
                                                                    new ConstantValue(source.DataType.ToSqlDataType()),
                                                                    new ConstantValue(source.Values[0]));
 
-                    return invertCriteria ? containing : new NotOperator(containing);
+                    return positive ? containing : new NotOperator(containing);
             }
 
             return null;
@@ -1350,7 +1349,7 @@ namespace OblaVo.Filters.Conditions
 
             Operator opCode = source.Code;
             Operator opLogical = opCode & ~Operator.Match;
-            bool invertCriteria = (opLogical == opCode);
+            bool positive = (opLogical == opCode);
 
             #endregion
 
@@ -1365,7 +1364,7 @@ namespace OblaVo.Filters.Conditions
                                                                 new ConstantValue(source.DataType.ToSqlDataType()),
                                                                 new ConstantValue(source.Values[0]));
 
-                    return invertCriteria ? equalTo : new NotOperator(equalTo);
+                    return positive ? equalTo : new NotOperator(equalTo);
 
                 case Operator.Containing:
 
@@ -1376,7 +1375,7 @@ namespace OblaVo.Filters.Conditions
                                                                    new ConstantValue(source.DataType.ToSqlDataType()),
                                                                    new ConstantValue(source.Values[0]));
 
-                    return invertCriteria ? containing : new NotOperator(containing);
+                    return positive ? containing : new NotOperator(containing);
 
                 case Operator.StartingWith:
 
@@ -1387,7 +1386,7 @@ namespace OblaVo.Filters.Conditions
                                                                    new ConstantValue(source.DataType.ToSqlDataType()),
                                                                    new ConstantValue(source.Values[0]));
 
-                    return invertCriteria ? startingWith : new NotOperator(startingWith);
+                    return positive ? startingWith : new NotOperator(startingWith);
 
                 case Operator.EndingWith:
 
@@ -1398,7 +1397,7 @@ namespace OblaVo.Filters.Conditions
                                                                    new ConstantValue(source.DataType.ToSqlDataType()),
                                                                    new ConstantValue(source.Values[0]));
 
-                    return invertCriteria ? endingWith : new NotOperator(endingWith);
+                    return positive ? endingWith : new NotOperator(endingWith);
 
                 case Operator.Empty:
 
@@ -1407,7 +1406,7 @@ namespace OblaVo.Filters.Conditions
                                                                    new ConstantValue(source.LookupValues.GetReferenceTypeName(source.FieldName)),
                                                                    new ConstantValue(targetPath),
                                                                    new ConstantValue(source.DataType.ToSqlDataType()),
-                                                                   new ConstantValue(invertCriteria));
+                                                                   new ConstantValue(positive));
             }
 
             return null;
@@ -1444,7 +1443,7 @@ namespace OblaVo.Filters.Conditions
             }
 
             Operator opLogical = opCode & ~Operator.Match;
-            bool invertCriteria = (opLogical == opCode);
+            bool positive = (opLogical == opCode);
 
             TranslateTargetPathEventArgs args = new TranslateTargetPathEventArgs(source, source.TargetPath());
             OnTranslatingPath(args);
@@ -1468,7 +1467,7 @@ namespace OblaVo.Filters.Conditions
                     // The comparison is against false, so True gives <> false and False gives =
                     // false.
                     return NewBinaryOperator(source.GetLHS(),
-                                             invertCriteria ? BinaryOperatorType.NotEqual : BinaryOperatorType.Equal, false);
+                                             positive ? BinaryOperatorType.NotEqual : BinaryOperatorType.Equal, false);
             }
 
             return null;
@@ -1698,7 +1697,7 @@ namespace OblaVo.Filters.Conditions
 
                 Operator opCode = source.Code;
                 Operator opLogical = opCode & ~Operator.Match;
-                bool invertCriteria = (opLogical == opCode);
+                bool positive = (opLogical == opCode);
 
                 CriteriaOperator joinClause = new FunctionOperator(FunctionOperatorType.CustomNonDeterministic,
                                                                     new OperandValue("DynamicFieldExists"),
@@ -1706,12 +1705,12 @@ namespace OblaVo.Filters.Conditions
 
                 // For Empty the sense flips, so "empty" also matches rows that have no dynamic
                 // field entry at all.
-                if (opLogical == Operator.Empty) invertCriteria = !invertCriteria;
+                if (opLogical == Operator.Empty) positive = !positive;
 
                 // The positive form needs the field row to exist And the criteria to match. The
                 // negated form matches either when the row is missing Or when the criteria holds.
                 GroupOperatorType opType;
-                if (invertCriteria) opType = GroupOperatorType.And;
+                if (positive) opType = GroupOperatorType.And;
                 else
                 {
                     opType = GroupOperatorType.Or;
