@@ -226,12 +226,12 @@ namespace OblaVo.Filters.Conditions
                 case DataType.Lookup:
                 case DataType.HierarchicalLookup:
                     object value = source.Values[0];
-                    int userId = -1;
+                    int id = -1;
                     // A null value or an integer value is replaced by its token translation. A
                     // null value is passed through as -1, and a non-numeric string is left
                     // unchanged.
-                    if (value == null || int.TryParse(value.ToString(), out userId))
-                        source.Values[0] = TranslateToken(userId);
+                    if (value == null || int.TryParse(value.ToString(), out id))
+                        source.Values[0] = TranslateToken(id);
                     break;
             }
         }
@@ -316,9 +316,9 @@ namespace OblaVo.Filters.Conditions
         {
             Trace.Assert(source.LookupValues != null, "You must attach an ILookupValues to the condition");
 
-            int userId;
-            if (!int.TryParse(source.Values[0].ToString(), out userId))
-                userId = -1;
+            int itemId;
+            if (!int.TryParse(source.Values[0].ToString(), out itemId))
+                itemId = -1;
 
             string referenceType = source.LookupValues.GetReferenceTypeName(source.FieldName);
             if (string.IsNullOrEmpty(referenceType))
@@ -328,7 +328,7 @@ namespace OblaVo.Filters.Conditions
             if (lookupHelper != null)
                 return lookupHelper.GetCalculatedPath(source);
 
-            return source.LookupValues.GetCalculatedPath(source.FieldName, userId);
+            return source.LookupValues.GetCalculatedPath(source.FieldName, itemId);
         }
 
         public static string GetReferenceTypeFromFieldName(string fieldName)
@@ -1079,36 +1079,36 @@ namespace OblaVo.Filters.Conditions
                 case Operator.EqualTo:
 
                     {
-                        object userId = source.Values[0];
+                        object value = source.Values[0];
 
                         // The stored Status value is offset by one against OccurrenceStatus.ID. A
                         // stored value of -1 maps to 0 and produces no criterion.
                         if (source.FieldName == "Occurrence.Status")
                         {
-                            userId = System.Convert.ToInt32(userId) + 1;
-                            if ((int) userId == 0) return null;
-                            return NewBinaryOperator(new OperandProperty("OccurrenceStatus.ID"), opCode.ToBinaryOperatorType(), userId);
+                            value = System.Convert.ToInt32(value) + 1;
+                            if ((int) value == 0) return null;
+                            return NewBinaryOperator(new OperandProperty("OccurrenceStatus.ID"), opCode.ToBinaryOperatorType(), value);
                         }
                         int id;
                         // Numeric values pass through token translation so that -3 and -4 resolve
                         // to the current user or department.
-                        if (int.TryParse(userId.ToString(), out id))
+                        if (int.TryParse(value.ToString(), out id))
                             return NewBinaryOperator(source.GetReferenceOperand(), opCode.ToBinaryOperatorType(), TranslateToken(id));
 
-                        return NewBinaryOperator(source.GetReferenceOperand(), opCode.ToBinaryOperatorType(), userId);
+                        return NewBinaryOperator(source.GetReferenceOperand(), opCode.ToBinaryOperatorType(), value);
                     }
 
                 case Operator.Within:
                     {
                         if (source.Values.Count == 0) return null;
 
-                        int userId;
+                        int id;
                         // Non-numeric Within values produce no criterion rather than an invalid
                         // comparison.
-                        if (!int.TryParse(source.Values[0].ToString(), out userId))
+                        if (!int.TryParse(source.Values[0].ToString(), out id))
                             return null;
 
-                        return NewBinaryOperator(source.GetReferenceOperand(), positive ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual, userId);
+                        return NewBinaryOperator(source.GetReferenceOperand(), positive ? BinaryOperatorType.Equal : BinaryOperatorType.NotEqual, id);
                     }
             }
 
@@ -1197,11 +1197,11 @@ namespace OblaVo.Filters.Conditions
 
                 case Operator.EqualTo:
 
-                    int userId;
-                    if (!int.TryParse(source.Values[0].ToString(), out userId))
-                        userId = -1;
+                    int id;
+                    if (!int.TryParse(source.Values[0].ToString(), out id))
+                        id = -1;
 
-                    return NewBinaryOperator(source.GetReferenceOperand(), opCode.ToBinaryOperatorType(), userId);
+                    return NewBinaryOperator(source.GetReferenceOperand(), opCode.ToBinaryOperatorType(), id);
 
                 case Operator.Within:
 
@@ -1233,15 +1233,15 @@ namespace OblaVo.Filters.Conditions
                     string.Format("{0}.{1}.ID", targetPath, refListName)), listId, BinaryOperatorType.Equal));
             }
 
-            int userId;
-            if (!int.TryParse(source.Values[0].ToString(), out userId))
-                userId = -1;
+            int id;
+            if (!int.TryParse(source.Values[0].ToString(), out id))
+                id = -1;
 
             // A value that is missing or not numeric gives no criterion.
-            if (userId == -1) return null;
+            if (id == -1) return null;
 
             BinaryOperator f1 = new BinaryOperator(source.GetReferenceOperand(),
-                userId,
+                id,
                 BinaryOperatorType.Equal);
 
             // The match is either the node itself or any descendant whose calculated path begins
