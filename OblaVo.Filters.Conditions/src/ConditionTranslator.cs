@@ -258,8 +258,8 @@ namespace OblaVo.Filters.Conditions
 
             switch (token)
             {
-                case -3: return IdentityProvider.GetCurrentUserID();
-                case -4: return IdentityProvider.GetCurrentUserDepartmentID();
+                case (int)Token.Me: return IdentityProvider.GetCurrentUserID();
+                case (int)Token.MyDepartment: return IdentityProvider.GetCurrentUserDepartmentID();
                 default: return token;
             }
         }
@@ -1012,9 +1012,9 @@ namespace OblaVo.Filters.Conditions
                 // All others are computed from today alone.
                 switch (p.Value)
                 {
-                    case 524288:
-                    case 2097152:
-                    case 4194304:
+                    case (int)Periods.InPeriod:
+                    case (int)Periods.PeriodYear:
+                    case (int)Periods.PeriodRange:
                         range = p.GetDateRange(today, source.LookupValues.GetPeriodValues());
                         break;
                     default:
