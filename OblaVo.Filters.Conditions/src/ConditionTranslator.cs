@@ -1559,7 +1559,7 @@ namespace OblaVo.Filters.Conditions
             bool compoundCriteria;
             CriteriaOperator opAggregate = source.ToSimpleCriteria(string.Empty, out compoundCriteria);
 
-            BinaryOperatorType eOpLogic = BinaryOperatorType.Greater;
+            BinaryOperatorType countComparison = BinaryOperatorType.Greater;
 
             // A simple inner condition is negated and its failures must number exactly zero. A
             // condition that itself resolved to a collection is left as is, and its count only has
@@ -1567,22 +1567,22 @@ namespace OblaVo.Filters.Conditions
             if (!compoundCriteria)
             {
                 opAggregate = !(opAggregate);
-                eOpLogic = BinaryOperatorType.Equal;
+                countComparison = BinaryOperatorType.Equal;
             }
 
             BinaryOperator opDoesNotExist = new BinaryOperator(new AggregateOperand(
                                                                    collectionName,
                                                                    Aggregate.Count, opAggregate),
                                                                new OperandValue(0),
-                                                               eOpLogic);
+                                                               countComparison);
 
             return new GroupOperator(GetNotEmptyCollectionCriteria(collectionName), opDoesNotExist);
         }
 
         private static CriteriaOperator ToSimpleCriteria(this SimpleCondition source, string context)
         {
-            bool foo;
-            return ToSimpleCriteria(source, context, out foo);
+            bool hasCollection;
+            return ToSimpleCriteria(source, context, out hasCollection);
         }
 
         private static CriteriaOperator ToSimpleCriteria(this SimpleCondition source, string context, out bool hasCollection)
@@ -1764,9 +1764,9 @@ namespace OblaVo.Filters.Conditions
                 source.FieldName = source.FieldName.Substring(0, source.FieldName.Length - 1);
         }
 
-        private static void RefreshDataType(this SimpleCondition soruce)
+        private static void RefreshDataType(this SimpleCondition source)
         {
-            soruce.DataType = soruce.GetDataType();
+            source.DataType = source.GetDataType();
         }
 
         private static CriteriaOperator ToStringCriteria(this SimpleCondition source)
@@ -1788,9 +1788,9 @@ namespace OblaVo.Filters.Conditions
                 case Operator.NotEmpty:
                 case Operator.NotNull:
 
-                    SimpleCondition idx = source.FullClone();
-                    idx.Code &= ~Operator.Match;
-                    return new NotOperator(idx.ToStringCriteria());
+                    SimpleCondition positiveForm = source.FullClone();
+                    positiveForm.Code &= ~Operator.Match;
+                    return new NotOperator(positiveForm.ToStringCriteria());
             }
 
             // A missing value counts as an empty string. Only an explicit null value reaches the
