@@ -362,9 +362,8 @@ namespace OblaVo.Filters.Conditions
 
         private static DataType GetDataTypeDyadic(this SimpleCondition source)
         {
-            Operator opCode = source.Code;
             // The Match bit is masked off so that both forms of an operator infer the same type.
-            Operator opLogical = opCode & ~Operator.Match;
+            Operator opLogical = source.Code & ~Operator.Match;
 
             object firstValue = source.Values[0];
 
@@ -403,8 +402,7 @@ namespace OblaVo.Filters.Conditions
 
         private static DataType GetDataTypeMonadic(this SimpleCondition source)
         {
-            Operator opCode = source.Code;
-            Operator opLogical = opCode & ~Verb.Match;
+            Operator opLogical = source.Code & ~Verb.Match;
 
             switch (opLogical)
             {
