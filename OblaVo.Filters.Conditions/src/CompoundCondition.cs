@@ -247,23 +247,23 @@ namespace OblaVo.Filters.Conditions
 
         public override bool Evaluate(System.Collections.IDictionary data)
         {
-            var trueOr = ((Junction & ~Junction.Not) == Junction.And);
+            var isAnd = ((Junction & ~Junction.Not) == Junction.And);
 
-            var invertOr = ((Junction & Junction.Not) != 0);
+            var negated = ((Junction & Junction.Not) != 0);
 
-            var orAndNor = trueOr ^ invertOr;
+            var resultIfNoneDecides = isAnd ^ negated;
 
             if (mConditions != null)
             {
                 foreach (Condition condition in this.Conditions)
                 {
-                    if (!Condition.Null(condition) && (condition.Evaluate(data) ^ trueOr))
+                    if (!Condition.Null(condition) && (condition.Evaluate(data) ^ isAnd))
                     {
-                        return !orAndNor;
+                        return !resultIfNoneDecides;
                     }
                 }
             }
-            return orAndNor;
+            return resultIfNoneDecides;
         }
         #endregion
     }
