@@ -190,7 +190,7 @@ namespace OblaVo.Filters.Conditions
         {
             get
             {
-                return this.Conditions[index]; ;
+                return this.Conditions[index];
             }
         }
 

@@ -271,8 +271,7 @@ namespace OblaVo.Filters.Conditions
         // Deserialize with embedded assembly info.
         public static Condition FromStream(Stream stream)
         {
-            Condition condition = (Condition)Formatter.Deserialize(stream);
-            return condition;
+            return (Condition)Formatter.Deserialize(stream);
         }
 
         // Deserialize with XmlSerializer.
@@ -283,8 +282,7 @@ namespace OblaVo.Filters.Conditions
 
         public static Condition FromXml(Stream stream, XmlSerializer xmlSerializer)
         {
-            Condition condition = (Condition)xmlSerializer.Deserialize(stream);
-            return condition;
+            return (Condition)xmlSerializer.Deserialize(stream);
         }
 
         public void SaveAsXml(Stream stream)

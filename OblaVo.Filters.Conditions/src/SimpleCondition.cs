@@ -383,7 +383,7 @@ namespace OblaVo.Filters.Conditions
 			{
 				case Operator.Empty:
 				case Operator.Null:
-					return value == (double)-1;
+					return value == -1;
 			}
 			double expected = Convert.ToDouble(Values[0]);
 			switch (code)
