@@ -19,11 +19,11 @@ namespace OblaVo.Filters.Conditions
 
         public override string Format(Type providerType, params string[] operands)
         {
-            string strippedQueryName = DynamicFieldFunction.Strip(operands[0]);
+            string dynamicFieldPath = DynamicFieldFunction.Strip(operands[0]);
+            string dynamicFieldName;
             string dynamicFieldColumnName;
-            string dynamicFieldColumnTypeName;
-            DynamicFieldFunction.SplitFieldAndColumnName(strippedQueryName, out dynamicFieldColumnName, out dynamicFieldColumnTypeName);
-            return string.Format("{0}.exist('/{1}:{2}[1]') = 1", XmlColumnSpec, XmlNamespacePrefix, dynamicFieldColumnName);
+            DynamicFieldFunction.SplitFieldAndColumnName(dynamicFieldPath, out dynamicFieldName, out dynamicFieldColumnName);
+            return string.Format("{0}.exist('/{1}:{2}[1]') = 1", XmlColumnSpec, XmlNamespacePrefix, dynamicFieldName);
         }
     }
 }
