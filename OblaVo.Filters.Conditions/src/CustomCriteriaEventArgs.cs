@@ -5,9 +5,9 @@ namespace OblaVo.Filters.Conditions
 {
     public sealed class CustomCriteriaEventArgs : EventArgs
     {
-        public CustomCriteriaEventArgs(SimpleCondition conditition)
+        public CustomCriteriaEventArgs(SimpleCondition condition)
         {
-            this.SourceCondition = conditition;
+            this.SourceCondition = condition;
         }
 
         public SimpleCondition SourceCondition

@@ -8,9 +8,9 @@ namespace OblaVo.Filters.Conditions
         private bool mModified = false;
         private string mTargetPath = null;
 
-        public TranslateTargetPathEventArgs(SimpleCondition conditition, string targetPath, bool crop = false)
+        public TranslateTargetPathEventArgs(SimpleCondition condition, string targetPath, bool crop = false)
         {
-            this.Condition = conditition;
+            this.Condition = condition;
             mTargetPath = targetPath;
             this.Crop = crop;
         }
