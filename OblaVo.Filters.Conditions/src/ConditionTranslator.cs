@@ -1238,18 +1238,18 @@ namespace OblaVo.Filters.Conditions
             // A value that is missing or not numeric gives no criterion.
             if (id == -1) return null;
 
-            BinaryOperator f1 = new BinaryOperator(source.GetReferenceOperand(),
+            BinaryOperator isNode = new BinaryOperator(source.GetReferenceOperand(),
                 id,
                 BinaryOperatorType.Equal);
 
             // The match is either the node itself or any descendant whose calculated path begins
             // with this node's path followed by a backslash.
-            BinaryOperator f2 = new BinaryOperator(
+            BinaryOperator isDescendant = new BinaryOperator(
                 new OperandProperty(string.Format("{0}.{1}", targetPath, source.GetCalculatedFieldName())),
                 source.GetCalculatedPath().Escape() + "\\%",
                 BinaryOperatorType.Like);
 
-            criteria.Add(new GroupOperator(GroupOperatorType.Or, f1, f2));
+            criteria.Add(new GroupOperator(GroupOperatorType.Or, isNode, isDescendant));
 
             // With no list check the single group is negated whole. Otherwise the parts are joined
             // with And; negated, each part is negated and the parts are joined with Or.
