@@ -183,8 +183,7 @@ namespace Observer
         // Notify directly on calling thread
         public static void NotifySubscribers(string channel, ChannelEvent evt)
         {
-            EventChannels.ChannelEventArgs args = new EventChannels.ChannelEventArgs(channel, evt);
-            NotifySubscribers(args);
+            NotifySubscribers(new ChannelEventArgs(channel, evt));
         }
 
         // Used as a delegate when publishing to a different context
@@ -192,7 +191,7 @@ namespace Observer
         {
             // The cast throws if anything other than ChannelEventArgs is passed, as is possible
             // when this is used as a SendOrPostCallback.
-            EventChannels.ChannelEventArgs argsEvt = (EventChannels.ChannelEventArgs) args;
+            ChannelEventArgs argsEvt = (ChannelEventArgs) args;
             ChannelEvent evt = argsEvt.Event;
             string channel = argsEvt.Channel;
 
@@ -243,18 +242,18 @@ namespace Observer
             ChannelEvent evt = new ChannelEvent(publisher, channel, name, val);
             // The event carries the channel it was published on, so routing and payload always
             // agree.
-            SafeNotifySubscribers(new EventChannels.ChannelEventArgs(evt.Channel, evt));
+            SafeNotifySubscribers(new ChannelEventArgs(evt.Channel, evt));
         }
 
         public static void Publish(ChannelEvent evt)
         {
-            SafeNotifySubscribers(new EventChannels.ChannelEventArgs(evt.Channel, evt));
+            SafeNotifySubscribers(new ChannelEventArgs(evt.Channel, evt));
         }
 
         /// <summary>
         /// Both Publish overloads funnel through here, so both honour the captured context.
         /// </summary>
-        private static void SafeNotifySubscribers(EventChannels.ChannelEventArgs args)
+        private static void SafeNotifySubscribers(ChannelEventArgs args)
         {
             // delegate to allow UI thread to handle event
             if (mAsyncOp != null)
