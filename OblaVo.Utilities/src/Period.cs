@@ -241,7 +241,7 @@ namespace OblaVo.Utilities {
 		private static int GetMonthYear(DateTime now, int months, out int year) {
 			int remainder;
 			year = Math.DivRem(12 * now.Year + now.Month + months - 1, 12, out remainder);
-			return remainder = remainder + 1;
+			return remainder + 1;
 		}
 	}
 }
